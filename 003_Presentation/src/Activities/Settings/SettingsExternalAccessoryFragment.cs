@@ -1,0 +1,97 @@
+using Android.Content;
+using Android.OS;
+using Android.Views;
+using Android.Widget;
+using Presentation.Activities.Base;
+using Presentation.Utils;
+using Presentation.Utils.Utils;
+using System;
+using System.Linq;
+using ObleMex.Rfid;
+using ObleMex.Rfid.AsciiOperations;
+using ObleMex.Rfid.AsciiProtocol;
+using ObleMex.Rfid.AsciiProtocol.Extensions;
+using ObleMex.Rfid.AsciiProtocol.Transports;
+
+namespace Presentation.Activities.Settings
+{
+    public class SettingsExternalAccessoryFragment : InventoryFragment, View.IOnClickListener
+    {
+        AsciiTransportsManager asciiManager;
+
+        public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
+        {
+            asciiManager = new AsciiTransportsManager();
+
+            View layout = ViewUtils.Inflate(inflater, Resource.Layout.external_accessory_fragment, null, true);
+
+            Button addItemButton = layout.FindViewById<Button>(Resource.Id.testBtn);
+            addItemButton.SetOnClickListener(this);
+
+            return layout;
+        }
+
+        public override void OnPause()
+        {
+            base.OnPause();
+            asciiManager.OnPause();
+        }
+
+        public override void OnResume()
+        {
+            base.OnResume();
+            asciiManager.OnResume(Activity);
+        }
+
+        public async void OnClick(View v)
+        {
+            BluetoothAddress address = BluetoothAddress.Parse("88:6B:0F:F5:C1:3D");
+            if (await asciiManager.BluetoothSecurity.PairAsync(address) == false)
+            {
+                throw new ApplicationException(string.Format("Failed to pair to"));
+            }
+
+            // Select transport
+            IAsciiTransport transport = (await (from e in asciiManager.Enumerators
+                                                where e.Physical == PhysicalTransport.RfcommRfduino
+                                                select e).FirstOrDefault()?.ListAsciiTransportsAsync()
+                ?? new System.Collections.Generic.List<IAsciiTransport>()).Where(t => t.DisplayInfoLine.Contains(address.ToString())).FirstOrDefault();
+
+            if (transport != null)
+            {
+
+                await transport.ConnectAsync();
+                AsciiReader reader = new AsciiReader();
+
+                var operation = new AsciiOperationInventory() { TriggerIndex = 1 };
+                operation.TranspondersReceived += OnTranspondersReceived;
+                operation.StateChanged += OperationOnStateChanged;
+                reader.AddOperation(operation);
+
+                reader.AddTransport(transport);
+                await reader.RefreshAsync();
+                await operation.EnableAsync();
+            }
+        }
+
+        private void OperationOnStateChanged(object sender, ReaderOperationEventArgs e)
+        {
+
+        }
+
+        private void OnTranspondersReceived(object sender, TranspondersEventArgs e)
+        {
+            var test = e.Transponders.FirstOrDefault();
+            if(test != null)
+            {
+                var epc = Bytefeld.Epc.EpcTag.FromBinary(test.Epc);
+                string value = epc.ToString();
+            }
+        }
+
+        private void ConnectionOnReceived(object sender, EventArgs e)
+        {
+
+        }
+    }
+}
