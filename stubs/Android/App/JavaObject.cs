@@ -1,4 +1,4 @@
-// Stands in for Java.Lang.Object, the base of every Android binding type.
+// Stands in for Java.Lang (Object, ICharSequence, String), the base of every Android binding type.
 using System;
 
 namespace Java.Lang
@@ -11,5 +11,22 @@ namespace Java.Lang
         {
             IsDisposed = true;
         }
+    }
+
+    public partial interface ICharSequence
+    {
+        string ToString();
+    }
+
+    public sealed partial class String : Object, ICharSequence
+    {
+        readonly string value;
+
+        public String(string value)
+        {
+            this.value = value ?? "";
+        }
+
+        public override string ToString() => value;
     }
 }

@@ -1,0 +1,397 @@
+// Stands in for Android dialogs (Android.App.Dialog/AlertDialog/ProgressDialog, AndroidX AlertDialog, Material BottomSheetDialog) and their listeners.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Android.App;
+using Android.Content;
+using Android.Stubs;
+using Android.Views;
+using Android.Widget;
+
+namespace Android.Content
+{
+    public enum DialogButtonType
+    {
+        Positive = -1,
+        Negative = -2,
+        Neutral = -3,
+    }
+
+    public static partial class DialogInterface
+    {
+        public const int ButtonPositive = -1;
+        public const int ButtonNegative = -2;
+        public const int ButtonNeutral = -3;
+    }
+
+    public partial interface IDialogInterface
+    {
+        void Cancel();
+        void Dismiss();
+    }
+
+    public partial interface IDialogInterfaceOnShowListener
+    {
+        void OnShow(IDialogInterface dialog);
+    }
+
+    public partial interface IDialogInterfaceOnDismissListener
+    {
+        void OnDismiss(IDialogInterface dialog);
+    }
+
+    public partial interface IDialogInterfaceOnCancelListener
+    {
+        void OnCancel(IDialogInterface dialog);
+    }
+
+    public partial class DialogClickEventArgs : EventArgs
+    {
+        public DialogClickEventArgs(int which)
+        {
+            Which = which;
+        }
+
+        public int Which { get; }
+    }
+}
+
+namespace Android.App
+{
+    /// <summary>A window over the activity; while shown, it takes the touches.</summary>
+    public partial class Dialog : Java.Lang.Object, IDialogInterface
+    {
+        IDialogInterfaceOnShowListener showListener;
+        IDialogInterfaceOnDismissListener dismissListener;
+        IDialogInterfaceOnCancelListener cancelListener;
+        protected readonly LinearLayout Frame;
+        internal readonly TextView TitleView;
+        internal readonly FrameLayout ContentFrame;
+
+        public Dialog(Context context)
+        {
+            Context = context;
+            Window = new Window(context);
+            Frame = new LinearLayout(context) { Orientation = Orientation.Vertical };
+            TitleView = new TextView(context) { Id = Android.Resource.Id.Title, Visibility = ViewStates.Gone };
+            ContentFrame = new FrameLayout(context);
+            Frame.AddView(TitleView);
+            Frame.AddView(ContentFrame);
+            ((ViewGroup)Window.DecorView).AddView(Frame);
+        }
+
+        public Context Context { get; }
+        public Window Window { get; }
+        public bool IsShowing { get; private set; }
+        public bool Cancelable { get; private set; } = true;
+        internal Activity OwnerActivity => Context as Activity ?? (Context as ContextWrapper)?.BaseContext as Activity;
+
+        public event EventHandler ShowEvent;
+        public event EventHandler DismissEvent;
+        public event EventHandler CancelEvent;
+
+        public void SetTitle(string title)
+        {
+            TitleView.Text = title;
+            TitleView.Visibility = string.IsNullOrEmpty(title) ? ViewStates.Gone : ViewStates.Visible;
+        }
+
+        public void SetTitle(int titleId) => SetTitle(Context.GetString(titleId));
+
+        public void SetContentView(View view)
+        {
+            ContentFrame.RemoveAllViews();
+            ContentFrame.AddView(view);
+        }
+
+        public void SetContentView(int layoutResId) => SetContentView(LayoutInflater.From(Context).Inflate(layoutResId, null, false));
+
+        public T FindViewById<T>(int id) where T : View => Window.DecorView.FindViewById<T>(id);
+        public View FindViewById(int id) => Window.DecorView.FindViewById(id);
+
+        public void SetCancelable(bool flag) => Cancelable = flag;
+        public void SetCanceledOnTouchOutside(bool cancel) { }
+        public void SetOnShowListener(IDialogInterfaceOnShowListener listener) => showListener = listener;
+        public void SetOnDismissListener(IDialogInterfaceOnDismissListener listener) => dismissListener = listener;
+        public void SetOnCancelListener(IDialogInterfaceOnCancelListener listener) => cancelListener = listener;
+
+        /// <summary>Shows the dialog; its show listener runs next on the main thread, as on a phone.</summary>
+        public virtual void Show()
+        {
+            if (IsShowing)
+                return;
+            IsShowing = true;
+            var device = Device.Current;
+            device.Dialogs.Add(this);
+            device.Post(() =>
+            {
+                showListener?.OnShow(this);
+                ShowEvent?.Invoke(this, EventArgs.Empty);
+            });
+        }
+
+        public virtual void Dismiss()
+        {
+            if (!IsShowing)
+                return;
+            IsShowing = false;
+            var device = Device.Current;
+            device.Dialogs.Remove(this);
+            if (device.Focus != null && device.Focus.IsDescendantOf(Window.DecorView))
+                device.Focus = null;
+            dismissListener?.OnDismiss(this);
+            DismissEvent?.Invoke(this, EventArgs.Empty);
+        }
+
+        public virtual void Cancel()
+        {
+            cancelListener?.OnCancel(this);
+            CancelEvent?.Invoke(this, EventArgs.Empty);
+            Dismiss();
+        }
+
+        public void Hide() => Dismiss();
+
+        /// <summary>True when something in it can be touched or typed into (not a bare progress message).</summary>
+        internal bool WaitsForUser => Window.DecorView.Descendants().Any(v => v.IsShown && (v.HasOnClickListeners || v is EditText));
+    }
+
+    /// <summary>What an alert dialog builder collects.</summary>
+    internal sealed class AlertSpec
+    {
+        public string Title, Message;
+        public View View;
+        public string[] Items;
+        public int CheckedItem = -1;
+        public bool SingleChoice;
+        public EventHandler<DialogClickEventArgs> ItemsHandler;
+        public readonly Dictionary<int, (string Text, EventHandler<DialogClickEventArgs> Handler)> Buttons = new Dictionary<int, (string, EventHandler<DialogClickEventArgs>)>();
+        public bool Cancelable = true;
+        public IDialogInterfaceOnDismissListener DismissListener;
+        public IDialogInterfaceOnCancelListener CancelListener;
+
+        public void Apply(AlertDialog dialog)
+        {
+            dialog.SetTitle(Title);
+            if (Message != null)
+                dialog.SetMessage(Message);
+            if (View != null)
+                dialog.SetView(View);
+            if (Items != null)
+                dialog.SetItems(Items, CheckedItem, SingleChoice, ItemsHandler);
+            foreach (var button in Buttons)
+                dialog.SetButton(button.Key, button.Value.Text, button.Value.Handler);
+            dialog.SetCancelable(Cancelable);
+            if (DismissListener != null)
+                dialog.SetOnDismissListener(DismissListener);
+            if (CancelListener != null)
+                dialog.SetOnCancelListener(CancelListener);
+        }
+    }
+
+    /// <summary>A dialog row: a choice of SetItems or SetSingleChoiceItems.</summary>
+    internal sealed class DialogItem : TextView
+    {
+        public DialogItem(Context context) : base(context) { }
+
+        public bool SingleChoice;
+        public bool Checked;
+
+        internal override string Describe() => (SingleChoice ? (Checked ? "(o) " : "( ) ") : "") + Quote(Text);
+    }
+
+    public partial class AlertDialog : Dialog
+    {
+        readonly TextView messageView;
+        readonly LinearLayout itemsView;
+        readonly LinearLayout buttonBar;
+        readonly Dictionary<int, Button> buttons = new Dictionary<int, Button>();
+
+        protected internal AlertDialog(Context context) : base(context)
+        {
+            messageView = new TextView(context) { Id = Android.Resource.Id.Message, Visibility = ViewStates.Gone };
+            itemsView = new LinearLayout(context) { Orientation = Orientation.Vertical };
+            buttonBar = new LinearLayout(context);
+            Frame.AddView(messageView, 1);
+            Frame.AddView(itemsView);
+            Frame.AddView(buttonBar);
+            foreach (int which in new[] { DialogInterface.ButtonNeutral, DialogInterface.ButtonNegative, DialogInterface.ButtonPositive })
+            {
+                var button = new Button(context) { Id = Android.Resource.Id.Button1 - 1 - which, Visibility = ViewStates.Gone };
+                buttons[which] = button;
+                buttonBar.AddView(button);
+            }
+        }
+
+        public Button GetButton(int whichButton) => buttons.TryGetValue(whichButton, out var button) ? button : null;
+
+        public void SetMessage(string message)
+        {
+            messageView.Text = message;
+            messageView.Visibility = message == null ? ViewStates.Gone : ViewStates.Visible;
+        }
+
+        public void SetView(View view) => SetContentView(view);
+
+        /// <summary>Sets a button; a touch runs the handler and closes the dialog unless the app sets its own click listener.</summary>
+        public void SetButton(int whichButton, string text, EventHandler<DialogClickEventArgs> handler)
+        {
+            var button = buttons[whichButton];
+            button.Text = text;
+            button.Visibility = ViewStates.Visible;
+            button.Click += (sender, e) =>
+            {
+                handler?.Invoke(this, new DialogClickEventArgs(whichButton));
+                Dismiss();
+            };
+        }
+
+        internal void SetItems(string[] items, int checkedItem, bool singleChoice, EventHandler<DialogClickEventArgs> handler)
+        {
+            itemsView.RemoveAllViews();
+            for (int i = 0; i < items.Length; i++)
+            {
+                int which = i;
+                var row = new DialogItem(Context) { Text = items[i], SingleChoice = singleChoice, Checked = i == checkedItem };
+                row.Click += (sender, e) =>
+                {
+                    if (singleChoice)
+                        foreach (var item in itemsView.Descendants().OfType<DialogItem>())
+                            item.Checked = item == row;
+                    handler?.Invoke(this, new DialogClickEventArgs(which));
+                    if (!singleChoice)
+                        Dismiss();
+                };
+                itemsView.AddView(row);
+            }
+        }
+
+        public partial class Builder : Java.Lang.Object
+        {
+            readonly AlertSpec spec = new AlertSpec();
+
+            public Builder(Context context)
+            {
+                Context = context;
+            }
+
+            public Builder(Context context, int themeResId) : this(context) { }
+
+            public Context Context { get; }
+
+            public Builder SetTitle(string title) { spec.Title = title; return this; }
+            public Builder SetTitle(int titleId) => SetTitle(Context.GetString(titleId));
+            public Builder SetMessage(string message) { spec.Message = message; return this; }
+            public Builder SetMessage(int messageId) => SetMessage(Context.GetString(messageId));
+            public Builder SetView(View view) { spec.View = view; return this; }
+            public Builder SetView(int layoutResId) => SetView(LayoutInflater.From(Context).Inflate(layoutResId, null, false));
+            public Builder SetIcon(int iconId) => this;
+            public Builder SetCancelable(bool cancelable) { spec.Cancelable = cancelable; return this; }
+            public Builder SetPositiveButton(string text, EventHandler<DialogClickEventArgs> handler) { spec.Buttons[DialogInterface.ButtonPositive] = (text, handler); return this; }
+            public Builder SetPositiveButton(int textId, EventHandler<DialogClickEventArgs> handler) => SetPositiveButton(Context.GetString(textId), handler);
+            public Builder SetNegativeButton(string text, EventHandler<DialogClickEventArgs> handler) { spec.Buttons[DialogInterface.ButtonNegative] = (text, handler); return this; }
+            public Builder SetNegativeButton(int textId, EventHandler<DialogClickEventArgs> handler) => SetNegativeButton(Context.GetString(textId), handler);
+            public Builder SetNeutralButton(string text, EventHandler<DialogClickEventArgs> handler) { spec.Buttons[DialogInterface.ButtonNeutral] = (text, handler); return this; }
+            public Builder SetNeutralButton(int textId, EventHandler<DialogClickEventArgs> handler) => SetNeutralButton(Context.GetString(textId), handler);
+            public Builder SetItems(string[] items, EventHandler<DialogClickEventArgs> handler) { spec.Items = items; spec.ItemsHandler = handler; spec.SingleChoice = false; return this; }
+            public Builder SetItems(int itemsId, EventHandler<DialogClickEventArgs> handler) => SetItems(Context.Resources.GetStringArray(itemsId), handler);
+            public Builder SetSingleChoiceItems(string[] items, int checkedItem, EventHandler<DialogClickEventArgs> handler) { spec.Items = items; spec.CheckedItem = checkedItem; spec.ItemsHandler = handler; spec.SingleChoice = true; return this; }
+            public Builder SetOnDismissListener(IDialogInterfaceOnDismissListener listener) { spec.DismissListener = listener; return this; }
+            public Builder SetOnCancelListener(IDialogInterfaceOnCancelListener listener) { spec.CancelListener = listener; return this; }
+
+            public AlertDialog Create()
+            {
+                var dialog = new AlertDialog(Context);
+                spec.Apply(dialog);
+                return dialog;
+            }
+
+            public AlertDialog Show()
+            {
+                var dialog = Create();
+                dialog.Show();
+                return dialog;
+            }
+        }
+    }
+
+    public partial class ProgressDialog : AlertDialog
+    {
+        public ProgressDialog(Context context) : base(context) { }
+
+        public bool Indeterminate { get; set; } = true;
+
+        public static ProgressDialog Show(Context context, string title, string message)
+        {
+            var dialog = new ProgressDialog(context);
+            dialog.SetTitle(title);
+            dialog.SetMessage(message);
+            dialog.Show();
+            return dialog;
+        }
+    }
+}
+
+namespace AndroidX.AppCompat.App
+{
+    public partial class AlertDialog : Android.App.AlertDialog
+    {
+        protected internal AlertDialog(Context context) : base(context) { }
+
+        public new partial class Builder : Java.Lang.Object
+        {
+            readonly AlertSpec spec = new AlertSpec();
+
+            public Builder(Context context)
+            {
+                Context = context;
+            }
+
+            public Builder(Context context, int themeResId) : this(context) { }
+
+            public Context Context { get; }
+
+            public Builder SetTitle(string title) { spec.Title = title; return this; }
+            public Builder SetTitle(int titleId) => SetTitle(Context.GetString(titleId));
+            public Builder SetMessage(string message) { spec.Message = message; return this; }
+            public Builder SetMessage(int messageId) => SetMessage(Context.GetString(messageId));
+            public Builder SetView(View view) { spec.View = view; return this; }
+            public Builder SetView(int layoutResId) => SetView(LayoutInflater.From(Context).Inflate(layoutResId, null, false));
+            public Builder SetIcon(int iconId) => this;
+            public Builder SetCancelable(bool cancelable) { spec.Cancelable = cancelable; return this; }
+            public Builder SetPositiveButton(string text, EventHandler<DialogClickEventArgs> handler) { spec.Buttons[DialogInterface.ButtonPositive] = (text, handler); return this; }
+            public Builder SetPositiveButton(int textId, EventHandler<DialogClickEventArgs> handler) => SetPositiveButton(Context.GetString(textId), handler);
+            public Builder SetNegativeButton(string text, EventHandler<DialogClickEventArgs> handler) { spec.Buttons[DialogInterface.ButtonNegative] = (text, handler); return this; }
+            public Builder SetNegativeButton(int textId, EventHandler<DialogClickEventArgs> handler) => SetNegativeButton(Context.GetString(textId), handler);
+            public Builder SetNeutralButton(string text, EventHandler<DialogClickEventArgs> handler) { spec.Buttons[DialogInterface.ButtonNeutral] = (text, handler); return this; }
+            public Builder SetNeutralButton(int textId, EventHandler<DialogClickEventArgs> handler) => SetNeutralButton(Context.GetString(textId), handler);
+            public Builder SetItems(string[] items, EventHandler<DialogClickEventArgs> handler) { spec.Items = items; spec.ItemsHandler = handler; spec.SingleChoice = false; return this; }
+            public Builder SetItems(int itemsId, EventHandler<DialogClickEventArgs> handler) => SetItems(Context.Resources.GetStringArray(itemsId), handler);
+            public Builder SetSingleChoiceItems(string[] items, int checkedItem, EventHandler<DialogClickEventArgs> handler) { spec.Items = items; spec.CheckedItem = checkedItem; spec.ItemsHandler = handler; spec.SingleChoice = true; return this; }
+            public Builder SetOnDismissListener(IDialogInterfaceOnDismissListener listener) { spec.DismissListener = listener; return this; }
+            public Builder SetOnCancelListener(IDialogInterfaceOnCancelListener listener) { spec.CancelListener = listener; return this; }
+
+            public AlertDialog Create()
+            {
+                var dialog = new AlertDialog(Context);
+                spec.Apply(dialog);
+                return dialog;
+            }
+
+            public AlertDialog Show()
+            {
+                var dialog = Create();
+                dialog.Show();
+                return dialog;
+            }
+        }
+    }
+}
+
+namespace Google.Android.Material.BottomSheet
+{
+    public partial class BottomSheetDialog : global::Android.App.Dialog
+    {
+        public BottomSheetDialog(Context context) : base(context) { }
+    }
+}

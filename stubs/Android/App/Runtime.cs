@@ -1,0 +1,17 @@
+// Stands in for Android.Runtime, the Xamarin binding attributes and handle types that app code names.
+using System;
+
+namespace Android.Runtime
+{
+    [AttributeUsage(AttributeTargets.Parameter | AttributeTargets.ReturnValue | AttributeTargets.Property)]
+    public sealed partial class GeneratedEnumAttribute : Attribute
+    {
+    }
+
+    public enum JniHandleOwnership
+    {
+        DoNotTransfer = 0,
+        TransferLocalRef = 1,
+        TransferGlobalRef = 2,
+    }
+}

@@ -1,0 +1,285 @@
+// Stands in for Android.Widget (TextView, EditText, Button, ImageView, CheckBox, layouts, ProgressBar, Toast).
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Xml.Linq;
+using Android.Content;
+using Android.Content.Res;
+using Android.Graphics;
+using Android.Graphics.Drawables;
+using Android.Stubs;
+using Android.Text;
+using Android.Views;
+using Android.Views.InputMethods;
+
+namespace Android.Widget
+{
+    public partial class TextView : View
+    {
+        string text = "";
+        readonly List<ITextWatcher> watchers = new List<ITextWatcher>();
+        readonly IEditable editable;
+        IOnEditorActionListener editorActionListener;
+
+        public TextView(Context context) : base(context)
+        {
+            editable = new Editable(() => text);
+        }
+
+        /// <summary>Setting the text tells every watcher before, during and after, as Android does.</summary>
+        public virtual string Text
+        {
+            get => text;
+            set
+            {
+                value ??= "";
+                var old = text;
+                var sequence = new Java.Lang.String(old);
+                foreach (var watcher in watchers.ToList())
+                    watcher.BeforeTextChanged(sequence, 0, old.Length, value.Length);
+                BeforeTextChanged?.Invoke(this, new TextChangedEventArgs(old, 0, old.Length, value.Length));
+                text = value;
+                sequence = new Java.Lang.String(value);
+                foreach (var watcher in watchers.ToList())
+                    watcher.OnTextChanged(sequence, 0, old.Length, value.Length);
+                TextChanged?.Invoke(this, new TextChangedEventArgs(value, 0, old.Length, value.Length));
+                foreach (var watcher in watchers.ToList())
+                    watcher.AfterTextChanged(editable);
+                AfterTextChanged?.Invoke(this, new AfterTextChangedEventArgs(editable));
+            }
+        }
+
+        public void SetText(int resid) => Text = Context.GetString(resid);
+        public void Append(string more) => Text = text + more;
+
+        public string Hint { get; set; }
+        public IEditable EditableText => editable;
+        public InputTypes InputType { get; set; }
+        public Color? TextColor { get; private set; }
+        public float TextSize { get; set; }
+
+        public void SetTextColor(Color color) => TextColor = color;
+        public void SetTextColor(ColorStateList colors) => TextColor = new Color(colors.DefaultColor);
+
+        public event EventHandler<TextChangedEventArgs> BeforeTextChanged;
+        public event EventHandler<TextChangedEventArgs> TextChanged;
+        public event EventHandler<AfterTextChangedEventArgs> AfterTextChanged;
+        public event EventHandler<EditorActionEventArgs> EditorAction;
+
+        public void AddTextChangedListener(ITextWatcher watcher) => watchers.Add(watcher);
+        public void RemoveTextChangedListener(ITextWatcher watcher) => watchers.Remove(watcher);
+
+        public void SetOnEditorActionListener(IOnEditorActionListener listener) => editorActionListener = listener;
+
+        /// <summary>The keyboard's action key (Done, Search…), as pressed by the user.</summary>
+        public void OnEditorAction(ImeAction actionCode)
+        {
+            if (editorActionListener != null)
+            {
+                editorActionListener.OnEditorAction(this, actionCode, null);
+                return;
+            }
+            EditorAction?.Invoke(this, new EditorActionEventArgs(actionCode, null));
+        }
+
+        internal override void ApplyAttributes(XElement element)
+        {
+            base.ApplyAttributes(element);
+            text = ResourceTable.Text(LayoutInflater.Attr(element, "text")) ?? "";
+            Hint = ResourceTable.Text(LayoutInflater.Attr(element, "hint"));
+        }
+
+        internal override string Describe()
+        {
+            if (string.IsNullOrEmpty(text) && Hint != null)
+                return Quote(text) + " hint=" + Quote(Hint);
+            return string.IsNullOrEmpty(text) && !(this is EditText) ? null : Quote(text);
+        }
+
+        public interface IOnEditorActionListener
+        {
+            bool OnEditorAction(TextView v, ImeAction actionId, KeyEvent e);
+        }
+
+        public class EditorActionEventArgs : EventArgs
+        {
+            public EditorActionEventArgs(ImeAction actionId, KeyEvent e)
+            {
+                ActionId = actionId;
+                Event = e;
+            }
+
+            public ImeAction ActionId { get; }
+            public KeyEvent Event { get; }
+            public bool Handled { get; set; } = true;
+        }
+    }
+
+    public partial class EditText : TextView
+    {
+        public EditText(Context context) : base(context) { }
+
+        public int SelectionStart { get; private set; }
+
+        public void SetSelection(int index) => SelectionStart = index;
+        public void SelectAll() => SelectionStart = 0;
+
+        public override bool PerformClick()
+        {
+            RequestFocus();
+            return base.PerformClick();
+        }
+    }
+
+    public partial class Button : TextView
+    {
+        public Button(Context context) : base(context) { }
+    }
+
+    public partial class CompoundButton : Button
+    {
+        bool isChecked;
+
+        public CompoundButton(Context context) : base(context) { }
+
+        public bool Checked
+        {
+            get => isChecked;
+            set
+            {
+                if (isChecked == value)
+                    return;
+                isChecked = value;
+                CheckedChange?.Invoke(this, new CheckedChangeEventArgs(value));
+            }
+        }
+
+        public event EventHandler<CheckedChangeEventArgs> CheckedChange;
+
+        public void Toggle() => Checked = !Checked;
+
+        public override bool PerformClick()
+        {
+            Toggle();
+            base.PerformClick();
+            return true;
+        }
+
+        internal override void ApplyAttributes(XElement element)
+        {
+            base.ApplyAttributes(element);
+            isChecked = LayoutInflater.Attr(element, "checked") == "true";
+        }
+
+        internal override string Describe() => (Checked ? "[x] " : "[ ] ") + Quote(Text);
+
+        public class CheckedChangeEventArgs : EventArgs
+        {
+            public CheckedChangeEventArgs(bool isChecked)
+            {
+                IsChecked = isChecked;
+            }
+
+            public bool IsChecked { get; }
+        }
+    }
+
+    public partial class CheckBox : CompoundButton
+    {
+        public CheckBox(Context context) : base(context) { }
+    }
+
+    public partial class ImageView : View
+    {
+        public ImageView(Context context) : base(context) { }
+
+        /// <summary>The image (the src drawable; an empty one when none was set).</summary>
+        public Drawable Drawable { get; private set; } = new Drawable();
+
+        public void SetImageResource(int resId) => Drawable = Context.Resources.GetDrawable(resId);
+        public void SetImageDrawable(Drawable drawable) => Drawable = drawable;
+
+        internal override void ApplyAttributes(XElement element)
+        {
+            base.ApplyAttributes(element);
+            var src = LayoutInflater.Attr(element, "src") ?? LayoutInflater.Attr(element, "srcCompat");
+            if (src != null)
+                Drawable = new Drawable { Name = src.Substring(src.IndexOf('/') + 1) };
+        }
+    }
+
+    public partial class ImageButton : ImageView
+    {
+        public ImageButton(Context context) : base(context) { }
+    }
+
+    public partial class ProgressBar : View
+    {
+        public ProgressBar(Context context) : base(context) { }
+
+        public bool Indeterminate { get; set; } = true;
+        public int Progress { get; set; }
+        public int Max { get; set; } = 100;
+    }
+
+    public partial class LinearLayout : ViewGroup
+    {
+        public LinearLayout(Context context) : base(context) { }
+
+        public Orientation Orientation { get; set; }
+    }
+
+    public enum Orientation
+    {
+        Horizontal = 0,
+        Vertical = 1,
+    }
+
+    public partial class FrameLayout : ViewGroup
+    {
+        public FrameLayout(Context context) : base(context) { }
+    }
+
+    public partial class RelativeLayout : ViewGroup
+    {
+        public RelativeLayout(Context context) : base(context) { }
+    }
+
+    public partial class ScrollView : FrameLayout
+    {
+        public ScrollView(Context context) : base(context) { }
+    }
+
+    public enum ToastLength
+    {
+        Short = 0,
+        Long = 1,
+    }
+
+    /// <summary>A short message; the host prints it once after the command that showed it.</summary>
+    public partial class Toast : Java.Lang.Object
+    {
+        string text;
+
+        Toast(string text, ToastLength duration)
+        {
+            this.text = text;
+            Duration = duration;
+        }
+
+        public ToastLength Duration { get; set; }
+
+        public static Toast MakeText(Context context, string text, ToastLength duration) => new Toast(text, duration);
+        public static Toast MakeText(Context context, int resId, ToastLength duration) => new Toast(context.GetString(resId), duration);
+        public static Toast MakeText(Context context, Java.Lang.ICharSequence text, ToastLength duration) => new Toast(text?.ToString(), duration);
+
+        public void SetText(string s) => text = s;
+
+        public void Show()
+        {
+            Device.Current.Messages.Add("toast: " + text);
+        }
+
+        public void Cancel() { }
+    }
+}
