@@ -167,6 +167,11 @@ namespace Android.Stubs
                 foreach (Func<string, bool> handler in Scanned.GetInvocationList())
                     if (handler(barcode))
                         return "scanner read " + barcode;
+            if (Focus is AndroidX.AppCompat.Widget.SearchView search && Focus.IsShown)
+            {
+                search.SetQuery(search.Query + barcode + "\n", false);
+                return "typed " + barcode + " into the focused search box";
+            }
             if (Focus is Android.Widget.TextView field && Focus.IsShown)
             {
                 field.Text = field.Text + barcode + "\n";
@@ -174,6 +179,58 @@ namespace Android.Stubs
             }
             QueuedScans.Enqueue(barcode);
             return "no scanner is reading; " + barcode + " is kept for the next camera scan";
+        }
+
+        /// <summary>The back key: closes the popup, camera or dialog on top, else tells the activity.</summary>
+        public void Back()
+        {
+            if (Popup != null)
+            {
+                Popup.Dismiss();
+                return;
+            }
+            if (PendingCameraScan != null)
+            {
+                var pending = PendingCameraScan;
+                PendingCameraScan = null;
+                pending.TrySetResult(null);
+                return;
+            }
+            var dialog = TopDialog;
+            if (dialog != null)
+            {
+                if (dialog.Cancelable)
+                    dialog.Cancel();
+                return;
+            }
+            TopActivity?.OnBackPressed();
+        }
+
+        /// <summary>What the phone shows: the top activity (title, menu, views) and the window over it.</summary>
+        public string Render()
+        {
+            var text = new System.Text.StringBuilder();
+            var activity = TopActivity;
+            if (activity == null)
+                return "(no activity: the app has closed)\n";
+            text.Append("== ").Append(activity.GetType().Name).Append(' ').Append(View.Quote(activity.Title));
+            if (activity.HasUpButton)
+                text.Append(" [up: menu home]");
+            text.Append('\n');
+            var menu = (Android.Views.Menu)activity.OptionsMenu;
+            if (menu.Items.Any(i => i.IsVisible))
+                text.Append("menu: ").Append(menu.Describe()).Append('\n');
+            activity.Window.DecorView.RenderChildren(text, 0);
+            foreach (var dialog in Dialogs.Where(d => d.OwnerActivity == null || d.OwnerActivity == activity).ToList())
+            {
+                text.Append("-- dialog").Append(dialog.WaitsForUser ? "" : " (progress)").Append('\n');
+                dialog.Window.DecorView.RenderChildren(text, 1);
+            }
+            if (Popup != null)
+                text.Append("-- popup menu: ").Append(((Android.Views.Menu)Popup.Menu).Describe()).Append('\n');
+            if (PendingCameraScan != null)
+                text.Append("-- camera scanner open (scan <barcode> reads one, back cancels)\n");
+            return text.ToString();
         }
 
         // ---- main thread ----

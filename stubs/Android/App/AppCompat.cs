@@ -1,0 +1,191 @@
+// Stands in for AndroidX AppCompat and Core (AppCompatActivity, ActionBar, Toolbar, SearchView, ContextCompat, DrawableCompat, CardView).
+using System;
+using System.Xml.Linq;
+using Android.Content;
+using Android.Content.Res;
+using Android.Stubs;
+using Android.Views;
+using Android.Widget;
+
+namespace AndroidX.AppCompat.App
+{
+    public partial class AppCompatActivity : AndroidX.Fragment.App.FragmentActivity
+    {
+        ActionBar actionBar;
+
+        /// <summary>The action bar: the theme's own, or the toolbar set with SetSupportActionBar.</summary>
+        public ActionBar SupportActionBar => actionBar ??= new ActionBar(this, null);
+
+        public void SetSupportActionBar(AndroidX.AppCompat.Widget.Toolbar toolbar)
+        {
+            actionBar = new ActionBar(this, toolbar);
+            if (toolbar != null)
+                toolbar.Title = Title;
+        }
+
+        public void SupportInvalidateOptionsMenu() => InvalidateOptionsMenu();
+
+        public virtual bool OnSupportNavigateUp() => false;
+
+        internal override void OnTitleChanged(string value)
+        {
+            if (actionBar?.Toolbar != null)
+                actionBar.Toolbar.Title = value;
+        }
+
+        public override bool HasUpButton => actionBar?.DisplayHomeAsUp ?? false;
+    }
+
+    public partial class ActionBar : Java.Lang.Object
+    {
+        readonly Android.App.Activity activity;
+
+        internal ActionBar(Android.App.Activity activity, AndroidX.AppCompat.Widget.Toolbar toolbar)
+        {
+            this.activity = activity;
+            Toolbar = toolbar;
+        }
+
+        internal AndroidX.AppCompat.Widget.Toolbar Toolbar { get; }
+        internal bool DisplayHomeAsUp { get; private set; }
+
+        public string Title
+        {
+            get => activity.Title;
+            set => activity.Title = value;
+        }
+
+        public string Subtitle { get; set; }
+        public float Elevation { get; set; } = 8;
+        public bool IsShowing { get; private set; } = true;
+
+        public void SetDisplayHomeAsUpEnabled(bool showHomeAsUp) => DisplayHomeAsUp = showHomeAsUp;
+        public void SetHomeAsUpIndicator(int resId) { }
+        public void SetHomeAsUpIndicator(Android.Graphics.Drawables.Drawable indicator) { }
+        public void SetDisplayShowTitleEnabled(bool showTitle) { }
+        public void SetHomeButtonEnabled(bool enabled) { }
+        public void Hide() => IsShowing = false;
+        public void Show() => IsShowing = true;
+    }
+}
+
+namespace AndroidX.AppCompat.Widget
+{
+    public partial class Toolbar : ViewGroup
+    {
+        public Toolbar(Context context) : base(context) { }
+
+        public string Title { get; set; }
+        public string Subtitle { get; set; }
+
+        public void SetNavigationIcon(int resId) { }
+
+        internal override void ApplyAttributes(XElement element)
+        {
+            base.ApplyAttributes(element);
+            Title = ResourceTable.Text(LayoutInflater.Attr(element, "title"));
+        }
+
+        internal override string Describe() => Title == null ? null : Quote(Title);
+    }
+
+    /// <summary>A search box: typing changes its query, and the search key submits it.</summary>
+    public partial class SearchView : LinearLayout
+    {
+        IOnQueryTextListener listener;
+
+        public SearchView(Context context) : base(context) { }
+
+        public string Query { get; private set; } = "";
+        public string QueryHint { get; set; }
+        public bool Iconified { get; set; } = true;
+
+        public event EventHandler<QueryTextChangeEventArgs> QueryTextChange;
+        public event EventHandler<QueryTextSubmitEventArgs> QueryTextSubmit;
+
+        public void SetIconifiedByDefault(bool iconified) => Iconified = iconified;
+        public void SetOnQueryTextListener(IOnQueryTextListener listener) => this.listener = listener;
+
+        /// <summary>Sets the query text (telling the listener) and, when asked, submits it.</summary>
+        public void SetQuery(string query, bool submit)
+        {
+            Query = query ?? "";
+            if (listener == null || !listener.OnQueryTextChange(Query))
+                QueryTextChange?.Invoke(this, new QueryTextChangeEventArgs(Query));
+            if (submit)
+                Submit();
+        }
+
+        /// <summary>The search key: the listener or event gets the query.</summary>
+        public void Submit()
+        {
+            if (listener != null && listener.OnQueryTextSubmit(Query))
+                return;
+            QueryTextSubmit?.Invoke(this, new QueryTextSubmitEventArgs(Query));
+        }
+
+        internal override void ApplyAttributes(XElement element)
+        {
+            base.ApplyAttributes(element);
+            QueryHint = ResourceTable.Text(LayoutInflater.Attr(element, "queryHint"));
+        }
+
+        internal override string Describe() => "query=" + Quote(Query) + (QueryHint != null ? " hint=" + Quote(QueryHint) : "");
+
+        public interface IOnQueryTextListener
+        {
+            bool OnQueryTextChange(string newText);
+            bool OnQueryTextSubmit(string query);
+        }
+
+        public class QueryTextChangeEventArgs : EventArgs
+        {
+            public QueryTextChangeEventArgs(string newText)
+            {
+                NewText = newText;
+            }
+
+            public string NewText { get; }
+            public bool Handled { get; set; }
+        }
+
+        public class QueryTextSubmitEventArgs : EventArgs
+        {
+            public QueryTextSubmitEventArgs(string query)
+            {
+                Query = query;
+            }
+
+            public string Query { get; }
+            public bool Handled { get; set; }
+        }
+    }
+}
+
+namespace AndroidX.CardView.Widget
+{
+    public partial class CardView : FrameLayout
+    {
+        public CardView(Context context) : base(context) { }
+    }
+}
+
+namespace AndroidX.Core.Content
+{
+    public static partial class ContextCompat
+    {
+        public static int GetColor(Context context, int id) => context.GetColor(id).ToArgb();
+        public static ColorStateList GetColorStateList(Context context, int id) => context.GetColorStateList(id);
+        public static Android.Graphics.Drawables.Drawable GetDrawable(Context context, int id) => context.GetDrawable(id);
+    }
+}
+
+namespace AndroidX.Core.Graphics.Drawable
+{
+    public static partial class DrawableCompat
+    {
+        public static global::Android.Graphics.Drawables.Drawable Wrap(global::Android.Graphics.Drawables.Drawable drawable) => drawable;
+        public static global::Android.Graphics.Drawables.Drawable Unwrap(global::Android.Graphics.Drawables.Drawable drawable) => drawable;
+        public static void SetTint(global::Android.Graphics.Drawables.Drawable drawable, int tint) => drawable.SetTint(tint);
+    }
+}
