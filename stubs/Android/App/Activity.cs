@@ -112,10 +112,11 @@ namespace Android.App
         public virtual MenuInflater MenuInflater => new MenuInflater(this);
         public View CurrentFocus => Device.Current.Focus;
 
-        /// <summary>The activity's title; by default its [Activity] Label or its class name.</summary>
+        /// <summary>The activity's title; by default its [Activity] Label, its manifest label or its class name.</summary>
         public virtual string Title
         {
-            get => title ?? GetType().GetCustomAttribute<ActivityAttribute>()?.Label ?? GetType().Name;
+            get => title ?? GetType().GetCustomAttribute<ActivityAttribute>()?.Label
+                ?? (Device.Current.Labels.TryGetValue(GetType(), out var label) ? label : GetType().Name);
             set
             {
                 title = value;

@@ -36,6 +36,9 @@ namespace Android.Stubs
         }
 
         public string DataDir { get; }
+
+        /// <summary>Activity titles that the manifest gives (android:label).</summary>
+        public Dictionary<Type, string> Labels { get; } = new Dictionary<Type, string>();
         public Application Application { get; set; }
         public SynchronizationContext SyncContext { get; }
 
@@ -128,7 +131,14 @@ namespace Android.Stubs
         // ---- windows shown above the activity ----
         public List<Dialog> Dialogs { get; } = new List<Dialog>();
         public Android.Widget.PopupMenu Popup { get; set; }
-        public View Focus { get; set; }
+        View focus;
+
+        /// <summary>The focused view of the window that takes touches (none when another window is on top).</summary>
+        public View Focus
+        {
+            get => focus != null && focus.RootView == TopWindowView ? focus : null;
+            set => focus = value;
+        }
 
         /// <summary>The window that takes touches: the popup menu's, the top dialog's or the top activity's.</summary>
         public View TopWindowView
@@ -220,7 +230,7 @@ namespace Android.Stubs
             var menu = (Android.Views.Menu)activity.OptionsMenu;
             if (menu.Items.Any(i => i.IsVisible))
                 text.Append("menu: ").Append(menu.Describe()).Append('\n');
-            activity.Window.DecorView.RenderChildren(text, 0);
+            (activity.ContentView ?? (View)activity.Window.DecorView).RenderChildren(text, 0);
             foreach (var dialog in Dialogs.Where(d => d.OwnerActivity == null || d.OwnerActivity == activity).ToList())
             {
                 text.Append("-- dialog").Append(dialog.WaitsForUser ? "" : " (progress)").Append('\n');
@@ -331,7 +341,17 @@ namespace Android.Stubs
         {
             bool any = false;
             foreach (var root in WindowRoots())
-                any |= root.LayoutDirty();
+            {
+                try
+                {
+                    any |= root.LayoutDirty();
+                }
+                catch (Exception e)
+                {
+                    Crashes.Add(e);
+                    Messages.Add("crash: " + e.GetType().Name + ": " + e.Message);
+                }
+            }
             return any;
         }
 

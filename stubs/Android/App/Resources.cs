@@ -54,14 +54,14 @@ namespace Android.Stubs
                 byName = new Dictionary<(string, string), int>();
                 values = null;
                 ResDir = resDir;
-                Add("id", "home", Android.Resource.Id.Home);
-                Add("id", "content", Android.Resource.Id.Content);
-                Add("id", "message", Android.Resource.Id.Message);
-                Add("id", "title", Android.Resource.Id.Title);
-                Add("id", "text1", Android.Resource.Id.Text1);
-                Add("id", "button1", Android.Resource.Id.Button1);
-                Add("id", "button2", Android.Resource.Id.Button2);
-                Add("id", "button3", Android.Resource.Id.Button3);
+                Add("android:id", "home", Android.Resource.Id.Home);
+                Add("android:id", "content", Android.Resource.Id.Content);
+                Add("android:id", "message", Android.Resource.Id.Message);
+                Add("android:id", "title", Android.Resource.Id.Title);
+                Add("android:id", "text1", Android.Resource.Id.Text1);
+                Add("android:id", "button1", Android.Resource.Id.Button1);
+                Add("android:id", "button2", Android.Resource.Id.Button2);
+                Add("android:id", "button3", Android.Resource.Id.Button3);
                 if (resourceClass == null)
                     return;
                 foreach (var nested in resourceClass.GetNestedTypes())
@@ -129,13 +129,8 @@ namespace Android.Stubs
             var parts = reference.TrimStart('@', '+').Split('/');
             if (parts.Length != 2)
                 return 0;
-            string kind = parts[0];
-            if (kind.StartsWith("android:"))
-            {
-                kind = kind.Substring(8);
-                create = true;
-            }
-            return IdOf(kind, parts[1], create);
+            // Framework names ("@android:id/…") are kept apart from the app's own.
+            return IdOf(parts[0], parts[1], create || parts[0].StartsWith("android:"));
         }
 
         /// <summary>The file of a layout, menu or drawable resource, matching its name without regard to case.</summary>

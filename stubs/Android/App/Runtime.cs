@@ -15,3 +15,14 @@ namespace Android.Runtime
         TransferGlobalRef = 2,
     }
 }
+
+// Namespaces that the app imports but takes nothing from.
+namespace Android.Webkit
+{
+    internal static class WebkitNamespace { }
+}
+
+namespace Android.Util
+{
+    internal static class UtilNamespace { }
+}

@@ -83,6 +83,8 @@ namespace Android.Views
             }
         }
 
+        public View RootView => Parent == null ? this : Parent.RootView;
+
         /// <summary>Visible itself and in every parent.</summary>
         public bool IsShown => Visibility == ViewStates.Visible && (Parent == null || Parent.IsShown);
         public bool IsFocused => Device.Current.Focus == this;
