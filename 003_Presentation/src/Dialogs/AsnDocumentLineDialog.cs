@@ -107,6 +107,7 @@ namespace Presentation.Dialogs
             this.itemLotNumber = view.FindViewById<TextInputEditText>(Resource.Id.ItemLotNumber);
             this.itemLotNumberTextInputLayout = view.FindViewById<TextInputLayout>(Resource.Id.ItemLotNumberTextInputLayout);
             this.moreButton = view.FindViewById<Button>(Resource.Id.MoreButton);
+            this.moreButton.SetOnClickListener(this);
             view.FindViewById(Resource.Id.QtyMaxChipGroup).Visibility = ViewStates.Gone;
 
             this.qtyEditText = view.FindViewById<TextInputEditText>(Resource.Id.QtyEditText);
@@ -118,8 +119,8 @@ namespace Presentation.Dialogs
             // field when the field is left empty.
             this.qtyInputLayout.PlaceholderText = defaultValue.ToString();
 
-            itemIdTextView.Text = item.Description;
-            itemDescriptionTextView.Text = string.Format(context.Resources.GetString(Resource.String.ItemIdFormat), item.Id);
+            itemDescriptionTextView.Text = item.Description;
+            itemIdTextView.Text = string.Format(context.Resources.GetString(Resource.String.ItemIdFormat), item.Id);
 
             var itemUom = item.GetCurrentUom(null);
             if (itemUom == null)
@@ -334,7 +335,7 @@ namespace Presentation.Dialogs
             // changes to signal it.
             if (item.ItemTrackingCode != null && !(item.ItemTrackingCode is UnknownItemTrackingCode) && item.ItemTrackingCode.LotSpecificTracking && string.IsNullOrEmpty(this.itemLotNumber.Text))
             {
-                itemLotNumberTextInputLayout.SetHelperTextColor(itemLotNumberTextInputLayout.Context.GetColorStateList(Resource.Color.bleu));
+                itemLotNumberTextInputLayout.SetHelperTextColor(itemLotNumberTextInputLayout.Context.GetColorStateList(Resource.Color.errorText));
                 return false;
             }
 

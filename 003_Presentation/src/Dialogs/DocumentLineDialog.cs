@@ -8,10 +8,10 @@ using Android.Views.InputMethods;
 using Android.Widget;
 using AndroidX.AppCompat.App;
 using Google.Android.Material.TextField;
-using MelriVik.Omni.Domain.DataModel.Base.Utils;
-using MelriVik.Omni.Domain.DataModel.Inventory.Barcode;
-using MelriVik.Omni.Domain.DataModel.Inventory.Documents;
-using MelriVik.Omni.Domain.DataModel.Inventory.Items;
+using LSRetail.Omni.Domain.DataModel.Base.Utils;
+using LSRetail.Omni.Domain.DataModel.Inventory.Barcode;
+using LSRetail.Omni.Domain.DataModel.Inventory.Documents;
+using LSRetail.Omni.Domain.DataModel.Inventory.Items;
 using Presentation.Utils.Utils;
 using Xamarin.Essentials;
 
@@ -206,11 +206,10 @@ namespace Presentation.Dialogs
             }
 
 
-            // Lot handling mirrors the serial case. The prompt text is the same string resource as
-            // the serial prompt.
+            // Lot handling mirrors the serial case, with the lot prompt.
             if (item.ItemTrackingCode != null && !(item.ItemTrackingCode is UnknownItemTrackingCode) && item.ItemTrackingCode.LotSpecificTracking)
             {
-                itemLotNumberTextInputLayout.HelperText = itemLotNumberTextInputLayout.Context.GetString(Resource.String.diag_document_line_serial_number_prompt);
+                itemLotNumberTextInputLayout.HelperText = itemLotNumberTextInputLayout.Context.GetString(Resource.String.ItemLotNumberHelper);
                 itemLotNumberTextInputLayout.HelperTextEnabled = true;
                 itemLotNumber.Text = lotNumber;
             }

@@ -64,6 +64,7 @@ namespace Presentation.Activities.SelectDocument
             documentType = (LSRetail.Omni.Domain.DataModel.Inventory.Documents.DocumentType)Arguments.GetInt("DocumentType", 0);
             inputType = (LSRetail.Omni.Domain.DataModel.Inventory.Documents.DocumentInputType)Arguments.GetInt("InputType", 0);
             isReceivePO = Arguments.GetBoolean("IsReceivePO", false);
+            itemNo = Arguments.GetString("ItemNo", string.Empty);
 
             var caption = Arguments.GetString("Caption", string.Empty);
             if (!AppData.UseDebugSettings(Activity))
@@ -103,8 +104,7 @@ namespace Presentation.Activities.SelectDocument
             base.OnResume();
             List<LSRetail.Omni.Domain.DataModel.Inventory.Documents.Document> documents;
 
-            // The plain query also passes itemNo, which nothing in this class assigns, so it is
-            // always null here.
+            // The plain query also passes itemNo, the ItemNo argument (empty when not given).
             if (itemDocument == null)
             {
                 documents = await documentModel.GetDocuments(AppData.Terminal.Store.Id, AppData.Terminal.Id, valueType, value, documentProcessType, locationCode, documentType, inputType, isReceivePO, itemNo);

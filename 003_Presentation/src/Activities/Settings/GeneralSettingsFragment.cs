@@ -68,7 +68,7 @@ namespace Presentation.Activities.Settings
                 {
                     if(AppData.Terminal != null && AppData.Terminal.Features.GetFlagBool(FeatureFlagName.EnableModernInv, true))
                     {
-                        return 2;
+                        return 3;
                     }
                     return 1;
                 }
@@ -87,7 +87,7 @@ namespace Presentation.Activities.Settings
 
                             return SettingsFragment;
                         }
-                    default:
+                    case 1:
                         {
                             if(LSCentralSettingFragment == null)
                             {
@@ -96,6 +96,8 @@ namespace Presentation.Activities.Settings
 
                             return LSCentralSettingFragment;
                         };
+                    default:
+                        return SettingsExternalAccessoryFragment ??= new SettingsExternalAccessoryFragment();
                 }
             }
 
@@ -105,6 +107,8 @@ namespace Presentation.Activities.Settings
                 {
                     case 0:
                         return new Java.Lang.String(context.GetString(Resource.String.settings));
+                    case 2:
+                        return new Java.Lang.String(context.GetString(Resource.String.app_rfid_reader));
                     default:
                         return new Java.Lang.String(context.GetString(Resource.String.post));
                 }

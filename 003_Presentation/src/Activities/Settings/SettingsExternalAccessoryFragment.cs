@@ -45,7 +45,7 @@ namespace Presentation.Activities.Settings
 
         public async void OnClick(View v)
         {
-            BluetoothAddress address = BluetoothAddress.Parse("88:6B:0F:F5:C1:3D");
+            BluetoothAddress address = BluetoothAddress.Parse(Environment.GetEnvironmentVariable("READER_BLUETOOTH_ADDRESS") ?? "88:6B:0F:F5:C1:3D");
             if (await asciiManager.BluetoothSecurity.PairAsync(address) == false)
             {
                 throw new ApplicationException(string.Format("Failed to pair to"));
@@ -53,7 +53,7 @@ namespace Presentation.Activities.Settings
 
             // Select transport
             IAsciiTransport transport = (await (from e in asciiManager.Enumerators
-                                                where e.Physical == PhysicalTransport.RfcommRfduino
+                                                where e.Physical == PhysicalTransport.Bluetooth
                                                 select e).FirstOrDefault()?.ListAsciiTransportsAsync()
                 ?? new System.Collections.Generic.List<IAsciiTransport>()).Where(t => t.DisplayInfoLine.Contains(address.ToString())).FirstOrDefault();
 
@@ -86,6 +86,7 @@ namespace Presentation.Activities.Settings
             {
                 var epc = Bytefeld.Epc.EpcTag.FromBinary(test.Epc);
                 string value = epc.ToString();
+                Activity.RunOnUiThread(() => Toast.MakeText(Activity, string.Format(GetString(Resource.String.app_epc_read), value), ToastLength.Long).Show());
             }
         }
 

@@ -413,7 +413,7 @@ namespace Presentation.Activities.SpgCheck
             {
                 // The refund goes first, and the check is logged only if the refund succeeds. The
                 // screen closes only if logging also succeeds; otherwise it stays open.
-                if (await service.ScanPayGoOrderRefund(repository, "test id"))
+                if (await service.ScanPayGoOrderRefund(repository, barcode))
                 {
                     // The dialog message switches to show that the second step has started.
                     progressDialog.SetMessage(Context.GetString(Resource.String.SecurityCheckLog));
