@@ -19,7 +19,7 @@ namespace ObleMex.Rfid.AsciiOperations
 		/// Initializes a new instance of the <see cref="AsciiOperationFindTag"/> class.
 		/// </summary>
 		public AsciiOperationFindTag()
-			: base("FindTag", disableTriggers: true)
+			: base("FindTag", hardwareTrigger: true)
 		{
 			this.forwarder = new TransponderForwarder();
 			this.forwarder.RaiseTranspondersReceived = OnTranspondersReceived;

@@ -16,7 +16,7 @@ namespace ObleMex.Rfid.AsciiOperations
 		IReaderOperationHostBarcode
 	{
 		public AsciiOperationHostBarcode()
-			: base("HostBarcode", disableTriggers: false)
+			: base("HostBarcode", hardwareTrigger: false)
 		{ 
 		}
 

@@ -15,7 +15,7 @@ namespace ObleMex.Rfid.AsciiOperations
 		IOutputPowerBounds
 	{
 		public AsciiOperationInventory()
-			: base("TriggerInventory", disableTriggers: true)
+			: base("TriggerInventory", hardwareTrigger: true)
 		{
 			this.forwarder = new TransponderForwarder();
 			this.forwarder.RaiseTranspondersReceived = RaiseTranspondersReceived;

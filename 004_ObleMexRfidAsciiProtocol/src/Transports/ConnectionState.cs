@@ -35,5 +35,6 @@ namespace ObleMex.Rfid.AsciiProtocol.Transports
         /// </remarks>
         NotAvailable = 8,
         Interrupted = 9,
+        Faulted = 10,
     }
 }
