@@ -1,0 +1,9 @@
+namespace ObleMex.Rfid
+{
+    public interface IReaderConfiguration
+    {
+        int MaximumOutputPower { get; }
+
+        int MinimumOutputPower { get; }
+    }
+}
