@@ -1,6 +1,6 @@
 // Stands in for the handheld RFID/barcode reader: a TCP server holding tags, barcodes and battery state.
 // Wire format: a command is one line ending "\r", e.g. ".iv -x -o 20 -r on". The reply is CRLF lines:
-// "CS: <command line>", then per tag "EP: <epc hex>", "RI: <dBm>", "PC: <hex>", "RD: <read hex>",
+// "CS: <command line>", then per tag "EP: <epc hex>", "RI: <dBm>", "RP: <percent>", "PC: <hex>", "RD: <read hex>",
 // or "BC: <barcode>", "BP: 80%", "CH: charging", "US: <serial>", "AP: <firmware>", "RG: <region>",
 // ending "OK:" or "ER: <code>" (004 no barcode engine, 005 no tag, 006 wrong password, 007 locked).
 // Trigger presses send "SW: single|double|released" (when -as on) and run the press's user action.
@@ -210,7 +210,7 @@ namespace Reader
                     break;
                 case ".ft":
                     if (p.ContainsKey("-bt")) { singleAction = p["-bt"] == "start" ? "inv" : "none"; singleUser = ".ft"; break; }
-                    Report(reply, Selected(p), p);
+                    foreach (var tag in Selected(p)) { reply.Add("EP: " + tag.Epc); reply.Add("RP: " + Math.Max(1, 100 + tag.Rssi)); }
                     break;
                 case ".iv":
                     if (p.ContainsKey("-x")) inventoryParameters = new Dictionary<string, string>();
