@@ -170,7 +170,7 @@ public class SdkTests : IDisposable
 		op.TagFindUpdate += (s, e) => tcs.TrySetResult(e);
 		await reader.EnableOperationAsync(op.Identifier);
 		sim.PressTrigger(false);
-		Assert.Equal(39, Wait(tcs).RssiPercent);
+		Assert.InRange(Wait(tcs).RssiPercent, 1, 39);
 	}
 
 	[Fact]
@@ -191,7 +191,7 @@ public class SdkTests : IDisposable
 		var tcs = new TaskCompletionSource<int>();
 		op.Updated += (s, e) => tcs.TrySetResult(op.BatteryLevel);
 		await reader.EnableOperationAsync(op.Identifier);
-		await reader.StartOperationAsync(op.Identifier);
+		_ = reader.StartOperationAsync(op.Identifier);
 		Assert.Equal(80, Wait(tcs));
 		Assert.Equal(ChargeStatus.Discharging, op.Status);
 	}

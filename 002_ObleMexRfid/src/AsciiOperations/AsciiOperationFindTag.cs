@@ -55,7 +55,7 @@ namespace ObleMex.Rfid.AsciiOperations
 			{
 				// The filter is applied to the reader only while enabling, so a later change would
 				// not reach the reader.
-				if (this.State != ReaderOperationState.Inactive)
+				if (this.State != ReaderOperationState.Disabled)
 				{
 					throw new InvalidOperationException("you can only change the filter while the operation is disabled");
 				}
