@@ -18,7 +18,7 @@ namespace ObleMex.Rfid.AsciiProtocol.Extensions
     /// Pairs Bluetooth devices and raises PairingChanged from bond state broadcasts, which are only
     /// received between OnResume and OnPause.
     /// </summary>
-    public class BluetoothSecurity : IBluetoothSecurity, IAndroidLifecycle
+    public class BluetoothSecurity : IBluetoothSecurity, IAndroidLifecycle, IDisposable
     {
         private bool disposed;
 

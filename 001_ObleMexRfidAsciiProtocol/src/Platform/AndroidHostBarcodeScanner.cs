@@ -12,7 +12,7 @@ using ObleMex.Rfid.AsciiProtocol.Extensions;
 using ObleMex.Rfid.AsciiProtocol.Platforms;
 
 namespace ObleMex.Rfid.AsciiProtocol.Platform {
-	public abstract class AndroidHostBarcodeScanner : BarcodeHandler, IAndroidHostBarcodeScanner {
+	public abstract class AndroidHostBarcodeScanner : BarcodeHandler, IAndroidHostBarcodeScanner, IDisposable {
 		private bool disposed;
 		private IntentFilter barcodeCaptureIntentFilter;
 		/// <summary>

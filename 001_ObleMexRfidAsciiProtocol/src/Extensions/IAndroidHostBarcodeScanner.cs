@@ -1,0 +1,21 @@
+using ObleMex.Rfid.AsciiProtocol.Platforms;
+
+namespace ObleMex.Rfid.AsciiProtocol.Extensions
+{
+    /// <summary>
+    /// A host barcode scanner that follows the activity's pause and resume.
+    /// </summary>
+    public interface IAndroidHostBarcodeScanner : IHostBarcodeHandler, IAndroidLifecycle
+    {
+    }
+}
+
+namespace ObleMex.Rfid.AsciiProtocol.Transports
+{
+    /// <summary>
+    /// A serial transport whose line settings can be changed; no caller uses a member of it.
+    /// </summary>
+    public interface IAsciiConfigurableSerialTransport
+    {
+    }
+}
