@@ -266,52 +266,63 @@ namespace Android.App
             }
         }
 
-        public partial class Builder : Java.Lang.Object
+        public partial class Builder : AlertBuilder<Builder, AlertDialog>
         {
-            readonly AlertSpec spec = new AlertSpec();
-
-            public Builder(Context context)
-            {
-                Context = context;
-            }
+            public Builder(Context context) : base(context) { }
 
             public Builder(Context context, int themeResId) : this(context) { }
 
-            public Context Context { get; }
+            protected override AlertDialog NewDialog() => new AlertDialog(Context);
+        }
+    }
 
-            public Builder SetTitle(string title) { spec.Title = title; return this; }
-            public Builder SetTitle(int titleId) => SetTitle(Context.GetString(titleId));
-            public Builder SetMessage(string message) { spec.Message = message; return this; }
-            public Builder SetMessage(int messageId) => SetMessage(Context.GetString(messageId));
-            public Builder SetView(View view) { spec.View = view; return this; }
-            public Builder SetView(int layoutResId) => SetView(LayoutInflater.From(Context).Inflate(layoutResId, null, false));
-            public Builder SetIcon(int iconId) => this;
-            public Builder SetCancelable(bool cancelable) { spec.Cancelable = cancelable; return this; }
-            public Builder SetPositiveButton(string text, EventHandler<DialogClickEventArgs> handler) { spec.Buttons[DialogInterface.ButtonPositive] = (text, handler); return this; }
-            public Builder SetPositiveButton(int textId, EventHandler<DialogClickEventArgs> handler) => SetPositiveButton(Context.GetString(textId), handler);
-            public Builder SetNegativeButton(string text, EventHandler<DialogClickEventArgs> handler) { spec.Buttons[DialogInterface.ButtonNegative] = (text, handler); return this; }
-            public Builder SetNegativeButton(int textId, EventHandler<DialogClickEventArgs> handler) => SetNegativeButton(Context.GetString(textId), handler);
-            public Builder SetNeutralButton(string text, EventHandler<DialogClickEventArgs> handler) { spec.Buttons[DialogInterface.ButtonNeutral] = (text, handler); return this; }
-            public Builder SetNeutralButton(int textId, EventHandler<DialogClickEventArgs> handler) => SetNeutralButton(Context.GetString(textId), handler);
-            public Builder SetItems(string[] items, EventHandler<DialogClickEventArgs> handler) { spec.Items = items; spec.ItemsHandler = handler; spec.SingleChoice = false; return this; }
-            public Builder SetItems(int itemsId, EventHandler<DialogClickEventArgs> handler) => SetItems(Context.Resources.GetStringArray(itemsId), handler);
-            public Builder SetSingleChoiceItems(string[] items, int checkedItem, EventHandler<DialogClickEventArgs> handler) { spec.Items = items; spec.CheckedItem = checkedItem; spec.ItemsHandler = handler; spec.SingleChoice = true; return this; }
-            public Builder SetOnDismissListener(IDialogInterfaceOnDismissListener listener) { spec.DismissListener = listener; return this; }
-            public Builder SetOnCancelListener(IDialogInterfaceOnCancelListener listener) { spec.CancelListener = listener; return this; }
+    // The builder shared by the Android and AndroidX alert dialogs.
+    public abstract class AlertBuilder<TBuilder, TDialog> : Java.Lang.Object
+        where TBuilder : AlertBuilder<TBuilder, TDialog> where TDialog : AlertDialog
+    {
+        readonly AlertSpec spec = new AlertSpec();
 
-            public AlertDialog Create()
-            {
-                var dialog = new AlertDialog(Context);
-                spec.Apply(dialog);
-                return dialog;
-            }
+        protected AlertBuilder(Context context)
+        {
+            Context = context;
+        }
 
-            public AlertDialog Show()
-            {
-                var dialog = Create();
-                dialog.Show();
-                return dialog;
-            }
+        public Context Context { get; }
+
+        public TBuilder SetTitle(string title) { spec.Title = title; return (TBuilder)this; }
+        public TBuilder SetTitle(int titleId) => SetTitle(Context.GetString(titleId));
+        public TBuilder SetMessage(string message) { spec.Message = message; return (TBuilder)this; }
+        public TBuilder SetMessage(int messageId) => SetMessage(Context.GetString(messageId));
+        public TBuilder SetView(View view) { spec.View = view; return (TBuilder)this; }
+        public TBuilder SetView(int layoutResId) => SetView(LayoutInflater.From(Context).Inflate(layoutResId, null, false));
+        public TBuilder SetIcon(int iconId) => (TBuilder)this;
+        public TBuilder SetCancelable(bool cancelable) { spec.Cancelable = cancelable; return (TBuilder)this; }
+        public TBuilder SetPositiveButton(string text, EventHandler<DialogClickEventArgs> handler) { spec.Buttons[DialogInterface.ButtonPositive] = (text, handler); return (TBuilder)this; }
+        public TBuilder SetPositiveButton(int textId, EventHandler<DialogClickEventArgs> handler) => SetPositiveButton(Context.GetString(textId), handler);
+        public TBuilder SetNegativeButton(string text, EventHandler<DialogClickEventArgs> handler) { spec.Buttons[DialogInterface.ButtonNegative] = (text, handler); return (TBuilder)this; }
+        public TBuilder SetNegativeButton(int textId, EventHandler<DialogClickEventArgs> handler) => SetNegativeButton(Context.GetString(textId), handler);
+        public TBuilder SetNeutralButton(string text, EventHandler<DialogClickEventArgs> handler) { spec.Buttons[DialogInterface.ButtonNeutral] = (text, handler); return (TBuilder)this; }
+        public TBuilder SetNeutralButton(int textId, EventHandler<DialogClickEventArgs> handler) => SetNeutralButton(Context.GetString(textId), handler);
+        public TBuilder SetItems(string[] items, EventHandler<DialogClickEventArgs> handler) { spec.Items = items; spec.ItemsHandler = handler; spec.SingleChoice = false; return (TBuilder)this; }
+        public TBuilder SetItems(int itemsId, EventHandler<DialogClickEventArgs> handler) => SetItems(Context.Resources.GetStringArray(itemsId), handler);
+        public TBuilder SetSingleChoiceItems(string[] items, int checkedItem, EventHandler<DialogClickEventArgs> handler) { spec.Items = items; spec.CheckedItem = checkedItem; spec.ItemsHandler = handler; spec.SingleChoice = true; return (TBuilder)this; }
+        public TBuilder SetOnDismissListener(IDialogInterfaceOnDismissListener listener) { spec.DismissListener = listener; return (TBuilder)this; }
+        public TBuilder SetOnCancelListener(IDialogInterfaceOnCancelListener listener) { spec.CancelListener = listener; return (TBuilder)this; }
+
+        protected abstract TDialog NewDialog();
+
+        public TDialog Create()
+        {
+            var dialog = NewDialog();
+            spec.Apply(dialog);
+            return dialog;
+        }
+
+        public TDialog Show()
+        {
+            var dialog = Create();
+            dialog.Show();
+            return dialog;
         }
     }
 
@@ -338,52 +349,13 @@ namespace AndroidX.AppCompat.App
     {
         protected internal AlertDialog(Context context) : base(context) { }
 
-        public new partial class Builder : Java.Lang.Object
+        public new partial class Builder : Android.App.AlertBuilder<Builder, AlertDialog>
         {
-            readonly AlertSpec spec = new AlertSpec();
-
-            public Builder(Context context)
-            {
-                Context = context;
-            }
+            public Builder(Context context) : base(context) { }
 
             public Builder(Context context, int themeResId) : this(context) { }
 
-            public Context Context { get; }
-
-            public Builder SetTitle(string title) { spec.Title = title; return this; }
-            public Builder SetTitle(int titleId) => SetTitle(Context.GetString(titleId));
-            public Builder SetMessage(string message) { spec.Message = message; return this; }
-            public Builder SetMessage(int messageId) => SetMessage(Context.GetString(messageId));
-            public Builder SetView(View view) { spec.View = view; return this; }
-            public Builder SetView(int layoutResId) => SetView(LayoutInflater.From(Context).Inflate(layoutResId, null, false));
-            public Builder SetIcon(int iconId) => this;
-            public Builder SetCancelable(bool cancelable) { spec.Cancelable = cancelable; return this; }
-            public Builder SetPositiveButton(string text, EventHandler<DialogClickEventArgs> handler) { spec.Buttons[DialogInterface.ButtonPositive] = (text, handler); return this; }
-            public Builder SetPositiveButton(int textId, EventHandler<DialogClickEventArgs> handler) => SetPositiveButton(Context.GetString(textId), handler);
-            public Builder SetNegativeButton(string text, EventHandler<DialogClickEventArgs> handler) { spec.Buttons[DialogInterface.ButtonNegative] = (text, handler); return this; }
-            public Builder SetNegativeButton(int textId, EventHandler<DialogClickEventArgs> handler) => SetNegativeButton(Context.GetString(textId), handler);
-            public Builder SetNeutralButton(string text, EventHandler<DialogClickEventArgs> handler) { spec.Buttons[DialogInterface.ButtonNeutral] = (text, handler); return this; }
-            public Builder SetNeutralButton(int textId, EventHandler<DialogClickEventArgs> handler) => SetNeutralButton(Context.GetString(textId), handler);
-            public Builder SetItems(string[] items, EventHandler<DialogClickEventArgs> handler) { spec.Items = items; spec.ItemsHandler = handler; spec.SingleChoice = false; return this; }
-            public Builder SetItems(int itemsId, EventHandler<DialogClickEventArgs> handler) => SetItems(Context.Resources.GetStringArray(itemsId), handler);
-            public Builder SetSingleChoiceItems(string[] items, int checkedItem, EventHandler<DialogClickEventArgs> handler) { spec.Items = items; spec.CheckedItem = checkedItem; spec.ItemsHandler = handler; spec.SingleChoice = true; return this; }
-            public Builder SetOnDismissListener(IDialogInterfaceOnDismissListener listener) { spec.DismissListener = listener; return this; }
-            public Builder SetOnCancelListener(IDialogInterfaceOnCancelListener listener) { spec.CancelListener = listener; return this; }
-
-            public AlertDialog Create()
-            {
-                var dialog = new AlertDialog(Context);
-                spec.Apply(dialog);
-                return dialog;
-            }
-
-            public AlertDialog Show()
-            {
-                var dialog = Create();
-                dialog.Show();
-                return dialog;
-            }
+            protected override AlertDialog NewDialog() => new AlertDialog(Context);
         }
     }
 }
