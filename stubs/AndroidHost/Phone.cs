@@ -171,7 +171,7 @@ namespace AndroidHost
         static string Touch(View view, string name)
         {
             var target = view;
-            while (target != null && !target.HasOnClickListeners && !(target is CompoundButton) && !(target is EditText))
+            while (target != null && !target.HasOnClickListeners && !(target is CompoundButton) && !(target is EditText) && !(target is AndroidX.AppCompat.Widget.SearchView))
                 target = target.Parent;
             if (target == null)
             {

@@ -106,6 +106,13 @@ namespace AndroidX.AppCompat.Widget
         public void SetIconifiedByDefault(bool iconified) => Iconified = iconified;
         public void SetOnQueryTextListener(IOnQueryTextListener listener) => this.listener = listener;
 
+        /// <summary>A tap puts the focus in the search box, where a keyboard-wedge scanner then types.</summary>
+        public override bool PerformClick()
+        {
+            RequestFocus();
+            return base.PerformClick();
+        }
+
         /// <summary>Sets the query text (telling the listener) and, when asked, submits it.</summary>
         public void SetQuery(string query, bool submit)
         {

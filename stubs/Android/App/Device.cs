@@ -179,7 +179,7 @@ namespace Android.Stubs
                         return "scanner read " + barcode;
             if (Focus is AndroidX.AppCompat.Widget.SearchView search && Focus.IsShown)
             {
-                search.SetQuery(search.Query + barcode + "\n", false);
+                search.SetQuery(barcode + "\n", false); // the scanner clears the box before it types
                 return "typed " + barcode + " into the focused search box";
             }
             if (Focus is Android.Widget.TextView field && Focus.IsShown)

@@ -51,6 +51,7 @@ namespace Presentation.Activities.Menu
             }
             var intent = new Intent(this, screen);
             intent.PutExtra("Caption", entry.Description);
+            intent.PutExtra("IsReceivePO", entry.Id == "SelectActiveDocument"); // the entry receives purchase orders
             StartActivity(intent);
         }
 
