@@ -77,6 +77,8 @@ namespace Android.Stubs
         static void Add(string kind, string name, int id)
         {
             byId.TryAdd(id, (kind, name));
+            // Ids are matched by exact name first ("MoreButton" and "moreButton" differ), then without case.
+            byName.TryAdd((kind, name), id);
             byName.TryAdd((kind, name.ToLowerInvariant()), id);
         }
 
@@ -111,7 +113,7 @@ namespace Android.Stubs
             EnsureLoaded();
             lock (gate)
             {
-                if (byName.TryGetValue((kind, name.ToLowerInvariant()), out int id))
+                if (byName.TryGetValue((kind, name), out int id) || byName.TryGetValue((kind, name.ToLowerInvariant()), out id))
                     return id;
                 if (!create)
                     return 0;
