@@ -12,8 +12,8 @@ using Presentation.Models;
 namespace Presentation.Activities.Journal
 {
     /// <summary>
-    /// Shows a worksheet's journal lines (extras MaskId, Caption); a tapped line opens the journal line
-    /// dialog, and its result is saved into the worksheet.
+    /// Shows a worksheet's journal lines (extras MaskId, Caption; an empty worksheet gets its template's
+    /// items); a tapped line opens the journal line dialog, and its result is saved into the worksheet.
     /// </summary>
     [Activity(Label = "Journal")]
     public class JournalActivity : AppCompatActivity
@@ -41,6 +41,10 @@ namespace Presentation.Activities.Journal
             mask = await maskModel.MaskGetById(Intent.GetStringExtra("MaskId"));
             if (!(mask is UnknownMask))
             {
+                if (mask.Journal.NumberOfJournalLines == 0)
+                {
+                    await maskModel.WorksheetItemGetTemplateAsync(mask, AppData.Terminal.Store.Id, AppData.Terminal.Id, mask.Id, (int)mask.Type, "");
+                }
                 adapter.SetItems(mask.Journal.JournalLines);
             }
         }

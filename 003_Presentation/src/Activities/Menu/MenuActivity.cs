@@ -13,8 +13,8 @@ using Presentation.Models;
 namespace Presentation.Activities.Menu
 {
     /// <summary>
-    /// The logged-on staff member's menu (MenuModel.GetMenuTree); a tapped entry opens its screen with
-    /// the entry's description as caption.
+    /// The logged-on staff member's menu (MenuModel.GetMenuTree); a tapped entry opens its screen (or the
+    /// worksheet it names) with the entry's description as caption.
     /// </summary>
     [Activity(Label = "Menu")]
     public class MenuActivity : AppCompatActivity
@@ -47,9 +47,10 @@ namespace Presentation.Activities.Menu
                 case "DocumentSearch":
                     new DocumentSearchDialog(SearchDocument).Show(this, entry.Description);
                     return;
-                default: return;
+                default: screen = typeof(Journal.JournalActivity); break; // any other entry names a worksheet
             }
             var intent = new Intent(this, screen);
+            intent.PutExtra("MaskId", entry.Id);
             intent.PutExtra("Caption", entry.Description);
             intent.PutExtra("IsReceivePO", entry.Id == "SelectActiveDocument"); // the entry receives purchase orders
             StartActivity(intent);
