@@ -29,6 +29,7 @@ namespace Presentation.Activities.Settings
             viewpager.Adapter = adapter;
 
             tabLayout = layout.FindViewById<TabLayout>(Resource.Id.tabLayout);
+            tabLayout.SetupWithViewPager(viewpager);
 
             tabLayout.SetBackgroundResource(Resource.Color.white);
             tabLayout.SetTabTextColors(new Android.Graphics.Color(ContextCompat.GetColor(Activity, Resource.Color.black)),new Android.Graphics.Color(ContextCompat.GetColor(Activity, Resource.Color.colorPrimaryDark)));
