@@ -45,7 +45,7 @@ namespace Presentation.Activities.Settings
 
         public async void OnClick(View v)
         {
-            BluetoothAddress address = BluetoothAddress.Parse(Environment.GetEnvironmentVariable("READER_BLUETOOTH_ADDRESS") ?? "88:6B:0F:F5:C1:3D");
+            BluetoothAddress address = BluetoothAddress.Parse("88:6B:0F:F5:C1:3D");
             if (await asciiManager.BluetoothSecurity.PairAsync(address) == false)
             {
                 throw new ApplicationException(string.Format("Failed to pair to"));
