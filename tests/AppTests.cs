@@ -62,10 +62,11 @@ public class AppTests : IDisposable
 	}
 
 	[Fact]
-	public void OrderCheckMismatchIsRefundedAndReported()
+	public void OrderCheckRefusesABlankBarcodeAndReportsARefundedMismatch()
 	{
 		LogOn();
-		Run("row listRecyclerView 0", "type searchView ORD5001", "tap searchView", "scan 5690350044447", "tap btnReportMismatch");
+		Assert.Contains("== SpgCheckActivity", Run("row listRecyclerView 0", "type searchView  "));
+		Run("type searchView ORD5001", "tap searchView", "scan 5690350044447", "tap btnReportMismatch");
 		Assert.Contains("\"Kind\":\"OrderRefund\"", Sent);
 		Assert.Contains("\"Kind\":\"OrderCheckMismatch\"", Sent);
 	}

@@ -123,9 +123,11 @@ namespace AndroidX.AppCompat.Widget
                 Submit();
         }
 
-        /// <summary>The search key: the listener or event gets the query.</summary>
+        /// <summary>The search key: the listener or event gets the query; like Android, a blank query is not submitted.</summary>
         public void Submit()
         {
+            if (string.IsNullOrWhiteSpace(Query))
+                return;
             if (listener != null && listener.OnQueryTextSubmit(Query))
                 return;
             QueryTextSubmit?.Invoke(this, new QueryTextSubmitEventArgs(Query));
