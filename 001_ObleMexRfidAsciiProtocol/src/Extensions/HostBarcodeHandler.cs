@@ -78,7 +78,7 @@ namespace ObleMex.Rfid.AsciiProtocol.Extensions
                     scanner.BarcodeScanned += (s, e) => this.BarcodeScanned?.Invoke(this, e);
                     scanner.OnResume(context);
                     // An enable requested before detection is applied to the newly found scanner.
-                    if ( this.IsBarcodeScanningEnabled == true )
+                    if ( this.barcodeScanningEnabled == true )
                     {
                         scanner.EnableBarcodeScanning();
                     }

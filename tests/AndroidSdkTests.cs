@@ -1,0 +1,85 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
+using Android.Content;
+using ObleMex.Rfid;
+using ObleMex.Rfid.AsciiOperations;
+using ObleMex.Rfid.AsciiProtocol;
+using ObleMex.Rfid.AsciiProtocol.Commands;
+using ObleMex.Rfid.AsciiProtocol.Extensions;
+using ObleMex.Rfid.AsciiProtocol.Platform;
+using ObleMex.Rfid.AsciiProtocol.Transports;
+using Xunit;
+
+// The SDK on Android: its transports reach the simulated reader through the Bluetooth and FTDI stand-ins.
+public class AndroidSdkTests : IDisposable
+{
+	private readonly Reader.SimulatedReader sim = new Reader.SimulatedReader(Path.Combine(AppContext.BaseDirectory, "reader.json"), 0);
+
+	public AndroidSdkTests()
+	{
+		sim.Start();
+		Environment.SetEnvironmentVariable("READER_PORT", sim.Port.ToString());
+		Environment.SetEnvironmentVariable("FTDI_DEVICES", "FT0001");
+		// The Bluetooth adapter reads its devices once per process; the app's reader is nearby for the app's tests.
+		Environment.SetEnvironmentVariable("BLUETOOTH_NEARBY", "RFID reader=88:6B:0F:F5:C1:3D");
+	}
+
+	public void Dispose() => sim.Dispose();
+
+	private static async Task<List<string>> InventoryAsync(IAsciiTransport transport)
+	{
+		await transport.ConnectAsync();
+		var reader = new AsciiReader();
+		reader.AddTransport(transport);
+		await reader.RefreshAsync();
+		var epcs = new List<string>();
+		var inventory = TagFilter.All().ReportDefaults().ToInventory(reader.Configuration);
+		((AsciiTransponderResponder)inventory.Responder).TransponderReceived = (tag, more) => epcs.Add(tag.Epc);
+		await reader.ExecuteAsync(inventory);
+		transport.Disconnect();
+		return epcs;
+	}
+
+	[Fact]
+	public async Task BondedBluetoothAndUsbReadersAreListedAndEachRunsAnInventory()
+	{
+		var manager = new AsciiTransportsManager();
+		manager.OnResume(Android.App.Application.Context);
+		var byPhysical = new Dictionary<PhysicalTransport, IAsciiTransport>();
+		// A USB reader is listed once the user has granted the permission that listing asks for.
+		for (int pass = 0; pass < 20 && !(byPhysical.TryGetValue(PhysicalTransport.Usb, out var usb) && usb != null); pass++, await Task.Delay(100))
+			foreach (var enumerator in manager.Enumerators)
+				byPhysical[enumerator.Physical] = (await enumerator.ListAsciiTransportsAsync())
+					.FirstOrDefault(t => enumerator.Physical != PhysicalTransport.Bluetooth || t.DisplayInfoLine.Contains("00:11:22:33:44:55"));
+		Assert.Equal(3, (await InventoryAsync(byPhysical[PhysicalTransport.Bluetooth])).Count);
+		Assert.Contains("FT0001", byPhysical[PhysicalTransport.Usb].DisplayName);
+		Assert.Equal(3, (await InventoryAsync(byPhysical[PhysicalTransport.Usb])).Count);
+	}
+
+	[Fact]
+	public void HoneywellScannerIsDetectedAndItsScanReachesTheHandler()
+	{
+		var context = Android.App.Application.Context;
+		// The scanner service of the device: it takes claims and answers a scan request with a barcode.
+		context.RegisterReceiver(new BroadcastReceiverAction((c, i) => { }), new IntentFilter("com.honeywell.aidc.action.ACTION_CLAIM_SCANNER"));
+		context.RegisterReceiver(new BroadcastReceiverAction((c, i) =>
+		{
+			if (i.GetBooleanExtra("com.honeywell.aidc.extra.EXTRA_SCAN", false))
+				c.SendBroadcast(new Intent("com.cynenia.action.BARCODE_DATA").PutExtra("data", "5012345678900"));
+		}), new IntentFilter("com.honeywell.aidc.action.ACTION_CONTROL_SCANNER"));
+		var handler = new HostBarcodeHandler();
+		var scanned = new TaskCompletionSource<string>();
+		handler.BarcodeScanned += (s, e) => scanned.TrySetResult(e.Barcode);
+		// Scanning is enabled before the scanner is found, as an app does before its first resume.
+		handler.EnableBarcodeScanning();
+		handler.OnResume(context);
+
+		Assert.True(handler.IsAvailable);
+		Assert.True(handler.InitiateScan());
+		Assert.True(scanned.Task.Wait(5000), "no barcode");
+		Assert.Equal("5012345678900", scanned.Task.Result);
+	}
+}
