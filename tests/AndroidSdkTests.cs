@@ -60,6 +60,17 @@ public class AndroidSdkTests : IDisposable
 	}
 
 	[Fact]
+	public async Task ReaderStoppedWhileConnectedOverBluetoothIsReportedLost()
+	{
+		var transport = new ObleMex.Rfid.AsciiProtocol.Transport.AsciiTransportAndroidBluetooth(Android.Bluetooth.BluetoothAdapter.DefaultAdapter.GetRemoteDevice("00:11:22:33:44:55"));
+		var lost = new TaskCompletionSource<ConnectionState>();
+		transport.StateChanged += (s, e) => { if (transport.State == ConnectionState.Lost) lost.TrySetResult(transport.State); };
+		await transport.ConnectAsync();
+		sim.Dispose();
+		Assert.True(await Task.WhenAny(lost.Task, Task.Delay(5000)) == lost.Task, "no lost connection reported");
+	}
+
+	[Fact]
 	public void HoneywellScannerIsDetectedAndItsScanReachesTheHandler()
 	{
 		var context = Android.App.Application.Context;

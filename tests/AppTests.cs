@@ -83,6 +83,9 @@ public class AppTests : IDisposable
 		var saved = Run("row listRecyclerView 0", "type etQtyEdit 5", "tap OK");
 		Assert.Contains("\"Qty 5", saved);
 		Assert.Contains("\"Kind\":\"DocumentLine\"", Sent);
+		// Reopened, the document shows the saved quantity, and what is left of it.
+		Assert.Contains("Quantity left: 67", Run("back", "row documentRecyclerView 0"));
+		Assert.Contains("\"Qty 5", Run("tap OK"));
 	}
 
 	[Fact]

@@ -170,7 +170,19 @@ public class SdkTests : IDisposable
 		op.TagFindUpdate += (s, e) => tcs.TrySetResult(e);
 		await reader.EnableOperationAsync(op.Identifier);
 		sim.PressTrigger(false);
-		Assert.InRange(Wait(tcs).RssiPercent, 1, 39);
+		var found = Wait(tcs);
+		Assert.InRange(found.RssiPercent, 1, 39);
+		Assert.False(found.MultipleTagsSeen);
+	}
+
+	[Fact]
+	public async Task PermalockedBlockRefusesWrites()
+	{
+		var tag = TagFilter.ForEpc(Epc2).ReportDefaults();
+		await AccessAsync(new TagAccessFilterFields(TagAccess.BlockPermalockLock(TagMemory.Parse("8000"), 0, 1, 0x12345678), tag));
+		var write = tag.Write(MemoryBank.User, 0, "BEEF", 0x12345678).ToTagAccessCommand();
+		await reader.ExecuteAsync(write);
+		Assert.Equal("007", write.Response.ErrorCode);
 	}
 
 	[Fact]

@@ -3,6 +3,7 @@
 // "CS: <command line>", then per tag "EP: <epc hex>", "RI: <dBm>", "RP: <percent>", "PC: <hex>", "RD: <read hex>",
 // or "BC: <barcode>", "BP: 80%", "CH: charging", "US: <serial>", "AP: <firmware>", "RG: <region>",
 // ending "OK:" or "ER: <code>" (004 no barcode engine, 005 no tag, 006 wrong password, 007 locked).
+// Block permalock (.bp) counts blocks of one user memory word: -do and -dl in sixteens of blocks, -pk a bit a block.
 // Trigger presses send "SW: single|double|released" (when -as on) and run the press's user action.
 namespace Reader
 {
@@ -25,6 +26,7 @@ namespace Reader
             public string Kill;
             public int Rssi;
             public bool Locked;
+            public HashSet<int> Permalocked = new HashSet<int>();
             public string Epc { get { return Banks["epc"].Substring(8); } }
         }
 
@@ -209,7 +211,7 @@ namespace Reader
                     else doubleUser = commandLine.Substring(at + 4);
                     break;
                 case ".ft":
-                    if (p.ContainsKey("-bt")) { singleAction = p["-bt"] == "start" ? "inv" : "none"; singleUser = ".ft"; break; }
+                    if (p.ContainsKey("-bt")) { singleAction = p["-bt"] == "start" ? "inv" : "none"; singleUser = commandLine.Replace(" -bt " + p["-bt"], ""); break; }
                     foreach (var tag in Selected(p)) { reply.Add("EP: " + tag.Epc); reply.Add("RP: " + Math.Max(1, 100 + tag.Rssi)); }
                     break;
                 case ".iv":
@@ -284,8 +286,8 @@ namespace Reader
                         reply.Add("RD: " + memory.Substring(offset * 4, length * 4));
                         break;
                     case ".wr": case ".ws":
-                        if (tag.Locked) { error = "007"; break; }
                         string data = p["-da"];
+                        if (tag.Locked || (bank == "user" && Enumerable.Range(offset, data.Length / 4).Any(tag.Permalocked.Contains))) { error = "007"; break; }
                         memory = memory.PadRight(offset * 4 + data.Length, '0');
                         tag.Banks[bank] = memory.Substring(0, offset * 4) + data + memory.Substring(offset * 4 + data.Length);
                         break;
@@ -298,6 +300,14 @@ namespace Reader
                         break;
                     case ".bp":
                         if (tag.Locked) { error = "007"; break; }
+                        if (p.TryGetValue("-pm", out var pm) && pm == "SetBlockPermalockBit")
+                        {
+                            string mask = Bits(p["-pk"]);
+                            tag.Permalocked.UnionWith(Enumerable.Range(0, mask.Length).Where(i => mask[i] == '1').Select(i => offset * 16 + i));
+                            break;
+                        }
+                        string status = string.Concat(Enumerable.Range(offset * 16, length * 16).Select(b => tag.Permalocked.Contains(b) ? '1' : '0'));
+                        reply.Add("RD: " + string.Concat(Enumerable.Range(0, length * 4).Select(n => Convert.ToInt32(status.Substring(n * 4, 4), 2).ToString("X"))));
                         break;
                 }
             }

@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net.Sockets;
+using System.Threading;
 using System.Threading.Tasks;
 using Android.App;
 using Android.Content;
@@ -115,11 +116,12 @@ namespace Android.Bluetooth
 	{
 		readonly BluetoothDevice device;
 		TcpClient client;
+		Stream input;
 
 		internal BluetoothSocket(BluetoothDevice device) { this.device = device; }
 
 		public bool IsConnected => client?.Connected == true;
-		public Stream InputStream => client.GetStream();
+		public Stream InputStream => input;
 		public Stream OutputStream => client.GetStream();
 
 		public async Task ConnectAsync()
@@ -127,6 +129,7 @@ namespace Android.Bluetooth
 			if (device.BondState != Bond.Bonded)
 				throw new IOException("read failed, socket might closed or timeout: device not bonded " + device.Address);
 			client = await ReaderLink.ConnectAsync();
+			input = new RfcommInputStream(client.Client);
 		}
 
 		public void Close() => client?.Close();
@@ -136,6 +139,19 @@ namespace Android.Bluetooth
 			client?.Dispose();
 			base.Dispose();
 		}
+	}
+
+	/// <summary>As on Android, a read once the reader has closed the link throws an IOException instead of returning end-of-stream.</summary>
+	sealed class RfcommInputStream : NetworkStream
+	{
+		internal RfcommInputStream(Socket socket) : base(socket, false) { }
+
+		public override int Read(byte[] buffer, int offset, int count) => Checked(base.Read(buffer, offset, count), count);
+		public override int Read(Span<byte> buffer) => Checked(base.Read(buffer), buffer.Length);
+		public override async Task<int> ReadAsync(byte[] buffer, int offset, int count, CancellationToken token) => Checked(await base.ReadAsync(buffer, offset, count, token), count);
+		public override async ValueTask<int> ReadAsync(Memory<byte> buffer, CancellationToken token = default) => Checked(await base.ReadAsync(buffer, token), buffer.Length);
+
+		static int Checked(int read, int asked) => read > 0 || asked == 0 ? read : throw new IOException("bt socket closed, read return: -1");
 	}
 
 	public static class ReaderLinkAccess

@@ -1,4 +1,4 @@
-// Stands in for the LS Central server: answers from the JSON data file central.json and records what is sent to it.
+// Stands in for the LS Central server: answers from the JSON data file central.json and records what is sent to it; saved document and ASN lines are read back over the file.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -79,6 +79,21 @@ namespace LSRetail.Omni.Infrastructure.Data
 		public string BoxNo { get; set; }
 		public string BatchLot { get; set; }
 		public DateTime? ExpirationDate { get; set; }
+		public string SerialNumber { get; set; }
+		/// <summary>The quantity last saved on the line, if any.</summary>
+		public decimal? Received { get; set; }
+	}
+
+	/// <summary>A line as DocumentLineSave or AsnDocumentLineSave records it.</summary>
+	internal class SavedLine
+	{
+		public string DocumentId { get; set; }
+		public string LineId { get; set; }
+		public decimal Quantity { get; set; }
+		public string SerialNumber { get; set; }
+		public string LotNumber { get; set; }
+		public string BatchLot { get; set; }
+		public DateTime? ExpirationDate { get; set; }
 	}
 
 	internal class DocumentRecord
@@ -123,7 +138,7 @@ namespace LSRetail.Omni.Infrastructure.Data
 		public List<OrderCheck> OrderChecks { get; set; } = new List<OrderCheck>();
 	}
 
-	/// <summary>The server side: every call reads the data file anew, so answers never outlive an edit of it.</summary>
+	/// <summary>The server side: every call reads the data file anew, so answers never outlive an edit of it, and the lines saved since are read back over it.</summary>
 	internal static class Central
 	{
 		private static readonly object sentLock = new object();
@@ -133,7 +148,35 @@ namespace LSRetail.Omni.Infrastructure.Data
 			var file = OmniData.CentralFile;
 			if (!File.Exists(file))
 				throw new InventoryException(InventoryErrorCode.CentralDataMissing, file);
-			return JsonSerializer.Deserialize<CentralData>(File.ReadAllText(file), OmniData.Json);
+			var data = JsonSerializer.Deserialize<CentralData>(File.ReadAllText(file), OmniData.Json);
+			string[] sent = new string[0];
+			lock (sentLock)
+			{
+				if (File.Exists(OmniData.SentFile))
+				{
+					sent = File.ReadAllLines(OmniData.SentFile);
+				}
+			}
+			foreach (var json in sent)
+			{
+				using var message = JsonDocument.Parse(json);
+				var kind = message.RootElement.GetProperty("Kind").GetString();
+				if (kind != "DocumentLine" && kind != "AsnDocumentLine")
+				{
+					continue;
+				}
+				var saved = message.RootElement.GetProperty("Payload").Deserialize<SavedLine>(OmniData.Json);
+				var lines = kind == "DocumentLine" ? data.Documents.FirstOrDefault(d => d.Id == saved.DocumentId)?.Lines : data.AsnDocuments.FirstOrDefault(d => d.Id == saved.DocumentId)?.Lines;
+				var line = lines?.FirstOrDefault(l => l.Id == saved.LineId);
+				if (line != null)
+				{
+					line.Received = saved.Quantity;
+					line.SerialNumber = saved.SerialNumber;
+					line.BatchLot = saved.LotNumber ?? saved.BatchLot;
+					line.ExpirationDate = saved.ExpirationDate;
+				}
+			}
+			return data;
 		}
 
 		public static void Record(string kind, object payload)
@@ -166,13 +209,14 @@ namespace LSRetail.Omni.Infrastructure.Data
 
 		public static Document ToDocument(this DocumentRecord r, CentralData data)
 		{
-			var lines = r.Lines.Select(l => new DocumentLine { Id = l.Id, Item = data.Item(l.ItemId), Quantity = l.Quantity, SerialNumber = "", LotNumber = l.BatchLot ?? "", ExpirationDate = l.ExpirationDate }).ToList();
+			var lines = r.Lines.Select(l => new DocumentLine { Id = l.Id, Item = data.Item(l.ItemId), Quantity = l.Received ?? l.Quantity, SerialNumber = l.SerialNumber ?? "", LotNumber = l.BatchLot ?? "", ExpirationDate = l.ExpirationDate }).ToList();
 			var total = r.Lines.Sum(l => l.Quantity);
+			var left = r.Lines.Sum(l => Math.Max(0, l.Quantity - (l.Received ?? 0)));
 			return new Document
 			{
 				Id = r.Id, DocumentNumber = r.DocumentNumber, Description = r.Description, TransactionType = r.TransactionType,
 				ExpectedDate = r.ExpectedDate, IsReceivePO = r.IsReceivePO, DocumentMember = r.DocumentMember, DocumentMemberName = r.DocumentMemberName,
-				TotalQty = total, QtyLeft = total, Lines = lines,
+				TotalQty = total, QtyLeft = left, Lines = lines,
 			};
 		}
 
@@ -181,7 +225,7 @@ namespace LSRetail.Omni.Infrastructure.Data
 			return new AsnDocument
 			{
 				Id = r.Id, VendorName = r.VendorName, EstimatedArrivalDate = r.EstimatedArrivalDate,
-				Lines = r.Lines.Select(l => new AsnDocumentLine { Id = l.Id, Item = data.Item(l.ItemId), BoxNo = l.BoxNo, BatchLot = l.BatchLot, ExpirationDate = l.ExpirationDate, Quantity = l.Quantity }).ToList(),
+				Lines = r.Lines.Select(l => new AsnDocumentLine { Id = l.Id, Item = data.Item(l.ItemId), BoxNo = l.BoxNo, BatchLot = l.BatchLot, ExpirationDate = l.ExpirationDate, Quantity = l.Received ?? l.Quantity }).ToList(),
 			};
 		}
 	}

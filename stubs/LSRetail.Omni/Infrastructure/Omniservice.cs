@@ -188,18 +188,28 @@ namespace LSRetail.Omni.Infrastructure.Data.Omniservice.Inventory.ScanPayGo
 			return order;
 		}
 
+		/// <summary>Refunds the order with the id or barcode; false when the server doesn't know it.</summary>
 		public bool OrderRefund(string id)
 		{
-			Central.Record("OrderRefund", new { RefundId = id, OrderId = LastOrderCheck?.Id });
+			var order = Central.Load().OrderChecks.FirstOrDefault(o => o.Barcode == id || o.Id == id);
+			if (order == null)
+			{
+				return false;
+			}
+			Central.Record("OrderRefund", new { RefundId = id, OrderId = order.Id });
 			return true;
 		}
 
-		/// <summary>Logs the check's result; an empty order id means the order last loaded.</summary>
+		/// <summary>Logs the check's result; an empty order id means the order last loaded; false when the server doesn't know the order.</summary>
 		public bool LogSecurityCheck(string orderId, string comment, bool match)
 		{
 			var order = string.IsNullOrEmpty(orderId) ? LastOrderCheck?.Id : orderId;
 			if (string.IsNullOrEmpty(order))
 				throw new InventoryException(InventoryErrorCode.OrderCheckNotFound);
+			if (!Central.Load().OrderChecks.Any(o => o.Id == order))
+			{
+				return false;
+			}
 			Central.Record(match ? "OrderCheckConfirmed" : "OrderCheckMismatch", new
 			{
 				OrderId = order, Comment = comment,
