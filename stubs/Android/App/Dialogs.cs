@@ -72,7 +72,7 @@ namespace Android.App
         {
             Context = context;
             Window = new Window(context);
-            Frame = new LinearLayout(context) { Orientation = Orientation.Vertical };
+            Frame = new LinearLayout(context);
             TitleView = new TextView(context) { Id = Android.Resource.Id.Title, Visibility = ViewStates.Gone };
             ContentFrame = new FrameLayout(context);
             Frame.AddView(TitleView);
@@ -210,7 +210,7 @@ namespace Android.App
         protected internal AlertDialog(Context context) : base(context)
         {
             messageView = new TextView(context) { Id = Android.Resource.Id.Message, Visibility = ViewStates.Gone };
-            itemsView = new LinearLayout(context) { Orientation = Orientation.Vertical };
+            itemsView = new LinearLayout(context);
             buttonBar = new LinearLayout(context);
             Frame.AddView(messageView, 1);
             Frame.AddView(itemsView);

@@ -37,34 +37,20 @@ namespace Android.Widget
                 var sequence = new Java.Lang.String(old);
                 foreach (var watcher in watchers.ToList())
                     watcher.BeforeTextChanged(sequence, 0, old.Length, value.Length);
-                BeforeTextChanged?.Invoke(this, new TextChangedEventArgs(old, 0, old.Length, value.Length));
                 text = value;
                 sequence = new Java.Lang.String(value);
                 foreach (var watcher in watchers.ToList())
                     watcher.OnTextChanged(sequence, 0, old.Length, value.Length);
-                TextChanged?.Invoke(this, new TextChangedEventArgs(value, 0, old.Length, value.Length));
                 foreach (var watcher in watchers.ToList())
                     watcher.AfterTextChanged(editable);
-                AfterTextChanged?.Invoke(this, new AfterTextChangedEventArgs(editable));
             }
         }
-
-        public void SetText(int resid) => Text = Context.GetString(resid);
-        public void Append(string more) => Text = text + more;
 
         public string Hint { get; set; }
         public IEditable EditableText => editable;
         public InputTypes InputType { get; set; }
-        public Color? TextColor { get; private set; }
-        public float TextSize { get; set; }
 
-        public void SetTextColor(Color color) => TextColor = color;
-        public void SetTextColor(ColorStateList colors) => TextColor = new Color(colors.DefaultColor);
-
-        public event EventHandler<TextChangedEventArgs> BeforeTextChanged;
-        public event EventHandler<TextChangedEventArgs> TextChanged;
-        public event EventHandler<AfterTextChangedEventArgs> AfterTextChanged;
-        public event EventHandler<EditorActionEventArgs> EditorAction;
+        public void SetTextColor(Color color) { }
 
         public void AddTextChangedListener(ITextWatcher watcher) => watchers.Add(watcher);
         public void RemoveTextChangedListener(ITextWatcher watcher) => watchers.Remove(watcher);
@@ -72,15 +58,7 @@ namespace Android.Widget
         public void SetOnEditorActionListener(IOnEditorActionListener listener) => editorActionListener = listener;
 
         /// <summary>The keyboard's action key (Done, Search…), as pressed by the user.</summary>
-        public void OnEditorAction(ImeAction actionCode)
-        {
-            if (editorActionListener != null)
-            {
-                editorActionListener.OnEditorAction(this, actionCode, null);
-                return;
-            }
-            EditorAction?.Invoke(this, new EditorActionEventArgs(actionCode, null));
-        }
+        public void OnEditorAction(ImeAction actionCode) => editorActionListener?.OnEditorAction(this, actionCode, null);
 
         internal override void ApplyAttributes(XElement element)
         {
@@ -100,29 +78,11 @@ namespace Android.Widget
         {
             bool OnEditorAction(TextView v, ImeAction actionId, KeyEvent e);
         }
-
-        public class EditorActionEventArgs : EventArgs
-        {
-            public EditorActionEventArgs(ImeAction actionId, KeyEvent e)
-            {
-                ActionId = actionId;
-                Event = e;
-            }
-
-            public ImeAction ActionId { get; }
-            public KeyEvent Event { get; }
-            public bool Handled { get; set; } = true;
-        }
     }
 
     public partial class EditText : TextView
     {
         public EditText(Context context) : base(context) { }
-
-        public int SelectionStart { get; private set; }
-
-        public void SetSelection(int index) => SelectionStart = index;
-        public void SelectAll() => SelectionStart = 0;
 
         public override bool PerformClick()
         {
@@ -196,9 +156,6 @@ namespace Android.Widget
         /// <summary>The image (the src drawable; an empty one when none was set).</summary>
         public Drawable Drawable { get; private set; } = new Drawable();
 
-        public void SetImageResource(int resId) => Drawable = Context.Resources.GetDrawable(resId);
-        public void SetImageDrawable(Drawable drawable) => Drawable = drawable;
-
         internal override void ApplyAttributes(XElement element)
         {
             base.ApplyAttributes(element);
@@ -213,26 +170,9 @@ namespace Android.Widget
         public ImageButton(Context context) : base(context) { }
     }
 
-    public partial class ProgressBar : View
-    {
-        public ProgressBar(Context context) : base(context) { }
-
-        public bool Indeterminate { get; set; } = true;
-        public int Progress { get; set; }
-        public int Max { get; set; } = 100;
-    }
-
     public partial class LinearLayout : ViewGroup
     {
         public LinearLayout(Context context) : base(context) { }
-
-        public Orientation Orientation { get; set; }
-    }
-
-    public enum Orientation
-    {
-        Horizontal = 0,
-        Vertical = 1,
     }
 
     public partial class FrameLayout : ViewGroup
@@ -240,19 +180,8 @@ namespace Android.Widget
         public FrameLayout(Context context) : base(context) { }
     }
 
-    public partial class RelativeLayout : ViewGroup
-    {
-        public RelativeLayout(Context context) : base(context) { }
-    }
-
-    public partial class ScrollView : FrameLayout
-    {
-        public ScrollView(Context context) : base(context) { }
-    }
-
     public enum ToastLength
     {
-        Short = 0,
         Long = 1,
     }
 
@@ -261,25 +190,16 @@ namespace Android.Widget
     {
         string text;
 
-        Toast(string text, ToastLength duration)
+        Toast(string text)
         {
             this.text = text;
-            Duration = duration;
         }
 
-        public ToastLength Duration { get; set; }
-
-        public static Toast MakeText(Context context, string text, ToastLength duration) => new Toast(text, duration);
-        public static Toast MakeText(Context context, int resId, ToastLength duration) => new Toast(context.GetString(resId), duration);
-        public static Toast MakeText(Context context, Java.Lang.ICharSequence text, ToastLength duration) => new Toast(text?.ToString(), duration);
-
-        public void SetText(string s) => text = s;
+        public static Toast MakeText(Context context, string text, ToastLength duration) => new Toast(text);
 
         public void Show()
         {
             Device.Current.Messages.Add("toast: " + text);
         }
-
-        public void Cancel() { }
     }
 }
