@@ -15,21 +15,6 @@ namespace Android.Content.PM
     {
         Orientation = 128,
         ScreenSize = 1024,
-        KeyboardHidden = 32,
-        Keyboard = 16,
-        Locale = 4,
-        UiMode = 512,
-        ScreenLayout = 256,
-        SmallestScreenSize = 2048,
-    }
-
-    public enum ScreenOrientation
-    {
-        Unspecified = -1,
-        Landscape = 0,
-        Portrait = 1,
-        Sensor = 4,
-        Locked = 14,
     }
 }
 
@@ -42,14 +27,8 @@ namespace Android.Views
     [Flags]
     public enum SoftInput
     {
-        StateUnspecified = 0,
-        StateUnchanged = 1,
         StateHidden = 2,
-        StateAlwaysHidden = 3,
         StateVisible = 4,
-        StateAlwaysVisible = 5,
-        AdjustResize = 16,
-        AdjustPan = 32,
     }
 
     /// <summary>A window: the root view that an activity or dialog draws into.</summary>
@@ -61,12 +40,8 @@ namespace Android.Views
         }
 
         public View DecorView { get; }
-        public SoftInput SoftInputMode { get; private set; }
 
-        public void SetSoftInputMode(SoftInput mode)
-        {
-            SoftInputMode = mode;
-        }
+        public void SetSoftInputMode(SoftInput mode) { }
     }
 }
 
@@ -77,23 +52,7 @@ namespace Android.App
     {
         public string Label { get; set; }
         public bool MainLauncher { get; set; }
-        public string Theme { get; set; }
-        public string Icon { get; set; }
-        public string Name { get; set; }
-        public bool NoHistory { get; set; }
-        public bool Exported { get; set; }
         public Android.Content.PM.ConfigChanges ConfigurationChanges { get; set; }
-        public Android.Content.PM.ScreenOrientation ScreenOrientation { get; set; }
-        public SoftInput WindowSoftInputMode { get; set; }
-    }
-
-    [AttributeUsage(AttributeTargets.Class)]
-    public sealed partial class ApplicationAttribute : Attribute
-    {
-        public string Label { get; set; }
-        public string Theme { get; set; }
-        public string Icon { get; set; }
-        public bool AllowBackup { get; set; }
     }
 
     public partial class Activity : ContextThemeWrapper
@@ -105,12 +64,10 @@ namespace Android.App
         public virtual Intent Intent { get; set; }
         public bool IsFinishing { get; internal set; }
         public bool IsDestroyed { get; internal set; }
-        internal bool IsResumed { get; private set; }
         public Application Application => Application.Context as Application;
         public Window Window => window ??= new Window(this);
         public LayoutInflater LayoutInflater => LayoutInflater.From(this);
         public virtual MenuInflater MenuInflater => new MenuInflater(this);
-        public View CurrentFocus => Device.Current.Focus;
 
         /// <summary>The activity's title; by default its [Activity] Label, its manifest label or its class name.</summary>
         public virtual string Title
@@ -140,8 +97,8 @@ namespace Android.App
         internal void PerformCreate(Bundle state) { OnCreate(state); DispatchState(2); }
         internal void PerformStart() { OnStart(); DispatchState(3); }
         internal void PerformRestart() { OnRestart(); PerformStart(); }
-        internal void PerformResume() { OnResume(); IsResumed = true; OnPostResume(); DispatchState(4); }
-        internal void PerformPause() { DispatchState(3); IsResumed = false; OnPause(); }
+        internal void PerformResume() { OnResume(); OnPostResume(); DispatchState(4); }
+        internal void PerformPause() { DispatchState(3); OnPause(); }
         internal void PerformStop() { DispatchState(2); OnStop(); }
         internal void PerformDestroy() { DispatchState(0); OnDestroy(); }
         internal void PerformNewIntent(Intent intent) => OnNewIntent(intent);

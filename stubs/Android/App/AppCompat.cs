@@ -23,10 +23,6 @@ namespace AndroidX.AppCompat.App
                 toolbar.Title = Title;
         }
 
-        public void SupportInvalidateOptionsMenu() => InvalidateOptionsMenu();
-
-        public virtual bool OnSupportNavigateUp() => false;
-
         internal override void OnTitleChanged(string value)
         {
             if (actionBar?.Toolbar != null)
@@ -49,23 +45,10 @@ namespace AndroidX.AppCompat.App
         internal AndroidX.AppCompat.Widget.Toolbar Toolbar { get; }
         internal bool DisplayHomeAsUp { get; private set; }
 
-        public string Title
-        {
-            get => activity.Title;
-            set => activity.Title = value;
-        }
-
-        public string Subtitle { get; set; }
         public float Elevation { get; set; } = 8;
-        public bool IsShowing { get; private set; } = true;
 
         public void SetDisplayHomeAsUpEnabled(bool showHomeAsUp) => DisplayHomeAsUp = showHomeAsUp;
         public void SetHomeAsUpIndicator(int resId) { }
-        public void SetHomeAsUpIndicator(Android.Graphics.Drawables.Drawable indicator) { }
-        public void SetDisplayShowTitleEnabled(bool showTitle) { }
-        public void SetHomeButtonEnabled(bool enabled) { }
-        public void Hide() => IsShowing = false;
-        public void Show() => IsShowing = true;
     }
 }
 
@@ -76,9 +59,6 @@ namespace AndroidX.AppCompat.Widget
         public Toolbar(Context context) : base(context) { }
 
         public string Title { get; set; }
-        public string Subtitle { get; set; }
-
-        public void SetNavigationIcon(int resId) { }
 
         internal override void ApplyAttributes(XElement element)
         {
@@ -98,12 +78,8 @@ namespace AndroidX.AppCompat.Widget
 
         public string Query { get; private set; } = "";
         public string QueryHint { get; set; }
-        public bool Iconified { get; set; } = true;
 
-        public event EventHandler<QueryTextChangeEventArgs> QueryTextChange;
-        public event EventHandler<QueryTextSubmitEventArgs> QueryTextSubmit;
-
-        public void SetIconifiedByDefault(bool iconified) => Iconified = iconified;
+        public void SetIconifiedByDefault(bool iconified) { }
         public void SetOnQueryTextListener(IOnQueryTextListener listener) => this.listener = listener;
 
         /// <summary>A tap puts the focus in the search box, where a keyboard-wedge scanner then types.</summary>
@@ -117,20 +93,16 @@ namespace AndroidX.AppCompat.Widget
         public void SetQuery(string query, bool submit)
         {
             Query = query ?? "";
-            if (listener == null || !listener.OnQueryTextChange(Query))
-                QueryTextChange?.Invoke(this, new QueryTextChangeEventArgs(Query));
+            listener?.OnQueryTextChange(Query);
             if (submit)
                 Submit();
         }
 
-        /// <summary>The search key: the listener or event gets the query; like Android, a blank query is not submitted.</summary>
+        /// <summary>The search key: the listener gets the query; like Android, a blank query is not submitted.</summary>
         public void Submit()
         {
-            if (string.IsNullOrWhiteSpace(Query))
-                return;
-            if (listener != null && listener.OnQueryTextSubmit(Query))
-                return;
-            QueryTextSubmit?.Invoke(this, new QueryTextSubmitEventArgs(Query));
+            if (!string.IsNullOrWhiteSpace(Query))
+                listener?.OnQueryTextSubmit(Query);
         }
 
         internal override void ApplyAttributes(XElement element)
@@ -145,28 +117,6 @@ namespace AndroidX.AppCompat.Widget
         {
             bool OnQueryTextChange(string newText);
             bool OnQueryTextSubmit(string query);
-        }
-
-        public class QueryTextChangeEventArgs : EventArgs
-        {
-            public QueryTextChangeEventArgs(string newText)
-            {
-                NewText = newText;
-            }
-
-            public string NewText { get; }
-            public bool Handled { get; set; }
-        }
-
-        public class QueryTextSubmitEventArgs : EventArgs
-        {
-            public QueryTextSubmitEventArgs(string query)
-            {
-                Query = query;
-            }
-
-            public string Query { get; }
-            public bool Handled { get; set; }
         }
     }
 }
@@ -184,8 +134,6 @@ namespace AndroidX.Core.Content
     public static partial class ContextCompat
     {
         public static int GetColor(Context context, int id) => context.GetColor(id).ToArgb();
-        public static ColorStateList GetColorStateList(Context context, int id) => context.GetColorStateList(id);
-        public static Android.Graphics.Drawables.Drawable GetDrawable(Context context, int id) => context.GetDrawable(id);
     }
 }
 

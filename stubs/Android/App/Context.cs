@@ -8,13 +8,11 @@ namespace Android.Content
     public enum FileCreationMode
     {
         Private = 0,
-        Append = 32768,
     }
 
     public abstract partial class Context : Java.Lang.Object
     {
         public virtual Context ApplicationContext => Android.App.Application.Context;
-        public virtual string PackageName => ResourceTable.PackageName;
         public virtual Resources Resources => Resources.Instance;
 
         public virtual void StartActivity(Intent intent)
@@ -28,10 +26,8 @@ namespace Android.Content
         }
 
         public string GetString(int resId) => Resources.GetString(resId);
-        public string GetString(int resId, params object[] formatArgs) => Resources.GetString(resId, formatArgs);
         public Android.Graphics.Color GetColor(int id) => Resources.GetColor(id);
         public ColorStateList GetColorStateList(int id) => Resources.GetColorStateList(id);
-        public Android.Graphics.Drawables.Drawable GetDrawable(int id) => Resources.GetDrawable(id);
 
         public virtual ISharedPreferences GetSharedPreferences(string name, FileCreationMode mode)
         {
@@ -41,13 +37,5 @@ namespace Android.Content
 
     public partial class ContextWrapper : Context
     {
-        public ContextWrapper() { }
-
-        public ContextWrapper(Context baseContext)
-        {
-            BaseContext = baseContext;
-        }
-
-        public Context BaseContext { get; protected set; }
     }
 }

@@ -1,4 +1,4 @@
-// Stands in for Android dialogs (Android.App.Dialog/AlertDialog/ProgressDialog, AndroidX AlertDialog, Material BottomSheetDialog) and their listeners.
+// Stands in for Android dialogs (Android.App.Dialog/AlertDialog, AndroidX AlertDialog, Material BottomSheetDialog) and their listeners.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -13,8 +13,6 @@ namespace Android.Content
     public enum DialogButtonType
     {
         Positive = -1,
-        Negative = -2,
-        Neutral = -3,
     }
 
     public static partial class DialogInterface
@@ -26,8 +24,6 @@ namespace Android.Content
 
     public partial interface IDialogInterface
     {
-        void Cancel();
-        void Dismiss();
     }
 
     public partial interface IDialogInterfaceOnShowListener
@@ -38,11 +34,6 @@ namespace Android.Content
     public partial interface IDialogInterfaceOnDismissListener
     {
         void OnDismiss(IDialogInterface dialog);
-    }
-
-    public partial interface IDialogInterfaceOnCancelListener
-    {
-        void OnCancel(IDialogInterface dialog);
     }
 
     public partial class DialogClickEventArgs : EventArgs
@@ -63,7 +54,6 @@ namespace Android.App
     {
         IDialogInterfaceOnShowListener showListener;
         IDialogInterfaceOnDismissListener dismissListener;
-        IDialogInterfaceOnCancelListener cancelListener;
         protected readonly LinearLayout Frame;
         internal readonly TextView TitleView;
         internal readonly FrameLayout ContentFrame;
@@ -84,11 +74,7 @@ namespace Android.App
         public Window Window { get; }
         public bool IsShowing { get; private set; }
         public bool Cancelable { get; private set; } = true;
-        internal Activity OwnerActivity => Context as Activity ?? (Context as ContextWrapper)?.BaseContext as Activity;
-
-        public event EventHandler ShowEvent;
-        public event EventHandler DismissEvent;
-        public event EventHandler CancelEvent;
+        internal Activity OwnerActivity => Context as Activity;
 
         public void SetTitle(string title)
         {
@@ -96,24 +82,15 @@ namespace Android.App
             TitleView.Visibility = string.IsNullOrEmpty(title) ? ViewStates.Gone : ViewStates.Visible;
         }
 
-        public void SetTitle(int titleId) => SetTitle(Context.GetString(titleId));
-
         public void SetContentView(View view)
         {
             ContentFrame.RemoveAllViews();
             ContentFrame.AddView(view);
         }
 
-        public void SetContentView(int layoutResId) => SetContentView(LayoutInflater.From(Context).Inflate(layoutResId, null, false));
-
-        public T FindViewById<T>(int id) where T : View => Window.DecorView.FindViewById<T>(id);
-        public View FindViewById(int id) => Window.DecorView.FindViewById(id);
-
         public void SetCancelable(bool flag) => Cancelable = flag;
-        public void SetCanceledOnTouchOutside(bool cancel) { }
         public void SetOnShowListener(IDialogInterfaceOnShowListener listener) => showListener = listener;
         public void SetOnDismissListener(IDialogInterfaceOnDismissListener listener) => dismissListener = listener;
-        public void SetOnCancelListener(IDialogInterfaceOnCancelListener listener) => cancelListener = listener;
 
         /// <summary>Shows the dialog; its show listener runs next on the main thread, as on a phone.</summary>
         public virtual void Show()
@@ -123,11 +100,7 @@ namespace Android.App
             IsShowing = true;
             var device = Device.Current;
             device.Dialogs.Add(this);
-            device.Post(() =>
-            {
-                showListener?.OnShow(this);
-                ShowEvent?.Invoke(this, EventArgs.Empty);
-            });
+            device.Post(() => showListener?.OnShow(this));
         }
 
         public virtual void Dismiss()
@@ -140,17 +113,12 @@ namespace Android.App
             if (device.Focus != null && device.Focus.IsDescendantOf(Window.DecorView))
                 device.Focus = null;
             dismissListener?.OnDismiss(this);
-            DismissEvent?.Invoke(this, EventArgs.Empty);
         }
 
         public virtual void Cancel()
         {
-            cancelListener?.OnCancel(this);
-            CancelEvent?.Invoke(this, EventArgs.Empty);
             Dismiss();
         }
-
-        public void Hide() => Dismiss();
 
         /// <summary>True when something in it can be touched or typed into (not a bare progress message).</summary>
         internal bool WaitsForUser => Window.DecorView.Descendants().Any(v => v.IsShown && (v.HasOnClickListeners || v is EditText));
@@ -163,12 +131,9 @@ namespace Android.App
         public View View;
         public string[] Items;
         public int CheckedItem = -1;
-        public bool SingleChoice;
         public EventHandler<DialogClickEventArgs> ItemsHandler;
         public readonly Dictionary<int, (string Text, EventHandler<DialogClickEventArgs> Handler)> Buttons = new Dictionary<int, (string, EventHandler<DialogClickEventArgs>)>();
         public bool Cancelable = true;
-        public IDialogInterfaceOnDismissListener DismissListener;
-        public IDialogInterfaceOnCancelListener CancelListener;
 
         public void Apply(AlertDialog dialog)
         {
@@ -178,26 +143,21 @@ namespace Android.App
             if (View != null)
                 dialog.SetView(View);
             if (Items != null)
-                dialog.SetItems(Items, CheckedItem, SingleChoice, ItemsHandler);
+                dialog.SetItems(Items, CheckedItem, ItemsHandler);
             foreach (var button in Buttons)
                 dialog.SetButton(button.Key, button.Value.Text, button.Value.Handler);
             dialog.SetCancelable(Cancelable);
-            if (DismissListener != null)
-                dialog.SetOnDismissListener(DismissListener);
-            if (CancelListener != null)
-                dialog.SetOnCancelListener(CancelListener);
         }
     }
 
-    /// <summary>A dialog row: a choice of SetItems or SetSingleChoiceItems.</summary>
+    /// <summary>A dialog row: a choice of SetSingleChoiceItems.</summary>
     internal sealed class DialogItem : TextView
     {
         public DialogItem(Context context) : base(context) { }
 
-        public bool SingleChoice;
         public bool Checked;
 
-        internal override string Describe() => (SingleChoice ? (Checked ? "(o) " : "( ) ") : "") + Quote(Text);
+        internal override string Describe() => (Checked ? "(o) " : "( ) ") + Quote(Text);
     }
 
     public partial class AlertDialog : Dialog
@@ -246,21 +206,18 @@ namespace Android.App
             };
         }
 
-        internal void SetItems(string[] items, int checkedItem, bool singleChoice, EventHandler<DialogClickEventArgs> handler)
+        internal void SetItems(string[] items, int checkedItem, EventHandler<DialogClickEventArgs> handler)
         {
             itemsView.RemoveAllViews();
             for (int i = 0; i < items.Length; i++)
             {
                 int which = i;
-                var row = new DialogItem(Context) { Text = items[i], SingleChoice = singleChoice, Checked = i == checkedItem };
+                var row = new DialogItem(Context) { Text = items[i], Checked = i == checkedItem };
                 row.Click += (sender, e) =>
                 {
-                    if (singleChoice)
-                        foreach (var item in itemsView.Descendants().OfType<DialogItem>())
-                            item.Checked = item == row;
+                    foreach (var item in itemsView.Descendants().OfType<DialogItem>())
+                        item.Checked = item == row;
                     handler?.Invoke(this, new DialogClickEventArgs(which));
-                    if (!singleChoice)
-                        Dismiss();
                 };
                 itemsView.AddView(row);
             }
@@ -269,8 +226,6 @@ namespace Android.App
         public partial class Builder : AlertBuilder<Builder, AlertDialog>
         {
             public Builder(Context context) : base(context) { }
-
-            public Builder(Context context, int themeResId) : this(context) { }
 
             protected override AlertDialog NewDialog() => new AlertDialog(Context);
         }
@@ -290,24 +245,15 @@ namespace Android.App
         public Context Context { get; }
 
         public TBuilder SetTitle(string title) { spec.Title = title; return (TBuilder)this; }
-        public TBuilder SetTitle(int titleId) => SetTitle(Context.GetString(titleId));
         public TBuilder SetMessage(string message) { spec.Message = message; return (TBuilder)this; }
         public TBuilder SetMessage(int messageId) => SetMessage(Context.GetString(messageId));
         public TBuilder SetView(View view) { spec.View = view; return (TBuilder)this; }
-        public TBuilder SetView(int layoutResId) => SetView(LayoutInflater.From(Context).Inflate(layoutResId, null, false));
-        public TBuilder SetIcon(int iconId) => (TBuilder)this;
         public TBuilder SetCancelable(bool cancelable) { spec.Cancelable = cancelable; return (TBuilder)this; }
         public TBuilder SetPositiveButton(string text, EventHandler<DialogClickEventArgs> handler) { spec.Buttons[DialogInterface.ButtonPositive] = (text, handler); return (TBuilder)this; }
         public TBuilder SetPositiveButton(int textId, EventHandler<DialogClickEventArgs> handler) => SetPositiveButton(Context.GetString(textId), handler);
         public TBuilder SetNegativeButton(string text, EventHandler<DialogClickEventArgs> handler) { spec.Buttons[DialogInterface.ButtonNegative] = (text, handler); return (TBuilder)this; }
         public TBuilder SetNegativeButton(int textId, EventHandler<DialogClickEventArgs> handler) => SetNegativeButton(Context.GetString(textId), handler);
-        public TBuilder SetNeutralButton(string text, EventHandler<DialogClickEventArgs> handler) { spec.Buttons[DialogInterface.ButtonNeutral] = (text, handler); return (TBuilder)this; }
-        public TBuilder SetNeutralButton(int textId, EventHandler<DialogClickEventArgs> handler) => SetNeutralButton(Context.GetString(textId), handler);
-        public TBuilder SetItems(string[] items, EventHandler<DialogClickEventArgs> handler) { spec.Items = items; spec.ItemsHandler = handler; spec.SingleChoice = false; return (TBuilder)this; }
-        public TBuilder SetItems(int itemsId, EventHandler<DialogClickEventArgs> handler) => SetItems(Context.Resources.GetStringArray(itemsId), handler);
-        public TBuilder SetSingleChoiceItems(string[] items, int checkedItem, EventHandler<DialogClickEventArgs> handler) { spec.Items = items; spec.CheckedItem = checkedItem; spec.ItemsHandler = handler; spec.SingleChoice = true; return (TBuilder)this; }
-        public TBuilder SetOnDismissListener(IDialogInterfaceOnDismissListener listener) { spec.DismissListener = listener; return (TBuilder)this; }
-        public TBuilder SetOnCancelListener(IDialogInterfaceOnCancelListener listener) { spec.CancelListener = listener; return (TBuilder)this; }
+        public TBuilder SetSingleChoiceItems(string[] items, int checkedItem, EventHandler<DialogClickEventArgs> handler) { spec.Items = items; spec.CheckedItem = checkedItem; spec.ItemsHandler = handler; return (TBuilder)this; }
 
         protected abstract TDialog NewDialog();
 
@@ -325,22 +271,6 @@ namespace Android.App
             return dialog;
         }
     }
-
-    public partial class ProgressDialog : AlertDialog
-    {
-        public ProgressDialog(Context context) : base(context) { }
-
-        public bool Indeterminate { get; set; } = true;
-
-        public static ProgressDialog Show(Context context, string title, string message)
-        {
-            var dialog = new ProgressDialog(context);
-            dialog.SetTitle(title);
-            dialog.SetMessage(message);
-            dialog.Show();
-            return dialog;
-        }
-    }
 }
 
 namespace AndroidX.AppCompat.App
@@ -352,8 +282,6 @@ namespace AndroidX.AppCompat.App
         public new partial class Builder : Android.App.AlertBuilder<Builder, AlertDialog>
         {
             public Builder(Context context) : base(context) { }
-
-            public Builder(Context context, int themeResId) : this(context) { }
 
             protected override AlertDialog NewDialog() => new AlertDialog(Context);
         }

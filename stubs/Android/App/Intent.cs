@@ -74,17 +74,13 @@ namespace Android.Content
             return this;
         }
 
-        public bool HasExtra(string name) => extras != null && extras.ContainsKey(name);
-
         public Intent PutExtra(string name, string value) { Put().PutString(name, value); return this; }
         public Intent PutExtra(string name, int value) { Put().PutInt(name, value); return this; }
         public Intent PutExtra(string name, bool value) { Put().PutBoolean(name, value); return this; }
-        public Intent PutExtra(string name, long value) { Put().PutLong(name, value); return this; }
         public Intent PutExtras(Bundle bundle) { if (bundle != null) Put().PutAll(bundle); return this; }
 
         public string GetStringExtra(string name) => extras?.GetString(name);
         public int GetIntExtra(string name, int defaultValue) => extras == null ? defaultValue : extras.GetInt(name, defaultValue);
         public bool GetBooleanExtra(string name, bool defaultValue) => extras == null ? defaultValue : extras.GetBoolean(name, defaultValue);
-        public long GetLongExtra(string name, long defaultValue) => extras == null ? defaultValue : extras.GetLong(name, defaultValue);
     }
 }

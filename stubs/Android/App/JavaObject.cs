@@ -5,12 +5,7 @@ namespace Java.Lang
 {
     public partial class Object : IDisposable
     {
-        public bool IsDisposed { get; private set; }
-
-        public virtual void Dispose()
-        {
-            IsDisposed = true;
-        }
+        public virtual void Dispose() { }
     }
 
     public partial interface ICharSequence

@@ -1,4 +1,4 @@
-// Stands in for Google.Android.Material widgets (TextInputLayout, TextInputEditText, Chip, ChipGroup, TabLayout, FloatingActionButton).
+// Stands in for Google.Android.Material widgets (TextInputLayout, TextInputEditText, ChipGroup, TabLayout).
 using System;
 using System.Linq;
 using System.Xml.Linq;
@@ -10,11 +10,9 @@ using Android.Widget;
 
 namespace Google.Android.Material.TextField
 {
-    /// <summary>A labelled box around an EditText, with hint, helper text and error.</summary>
+    /// <summary>A labelled box around an EditText, with hint and helper text.</summary>
     public partial class TextInputLayout : LinearLayout
     {
-        string error;
-
         public TextInputLayout(Context context) : base(context) { }
 
         public string Hint { get; set; }
@@ -22,18 +20,6 @@ namespace Google.Android.Material.TextField
         public bool HelperTextEnabled { get; set; }
         public string PlaceholderText { get; set; }
         public int? HelperTextColor { get; private set; }
-        public bool ErrorEnabled { get; set; }
-
-        public string Error
-        {
-            get => ErrorEnabled ? error : null;
-            set
-            {
-                error = value;
-                if (!string.IsNullOrEmpty(value))
-                    ErrorEnabled = true;
-            }
-        }
 
         public EditText EditText => Descendants().OfType<EditText>().FirstOrDefault();
 
@@ -55,8 +41,6 @@ namespace Google.Android.Material.TextField
                 text += "hint=" + Quote(Hint);
             if (HelperTextEnabled && HelperText != null)
                 text += " helper=" + Quote(HelperText) + (HelperTextColor is int color ? "(#" + color.ToString("X8") + ")" : "");
-            if (Error != null)
-                text += " error=" + Quote(Error);
             if (PlaceholderText != null && string.IsNullOrEmpty(EditText?.Text))
                 text += " placeholder=" + Quote(PlaceholderText);
             return text.Trim();
@@ -71,47 +55,9 @@ namespace Google.Android.Material.TextField
 
 namespace Google.Android.Material.Chip
 {
-    public partial class Chip : CheckBox
-    {
-        public Chip(Context context) : base(context) { }
-    }
-
     public partial class ChipGroup : LinearLayout
     {
         public ChipGroup(Context context) : base(context) { }
-
-        public bool SingleSelection { get; set; }
-
-        public int CheckedChipId => Descendants().OfType<Chip>().FirstOrDefault(c => c.Checked)?.Id ?? View.NoId;
-
-        public void Check(int id)
-        {
-            foreach (var chip in Descendants().OfType<Chip>())
-                if (chip.Id == id)
-                    chip.Checked = true;
-                else if (SingleSelection)
-                    chip.Checked = false;
-        }
-
-        public void ClearCheck()
-        {
-            foreach (var chip in Descendants().OfType<Chip>())
-                chip.Checked = false;
-        }
-
-        internal override void ApplyAttributes(XElement element)
-        {
-            base.ApplyAttributes(element);
-            SingleSelection = LayoutInflater.Attr(element, "singleSelection") == "true";
-        }
-    }
-}
-
-namespace Google.Android.Material.FloatingActionButton
-{
-    public partial class FloatingActionButton : ImageButton
-    {
-        public FloatingActionButton(Context context) : base(context) { }
     }
 }
 
@@ -121,11 +67,7 @@ namespace Google.Android.Material.Tabs
     public partial class TabLayout : LinearLayout
     {
         public const int ModeScrollable = 0;
-        public const int ModeFixed = 1;
-        public const int ModeAuto = 2;
-        public const int GravityFill = 0;
         public const int GravityCenter = 1;
-        public const int GravityStart = 2;
 
         AndroidX.ViewPager.Widget.ViewPager pager;
 
@@ -133,7 +75,6 @@ namespace Google.Android.Material.Tabs
 
         public int TabMode { get; set; }
         public int TabGravity { get; set; }
-        public int TabCount => ChildCount;
         public int SelectedTabPosition => pager?.CurrentItem ?? 0;
 
         public void SetTabTextColors(int normalColor, int selectedColor) { }

@@ -9,74 +9,33 @@ using Android.Views;
 
 namespace Android.Views
 {
-    [Flags]
-    public enum ShowAsAction
-    {
-        Never = 0,
-        IfRoom = 1,
-        Always = 2,
-        WithText = 4,
-        CollapseActionView = 8,
-    }
-
     public interface IMenu
     {
-        IMenuItem Add(string title);
         IMenuItem Add(int groupId, int itemId, int order, string title);
-        IMenuItem Add(int groupId, int itemId, int order, int titleRes);
-        IMenuItem FindItem(int id);
-        IMenuItem GetItem(int index);
-        int Size();
-        void Clear();
-        void RemoveItem(int id);
     }
 
     public interface IMenuItem
     {
         int ItemId { get; }
-        int GroupId { get; }
-        string Title { get; }
-        Java.Lang.ICharSequence TitleFormatted { get; }
-        bool IsVisible { get; }
         bool IsEnabled { get; }
-        bool IsChecked { get; }
-        View ActionView { get; }
-        IMenuItem SetTitle(string title);
-        IMenuItem SetTitle(int titleRes);
         IMenuItem SetVisible(bool visible);
         IMenuItem SetEnabled(bool enabled);
         IMenuItem SetChecked(bool isChecked);
-        IMenuItem SetIcon(int iconRes);
-        IMenuItem SetActionView(View view);
-        void SetShowAsAction(ShowAsAction actionEnum);
     }
 
     /// <summary>The menu kept behind IMenu.</summary>
     public partial class Menu : Java.Lang.Object, IMenu
     {
-        readonly Context context;
         internal readonly List<MenuItem> Items = new List<MenuItem>();
 
-        public Menu(Context context)
-        {
-            this.context = context;
-        }
-
-        public IMenuItem Add(string title) => Add(0, 0, 0, title);
-        public IMenuItem Add(int groupId, int itemId, int order, int titleRes) => Add(groupId, itemId, order, context.GetString(titleRes));
+        public Menu(Context context) { }
 
         public IMenuItem Add(int groupId, int itemId, int order, string title)
         {
-            var item = new MenuItem(context) { ItemId = itemId, GroupId = groupId, Title = title };
+            var item = new MenuItem { ItemId = itemId, Title = title };
             Items.Add(item);
             return item;
         }
-
-        public IMenuItem FindItem(int id) => Items.FirstOrDefault(i => i.ItemId == id);
-        public IMenuItem GetItem(int index) => Items[index];
-        public int Size() => Items.Count;
-        public void Clear() => Items.Clear();
-        public void RemoveItem(int id) => Items.RemoveAll(i => i.ItemId == id);
 
         /// <summary>The visible item whose id name or title is the given text.</summary>
         public IMenuItem Find(string idOrTitle)
@@ -95,43 +54,22 @@ namespace Android.Views
 
     public partial class MenuItem : Java.Lang.Object, IMenuItem
     {
-        readonly Context context;
-
-        internal MenuItem(Context context)
-        {
-            this.context = context;
-        }
+        internal MenuItem() { }
 
         public int ItemId { get; internal set; }
-        public int GroupId { get; internal set; }
         public string Title { get; internal set; }
-        public Java.Lang.ICharSequence TitleFormatted => new Java.Lang.String(Title);
         public bool IsVisible { get; private set; } = true;
         public bool IsEnabled { get; private set; } = true;
-        public bool IsCheckable { get; internal set; }
         public bool IsChecked { get; private set; }
-        public View ActionView { get; private set; }
-        public int IconRes { get; private set; }
-        public ShowAsAction ShowAsAction { get; private set; }
 
-        public IMenuItem SetTitle(string title) { Title = title; return this; }
-        public IMenuItem SetTitle(int titleRes) { Title = context.GetString(titleRes); return this; }
         public IMenuItem SetVisible(bool visible) { IsVisible = visible; return this; }
         public IMenuItem SetEnabled(bool enabled) { IsEnabled = enabled; return this; }
         public IMenuItem SetChecked(bool isChecked) { IsChecked = isChecked; return this; }
-        public IMenuItem SetIcon(int iconRes) { IconRes = iconRes; return this; }
-        public IMenuItem SetActionView(View view) { ActionView = view; return this; }
-        public void SetShowAsAction(ShowAsAction actionEnum) { ShowAsAction = actionEnum; }
     }
 
     public partial class MenuInflater : Java.Lang.Object
     {
-        readonly Context context;
-
-        public MenuInflater(Context context)
-        {
-            this.context = context;
-        }
+        public MenuInflater(Context context) { }
 
         /// <summary>Adds the items of the menu XML resource to the menu.</summary>
         public void Inflate(int menuRes, IMenu menu)
@@ -173,17 +111,13 @@ namespace Android.Widget
         public PopupMenu(Context context, View anchor)
         {
             Context = context;
-            Anchor = anchor;
             Menu = new Android.Views.Menu(context);
         }
 
         public Context Context { get; }
-        public View Anchor { get; }
         public IMenu Menu { get; }
         public MenuInflater MenuInflater => new MenuInflater(Context);
         internal Android.App.Activity Owner { get; private set; }
-
-        public event EventHandler<MenuItemClickEventArgs> MenuItemClick;
 
         public void Inflate(int menuRes) => MenuInflater.Inflate(menuRes, Menu);
 
@@ -210,27 +144,12 @@ namespace Android.Widget
         public bool PerformItemClick(IMenuItem item)
         {
             Dismiss();
-            if (listener != null)
-                return listener.OnMenuItemClick(item);
-            var args = new MenuItemClickEventArgs(item);
-            MenuItemClick?.Invoke(this, args);
-            return args.Handled;
+            return listener == null || listener.OnMenuItemClick(item);
         }
 
         public interface IOnMenuItemClickListener
         {
             bool OnMenuItemClick(IMenuItem item);
-        }
-
-        public class MenuItemClickEventArgs : EventArgs
-        {
-            public MenuItemClickEventArgs(IMenuItem item)
-            {
-                Item = item;
-            }
-
-            public IMenuItem Item { get; }
-            public bool Handled { get; set; } = true;
         }
     }
 }

@@ -1,4 +1,4 @@
-// Stands in for Android's SharedPreferences (and PreferenceManager): key/value settings kept in a file under the phone's data folder.
+// Stands in for Android's SharedPreferences: key/value settings kept in a file under the phone's data folder.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -11,12 +11,8 @@ namespace Android.Content
 {
     public partial interface ISharedPreferences
     {
-        bool Contains(string key);
         string GetString(string key, string defValue);
         int GetInt(string key, int defValue);
-        long GetLong(string key, long defValue);
-        float GetFloat(string key, float defValue);
-        bool GetBoolean(string key, bool defValue);
         ISharedPreferencesEditor Edit();
     }
 
@@ -24,12 +20,6 @@ namespace Android.Content
     {
         ISharedPreferencesEditor PutString(string key, string value);
         ISharedPreferencesEditor PutInt(string key, int value);
-        ISharedPreferencesEditor PutLong(string key, long value);
-        ISharedPreferencesEditor PutFloat(string key, float value);
-        ISharedPreferencesEditor PutBoolean(string key, bool value);
-        ISharedPreferencesEditor Remove(string key);
-        ISharedPreferencesEditor Clear();
-        bool Commit();
         void Apply();
     }
 
@@ -49,14 +39,7 @@ namespace Android.Content
             {
                 string key = (string)element.Attribute("name");
                 string value = (string)element.Attribute("value");
-                values[key] = element.Name.LocalName switch
-                {
-                    "int" => int.Parse(value, CultureInfo.InvariantCulture),
-                    "long" => long.Parse(value, CultureInfo.InvariantCulture),
-                    "float" => float.Parse(value, CultureInfo.InvariantCulture),
-                    "boolean" => bool.Parse(value),
-                    _ => element.Value,
-                };
+                values[key] = element.Name.LocalName == "int" ? int.Parse(value, CultureInfo.InvariantCulture) : element.Value;
             }
         }
 
@@ -77,20 +60,14 @@ namespace Android.Content
                 return values.TryGetValue(key, out var value) ? value : null;
         }
 
-        public bool Contains(string key) => Get(key) != null;
         public string GetString(string key, string defValue) => Get(key) as string ?? defValue;
         public int GetInt(string key, int defValue) => Get(key) is int v ? v : defValue;
-        public long GetLong(string key, long defValue) => Get(key) is long v ? v : defValue;
-        public float GetFloat(string key, float defValue) => Get(key) is float v ? v : defValue;
-        public bool GetBoolean(string key, bool defValue) => Get(key) is bool v ? v : defValue;
         public ISharedPreferencesEditor Edit() => new Editor(this);
 
-        bool Write(Dictionary<string, object> changes, bool clear)
+        void Write(Dictionary<string, object> changes)
         {
             lock (values)
             {
-                if (clear)
-                    values.Clear();
                 foreach (var change in changes)
                 {
                     if (change.Value == null)
@@ -98,16 +75,11 @@ namespace Android.Content
                     else
                         values[change.Key] = change.Value;
                 }
-                var root = new XElement("map", values.Select(pair => pair.Value switch
-                {
-                    string s => new XElement("string", new XAttribute("name", pair.Key), s),
-                    bool b => new XElement("boolean", new XAttribute("name", pair.Key), new XAttribute("value", b ? "true" : "false")),
-                    float f => new XElement("float", new XAttribute("name", pair.Key), new XAttribute("value", f.ToString(CultureInfo.InvariantCulture))),
-                    _ => new XElement(pair.Value is int ? "int" : "long", new XAttribute("name", pair.Key), new XAttribute("value", Convert.ToString(pair.Value, CultureInfo.InvariantCulture))),
-                }));
+                var root = new XElement("map", values.Select(pair => pair.Value is string s
+                    ? new XElement("string", new XAttribute("name", pair.Key), s)
+                    : new XElement("int", new XAttribute("name", pair.Key), new XAttribute("value", Convert.ToString(pair.Value, CultureInfo.InvariantCulture)))));
                 Directory.CreateDirectory(Path.GetDirectoryName(path));
                 new XDocument(root).Save(path);
-                return true;
             }
         }
 
@@ -115,7 +87,6 @@ namespace Android.Content
         {
             readonly SharedPreferences prefs;
             readonly Dictionary<string, object> changes = new Dictionary<string, object>();
-            bool clear;
 
             public Editor(SharedPreferences prefs)
             {
@@ -130,30 +101,7 @@ namespace Android.Content
 
             public ISharedPreferencesEditor PutString(string key, string value) => Put(key, value);
             public ISharedPreferencesEditor PutInt(string key, int value) => Put(key, value);
-            public ISharedPreferencesEditor PutLong(string key, long value) => Put(key, value);
-            public ISharedPreferencesEditor PutFloat(string key, float value) => Put(key, value);
-            public ISharedPreferencesEditor PutBoolean(string key, bool value) => Put(key, value);
-            public ISharedPreferencesEditor Remove(string key) => Put(key, null);
-
-            public ISharedPreferencesEditor Clear()
-            {
-                clear = true;
-                return this;
-            }
-
-            public bool Commit() => prefs.Write(changes, clear);
-            public void Apply() => Commit();
-        }
-    }
-}
-
-namespace Android.Preferences
-{
-    public static partial class PreferenceManager
-    {
-        public static Android.Content.ISharedPreferences GetDefaultSharedPreferences(Android.Content.Context context)
-        {
-            return context.GetSharedPreferences(context.PackageName + "_preferences", Android.Content.FileCreationMode.Private);
+            public void Apply() => prefs.Write(changes);
         }
     }
 }

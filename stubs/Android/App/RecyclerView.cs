@@ -16,7 +16,6 @@ namespace AndroidX.RecyclerView.Widget
         Adapter adapter;
         LayoutManager layoutManager;
         readonly List<OnScrollListener> scrollListeners = new List<OnScrollListener>();
-        readonly List<ItemDecoration> decorations = new List<ItemDecoration>();
         readonly List<ViewHolder> rows = new List<ViewHolder>();
         bool dirty;
         internal int FirstVisible;
@@ -46,14 +45,9 @@ namespace AndroidX.RecyclerView.Widget
 
         public LayoutManager GetLayoutManager() => layoutManager;
 
-        public void AddItemDecoration(ItemDecoration decor) => decorations.Add(decor);
-        public void RemoveItemDecoration(ItemDecoration decor) => decorations.Remove(decor);
+        public void AddItemDecoration(ItemDecoration decor) { }
         public void AddOnScrollListener(OnScrollListener listener) => scrollListeners.Add(listener);
         public void RemoveOnScrollListener(OnScrollListener listener) => scrollListeners.Remove(listener);
-        public void ClearOnScrollListeners() => scrollListeners.Clear();
-
-        // The adapter's rows are this list's children; the app does not add views to it.
-        public override void AddView(View child, int index) { }
 
         internal void MarkDirty() => dirty = true;
 
@@ -74,8 +68,6 @@ namespace AndroidX.RecyclerView.Widget
             foreach (var listener in scrollListeners.ToList())
                 listener.OnScrolled(this, 0, dy);
         }
-
-        public void SmoothScrollToPosition(int position) => ScrollToPosition(position);
 
         /// <summary>The view holder of a row, laying the list out first if its data changed.</summary>
         public ViewHolder FindViewHolderForAdapterPosition(int position)
@@ -103,9 +95,7 @@ namespace AndroidX.RecyclerView.Widget
             {
                 int viewType = adapter.GetItemViewType(position);
                 var holder = adapter.OnCreateViewHolder(this, viewType);
-                holder.ItemViewType = viewType;
                 holder.AdapterPosition = position;
-                holder.ItemId = adapter.GetItemId(position);
                 holder.ItemView.Parent?.RemoveView(holder.ItemView);
                 base.AddView(holder.ItemView, -1);
                 rows.Add(holder);
@@ -142,21 +132,12 @@ namespace AndroidX.RecyclerView.Widget
             public abstract void OnBindViewHolder(ViewHolder holder, int position);
             public virtual int GetItemViewType(int position) => 0;
             public virtual long GetItemId(int position) => NoId;
-            public bool HasStableIds { get; set; }
 
-            void Changed()
+            public void NotifyDataSetChanged()
             {
                 foreach (var list in Lists)
                     list.MarkDirty();
             }
-
-            public void NotifyDataSetChanged() => Changed();
-            public void NotifyItemChanged(int position) => Changed();
-            public void NotifyItemInserted(int position) => Changed();
-            public void NotifyItemRemoved(int position) => Changed();
-            public void NotifyItemRangeChanged(int positionStart, int itemCount) => Changed();
-            public void NotifyItemRangeInserted(int positionStart, int itemCount) => Changed();
-            public void NotifyItemRangeRemoved(int positionStart, int itemCount) => Changed();
         }
 
         public abstract partial class ViewHolder : Java.Lang.Object
@@ -168,11 +149,6 @@ namespace AndroidX.RecyclerView.Widget
 
             public View ItemView { get; }
             public int AdapterPosition { get; internal set; } = NoPosition;
-            public int LayoutPosition => AdapterPosition;
-            public int BindingAdapterPosition => AdapterPosition;
-            public int AbsoluteAdapterPosition => AdapterPosition;
-            public int ItemViewType { get; internal set; }
-            public long ItemId { get; internal set; } = NoId;
         }
 
         public abstract partial class LayoutManager : Java.Lang.Object
@@ -180,7 +156,6 @@ namespace AndroidX.RecyclerView.Widget
             internal RecyclerView List;
 
             public int ItemCount => List?.GetAdapter()?.ItemCount ?? 0;
-            public int ChildCount => List?.ChildCount ?? 0;
         }
 
         public abstract partial class ItemDecoration : Java.Lang.Object
@@ -190,27 +165,14 @@ namespace AndroidX.RecyclerView.Widget
         public abstract partial class OnScrollListener : Java.Lang.Object
         {
             public virtual void OnScrolled(RecyclerView recyclerView, int dx, int dy) { }
-            public virtual void OnScrollStateChanged(RecyclerView recyclerView, int newState) { }
         }
     }
 
     public partial class LinearLayoutManager : RecyclerView.LayoutManager
     {
-        public const int Horizontal = 0;
-        public const int Vertical = 1;
-
-        public LinearLayoutManager(Context context) : this(context, Vertical, false) { }
-
-        public LinearLayoutManager(Context context, int orientation, bool reverseLayout)
-        {
-            Orientation = orientation;
-        }
-
-        public int Orientation { get; set; }
+        public LinearLayoutManager(Context context) { }
 
         public int FindFirstVisibleItemPosition() => ItemCount == 0 ? RecyclerView.NoPosition : List.FirstVisible;
         public int FindLastVisibleItemPosition() => ItemCount == 0 ? RecyclerView.NoPosition : Math.Min(ItemCount, List.FirstVisible + RecyclerView.RowsPerScreen) - 1;
-        public int FindFirstCompletelyVisibleItemPosition() => FindFirstVisibleItemPosition();
-        public int FindLastCompletelyVisibleItemPosition() => FindLastVisibleItemPosition();
     }
 }

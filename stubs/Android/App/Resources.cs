@@ -23,7 +23,6 @@ namespace Android
             public const int Content = 0x01020002;
             public const int Message = 0x0102000b;
             public const int Title = 0x01020016;
-            public const int Text1 = 0x01020014;
             public const int Button1 = 0x01020019;
             public const int Button2 = 0x0102001a;
             public const int Button3 = 0x0102001b;
@@ -58,7 +57,6 @@ namespace Android.Stubs
                 Add("android:id", "content", Android.Resource.Id.Content);
                 Add("android:id", "message", Android.Resource.Id.Message);
                 Add("android:id", "title", Android.Resource.Id.Title);
-                Add("android:id", "text1", Android.Resource.Id.Text1);
                 Add("android:id", "button1", Android.Resource.Id.Button1);
                 Add("android:id", "button2", Android.Resource.Id.Button2);
                 Add("android:id", "button3", Android.Resource.Id.Button3);
@@ -98,13 +96,6 @@ namespace Android.Stubs
             EnsureLoaded();
             lock (gate)
                 return byId.TryGetValue(id, out var entry) ? entry.Name : null;
-        }
-
-        public static string KindOf(int id)
-        {
-            EnsureLoaded();
-            lock (gate)
-                return byId.TryGetValue(id, out var entry) ? entry.Kind : null;
         }
 
         /// <summary>The id of a named resource; ids a layout declares but the class lacks get a new one.</summary>
@@ -259,8 +250,6 @@ namespace Android.Content.Res
         }
 
         public int DefaultColor { get; }
-
-        public static ColorStateList ValueOf(Color color) => new ColorStateList(color.ToArgb());
     }
 
     /// <summary>The app's resources: strings, colours and drawables by id.</summary>
@@ -282,39 +271,9 @@ namespace Android.Content.Res
 
         public string GetString(int id) => ResourceTable.StringValue(Value("string", id));
 
-        /// <summary>Formats the string with Java's format rules (%s, %1$s, %d, %.2f).</summary>
-        public string GetString(int id, params object[] formatArgs)
-        {
-            string format = GetString(id);
-            int next = 0;
-            return Regex.Replace(format, @"%(?:(\d+)\$)?(?:\.(\d+))?([sdfn%])", m =>
-            {
-                char conversion = m.Groups[3].Value[0];
-                if (conversion == '%')
-                    return "%";
-                if (conversion == 'n')
-                    return "\n";
-                int index = m.Groups[1].Success ? int.Parse(m.Groups[1].Value) - 1 : next++;
-                object arg = formatArgs[index];
-                if (conversion == 'f')
-                    return Convert.ToDouble(arg).ToString("F" + (m.Groups[2].Success ? m.Groups[2].Value : "6"), CultureInfo.InvariantCulture);
-                return Convert.ToString(arg, CultureInfo.InvariantCulture);
-            });
-        }
-
-        public string[] GetStringArray(int id) => Value("string-array", id).Elements("item").Select(ResourceTable.StringValue).ToArray();
-
         public Color GetColor(int id) => new Color(ResourceTable.ParseColor(Value("color", id).Value));
 
         public ColorStateList GetColorStateList(int id) => new ColorStateList(GetColor(id).ToArgb());
-
-        public Drawable GetDrawable(int id)
-        {
-            string name = ResourceTable.NameOf(id) ?? throw new NotFoundException("Drawable resource ID #0x" + id.ToString("x"));
-            return new Drawable { Name = name };
-        }
-
-        public string GetResourceEntryName(int id) => ResourceTable.NameOf(id) ?? throw new NotFoundException("Resource ID #0x" + id.ToString("x"));
     }
 }
 
@@ -330,24 +289,9 @@ namespace Android.Graphics
             this.argb = argb;
         }
 
-        public Color(int r, int g, int b) : this(unchecked((int)0xFF000000) | (r << 16) | (g << 8) | b) { }
-
-        public byte A => (byte)(argb >> 24);
-        public byte R => (byte)(argb >> 16);
-        public byte G => (byte)(argb >> 8);
-        public byte B => (byte)argb;
-
         public int ToArgb() => argb;
 
         public static implicit operator int(Color color) => color.argb;
-
-        public static Color ParseColor(string colorString) => new Color(ResourceTable.ParseColor(colorString));
-
-        public static Color White => new Color(unchecked((int)0xFFFFFFFF));
-        public static Color Black => new Color(unchecked((int)0xFF000000));
-        public static Color Red => new Color(unchecked((int)0xFFFF0000));
-        public static Color Green => new Color(unchecked((int)0xFF00FF00));
-        public static Color Transparent => new Color(0);
 
         public override string ToString() => "#" + argb.ToString("X8");
     }
@@ -355,17 +299,9 @@ namespace Android.Graphics
 
 namespace Android.Graphics.Drawables
 {
-    /// <summary>An image; it keeps its resource name and tint, as nothing is drawn here.</summary>
+    /// <summary>An image; nothing is drawn here.</summary>
     public partial class Drawable : Java.Lang.Object
     {
-        public string Name { get; set; }
-        public int? Tint { get; private set; }
-
-        public void SetTint(int tintColor)
-        {
-            Tint = tintColor;
-        }
-
-        public Drawable Mutate() => this;
+        public void SetTint(int tintColor) { }
     }
 }

@@ -5,7 +5,6 @@ using System.Linq;
 using System.Text;
 using System.Xml.Linq;
 using Android.Content;
-using Android.Graphics;
 using Android.Stubs;
 
 namespace Android.Views
@@ -21,18 +20,11 @@ namespace Android.Views
     {
         Down = 0,
         Up = 1,
-        Multiple = 2,
     }
 
     public enum Keycode
     {
-        Unknown = 0,
-        Back = 4,
-        Tab = 61,
         Enter = 66,
-        Del = 67,
-        Menu = 82,
-        Search = 84,
         NumpadEnter = 160,
     }
 
@@ -65,12 +57,8 @@ namespace Android.Views
         public Context Context { get; }
         public int Id { get; set; } = NoId;
         public ViewGroup Parent { get; internal set; }
-        public Java.Lang.Object Tag { get; set; }
         public bool Enabled { get; set; } = true;
-        public bool Clickable { get; set; }
-        public bool Focusable { get; set; } = true;
         public float Elevation { get; set; }
-        public float Alpha { get; set; } = 1;
 
         public ViewStates Visibility
         {
@@ -100,7 +88,7 @@ namespace Android.Views
         // Xamarin keeps one listener: the Click event and SetOnClickListener replace each other.
         public event EventHandler Click
         {
-            add { clickListener = null; click += value; Clickable = true; }
+            add { clickListener = null; click += value; }
             remove { click -= value; }
         }
 
@@ -108,7 +96,6 @@ namespace Android.Views
         {
             click = null;
             clickListener = l;
-            Clickable = true;
         }
 
         public bool HasOnClickListeners => clickListener != null || click != null;
@@ -144,14 +131,9 @@ namespace Android.Views
             BackgroundName = ResourceTable.NameOf(resid);
         }
 
-        public void SetBackgroundColor(Color color)
-        {
-            BackgroundName = color.ToString();
-        }
-
         public bool RequestFocus()
         {
-            if (!Focusable || !IsShown)
+            if (!IsShown)
                 return false;
             Device.Current.Focus = this;
             return true;
@@ -161,18 +143,6 @@ namespace Android.Views
         {
             if (Device.Current.Focus == this)
                 Device.Current.Focus = null;
-        }
-
-        public bool Post(Action action)
-        {
-            Device.Current.Post(action);
-            return true;
-        }
-
-        public bool PostDelayed(Action action, long delayMillis)
-        {
-            Device.Current.PostDelayed(action, delayMillis);
-            return true;
         }
 
         public T FindViewById<T>(int id) where T : View => (T)FindViewById(id);
@@ -200,8 +170,6 @@ namespace Android.Views
             }
             if (LayoutInflater.Attr(element, "enabled") == "false")
                 Enabled = false;
-            if (LayoutInflater.Attr(element, "clickable") == "true")
-                Clickable = true;
             var background = LayoutInflater.Attr(element, "background");
             if (background != null && background.StartsWith("@"))
                 BackgroundName = background.Substring(background.IndexOf('/') + 1);
@@ -352,21 +320,6 @@ namespace Android.Views
             foreach (var child in children.ToList())
                 child.Render(text, indent);
         }
-
-        public partial class LayoutParams : Java.Lang.Object
-        {
-            public const int MatchParent = -1;
-            public const int WrapContent = -2;
-
-            public LayoutParams(int width, int height)
-            {
-                Width = width;
-                Height = height;
-            }
-
-            public int Width { get; set; }
-            public int Height { get; set; }
-        }
     }
 
     /// <summary>Makes stand-in views from the app's layout XML: each element name maps to the stand-in class of that name.</summary>
@@ -383,8 +336,6 @@ namespace Android.Views
         public Context Context { get; }
 
         public static LayoutInflater From(Context context) => new LayoutInflater(context);
-
-        public View Inflate(int resource, ViewGroup root) => Inflate(resource, root, root != null);
 
         public View Inflate(int resource, ViewGroup root, bool attachToRoot)
         {
@@ -472,12 +423,6 @@ namespace Android.Views.InputMethods
 {
     public enum ImeAction
     {
-        Unspecified = 0,
-        None = 1,
-        Go = 2,
-        Search = 3,
-        Send = 4,
-        Next = 5,
         Done = 6,
     }
 }

@@ -1,4 +1,4 @@
-// Stands in for Android.Widget (TextView, EditText, Button, ImageView, CheckBox, layouts, ProgressBar, Toast).
+// Stands in for Android.Widget (TextView, EditText, Button, ImageView, CheckBox, layouts, Toast).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -98,23 +98,9 @@ namespace Android.Widget
 
     public partial class CompoundButton : Button
     {
-        bool isChecked;
-
         public CompoundButton(Context context) : base(context) { }
 
-        public bool Checked
-        {
-            get => isChecked;
-            set
-            {
-                if (isChecked == value)
-                    return;
-                isChecked = value;
-                CheckedChange?.Invoke(this, new CheckedChangeEventArgs(value));
-            }
-        }
-
-        public event EventHandler<CheckedChangeEventArgs> CheckedChange;
+        public bool Checked { get; set; }
 
         public void Toggle() => Checked = !Checked;
 
@@ -128,20 +114,10 @@ namespace Android.Widget
         internal override void ApplyAttributes(XElement element)
         {
             base.ApplyAttributes(element);
-            isChecked = LayoutInflater.Attr(element, "checked") == "true";
+            Checked = LayoutInflater.Attr(element, "checked") == "true";
         }
 
         internal override string Describe() => (Checked ? "[x] " : "[ ] ") + Quote(Text);
-
-        public class CheckedChangeEventArgs : EventArgs
-        {
-            public CheckedChangeEventArgs(bool isChecked)
-            {
-                IsChecked = isChecked;
-            }
-
-            public bool IsChecked { get; }
-        }
     }
 
     public partial class CheckBox : CompoundButton
@@ -153,16 +129,7 @@ namespace Android.Widget
     {
         public ImageView(Context context) : base(context) { }
 
-        /// <summary>The image (the src drawable; an empty one when none was set).</summary>
-        public Drawable Drawable { get; private set; } = new Drawable();
-
-        internal override void ApplyAttributes(XElement element)
-        {
-            base.ApplyAttributes(element);
-            var src = LayoutInflater.Attr(element, "src") ?? LayoutInflater.Attr(element, "srcCompat");
-            if (src != null)
-                Drawable = new Drawable { Name = src.Substring(src.IndexOf('/') + 1) };
-        }
+        public Drawable Drawable { get; } = new Drawable();
     }
 
     public partial class ImageButton : ImageView

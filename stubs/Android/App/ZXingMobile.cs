@@ -15,11 +15,6 @@ namespace ZXing.Mobile
     {
         public static void Initialize(Android.App.Application app) { }
 
-        public string TopText { get; set; }
-        public string BottomText { get; set; }
-
-        public Task<Result> Scan() => Scan(new MobileBarcodeScanningOptions());
-
         /// <summary>Opens the camera until a barcode is read (the result) or the user goes back (null).</summary>
         public Task<Result> Scan(MobileBarcodeScanningOptions options)
         {
@@ -42,14 +37,6 @@ namespace ZXing.Mobile
                 : text.All(char.IsDigit) && text.Length == 12 ? BarcodeFormat.UPC_A
                 : BarcodeFormat.CODE_128;
             return new Result(text, null, null, format);
-        }
-
-        public void Cancel()
-        {
-            var device = Device.Current;
-            var pending = device.PendingCameraScan;
-            device.PendingCameraScan = null;
-            pending?.TrySetResult(null);
         }
     }
 }

@@ -22,7 +22,6 @@ namespace Android.Content
 	public partial class IntentFilter : Java.Lang.Object
 	{
 		readonly List<string> actions = new List<string>();
-		readonly List<string> categories = new List<string>();
 
 		public IntentFilter() { }
 
@@ -32,11 +31,10 @@ namespace Android.Content
 
 		public void AddAction(string action) => actions.Add(action);
 
-		public void AddCategory(string category) => categories.Add(category);
+		public void AddCategory(string category) { }
 
-		/// <summary>Android's rule: the action must be listed and every category of the intent must be in the filter.</summary>
-		public bool Matches(Intent intent) =>
-			intent.Action != null && actions.Contains(intent.Action) && intent.Categories.All(categories.Contains);
+		/// <summary>Android's rule: the action must be listed (the intents sent here have no categories).</summary>
+		public bool Matches(Intent intent) => intent.Action != null && actions.Contains(intent.Action);
 	}
 
 	public abstract partial class Context
@@ -100,13 +98,7 @@ namespace Android.Content
 	{
 		public const string CategoryDefault = "android.intent.category.DEFAULT";
 
-		readonly List<string> categories = new List<string>();
-
-		public IEnumerable<string> Categories => categories;
-		public string Package { get; private set; }
-
-		public Intent AddCategory(string category) { categories.Add(category); return this; }
-		public Intent SetPackage(string packageName) { Package = packageName; return this; }
+		public Intent SetPackage(string packageName) => this;
 
 		public Intent PutExtra(string name, Java.Lang.Object value) { Put().PutParcelable(name, value); return this; }
 		public Java.Lang.Object GetParcelableExtra(string name) => extras?.GetParcelable(name);
@@ -129,9 +121,7 @@ namespace Android.App
 	[Flags]
 	public enum PendingIntentFlags
 	{
-		UpdateCurrent = 0x08000000,
 		Immutable = 0x04000000,
-		Mutable = 0x02000000,
 	}
 
 	/// <summary>A broadcast to be sent later by someone else (here the USB service), with extras that sender adds.</summary>

@@ -9,9 +9,7 @@ namespace Android.OS
 	public enum BuildVersionCodes
 	{
 		Q = 29,
-		R = 30,
 		S = 31,
-		Tiramisu = 33,
 	}
 
 	public static partial class Build
@@ -31,9 +29,7 @@ namespace Android.OS
 
 	public partial class Handler : Java.Lang.Object
 	{
-		public Handler(Looper looper) { Looper = looper; }
-
-		public Looper Looper { get; }
+		public Handler(Looper looper) { }
 
 		/// <summary>Runs the action once after the delay on a pool thread.</summary>
 		public bool PostDelayed(Action action, long delayMillis)
@@ -80,7 +76,6 @@ namespace Android.Content.PM
 
 	public partial class PackageInfo : Java.Lang.Object
 	{
-		public string PackageName { get; internal set; }
 	}
 
 	public partial class ResolveInfo : Java.Lang.Object
@@ -105,7 +100,7 @@ namespace Android.Content.PM
 				.Select(p => p.Split(':')).ToDictionary(p => p[0], p => !(p.Length > 1 && p[1] == "disabled"));
 
 		public PackageInfo GetPackageInfo(string packageName, int flags) =>
-			Installed().ContainsKey(packageName) ? new PackageInfo { PackageName = packageName } : throw new NameNotFoundException(packageName);
+			Installed().ContainsKey(packageName) ? new PackageInfo() : throw new NameNotFoundException(packageName);
 
 		public ApplicationInfo GetApplicationInfo(string packageName, int flags) =>
 			Installed().TryGetValue(packageName, out var enabled) ? new ApplicationInfo { Enabled = enabled } : throw new NameNotFoundException(packageName);

@@ -88,7 +88,6 @@ namespace Com.Ftdi.J2xx
 	{
 		public class D2xxException : Exception
 		{
-			public D2xxException(string message) : base(message) { }
 		}
 
 		public partial class DriverParameters : Java.Lang.Object
@@ -100,11 +99,8 @@ namespace Com.Ftdi.J2xx
 
 		public static D2xxManager GetInstance(Context context) => instance;
 
-		public bool RequestPermission { get; private set; } = true;
-		public bool UsbRegisterBroadcast { get; private set; } = true;
-
-		public bool SetRequestPermission(bool value) { RequestPermission = value; return true; }
-		public bool SetUsbRegisterBroadcast(bool value) { UsbRegisterBroadcast = value; return true; }
+		public bool SetRequestPermission(bool value) => true;
+		public bool SetUsbRegisterBroadcast(bool value) => true;
 
 		public bool IsFtDevice(UsbDevice device) => device != null && device.VendorId == 0x0403;
 
@@ -141,27 +137,18 @@ namespace Com.Ftdi.J2xx
 		}
 
 		public bool IsOpen => client?.Connected == true;
-		public int BaudRate { get; private set; }
-		public bool Dtr { get; private set; }
-		public bool Rts { get; private set; }
 
 		public bool SetLatencyTimer(byte latency) => IsOpen;
 		public bool SetBitMode(byte mask, byte mode) => IsOpen;
 		public bool SetDataCharacteristics(byte dataBits, byte stopBits, byte parity) => IsOpen;
 		public bool SetFlowControl(short flowControl, byte xon, byte xoff) => IsOpen;
 
-		public bool SetBaudRate(int rate)
-		{
-			if (!IsOpen || rate <= 0 || rate > 3000000)
-				return false;
-			BaudRate = rate;
-			return true;
-		}
+		public bool SetBaudRate(int rate) => IsOpen && rate > 0 && rate <= 3000000;
 
-		public bool SetDtr() { Dtr = true; return IsOpen; }
-		public bool ClrDtr() { Dtr = false; return IsOpen; }
-		public bool SetRts() { Rts = true; return IsOpen; }
-		public bool ClrRts() { Rts = false; return IsOpen; }
+		public bool SetDtr() => IsOpen;
+		public bool ClrDtr() => IsOpen;
+		public bool SetRts() => IsOpen;
+		public bool ClrRts() => IsOpen;
 
 		/// <summary>CTS, DSR and DCD are up while the link to the reader is open.</summary>
 		public int ModemStatus => IsOpen ? modemStatus : 0;
