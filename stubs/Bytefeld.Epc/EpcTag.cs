@@ -12,7 +12,6 @@ namespace Bytefeld.Epc
 
 		public byte[] Bytes { get; private set; }
 		public string Scheme { get; private set; } = "raw";
-		public int Filter { get; private set; }
 		public string CompanyPrefix { get; private set; }
 		public string ItemReference { get; private set; }
 		public string Serial { get; private set; }
@@ -39,7 +38,6 @@ namespace Bytefeld.Epc
 				{
 					int companyBits = Partitions[partition, 0], companyDigits = Partitions[partition, 1], itemBits = Partitions[partition, 2], itemDigits = Partitions[partition, 3];
 					tag.Scheme = "sgtin";
-					tag.Filter = (int)Take(8, 3);
 					tag.CompanyPrefix = Take(14, companyBits).ToString().PadLeft(companyDigits, '0');
 					tag.ItemReference = Take(14 + companyBits, itemBits).ToString().PadLeft(itemDigits, '0');
 					tag.Serial = Take(58, 38).ToString();

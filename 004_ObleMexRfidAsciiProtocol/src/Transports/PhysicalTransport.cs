@@ -10,6 +10,5 @@ namespace ObleMex.Rfid.AsciiProtocol.Transports
         Bluetooth = 2,
         Usb = 3,
         Network = 4,
-        RfcommRfduino = 5,
     }
 }

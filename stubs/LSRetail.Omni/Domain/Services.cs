@@ -384,55 +384,26 @@ namespace LSRetail.Omni.Domain.Services.Inventory.Terminals
 	using Local = LSRetail.Omni.Infrastructure.Data.SQLite.Inventory.Terminals.TerminalRepository;
 	using Remote = LSRetail.Omni.Infrastructure.Data.Omniservice.Inventory.Terminals.TerminalRepository;
 
-	/// <summary>Terminal, stores and staff logon from the server, kept in the local database; the local copy answers when the server cannot.</summary>
+	/// <summary>Terminal, stores and staff logon from the server.</summary>
 	public partial class TerminalService
 	{
-		private readonly Local local;
 		private readonly Remote remote = new Remote();
 
-		public TerminalService(Local repository)
-		{
-			local = repository;
-		}
+		public TerminalService(Local repository) { }
 
 		public Task<Terminal> TerminalGetByIdAsync(string terminalId)
 		{
-			Terminal terminal;
-			try
-			{
-				terminal = remote.TerminalGetById(terminalId);
-			}
-			catch (InventoryException x) when (x.ErrorCode == InventoryErrorCode.CentralDataMissing)
-			{
-				terminal = local.TerminalGetById(terminalId) ?? throw x;
-				return Task.FromResult(terminal);
-			}
-			if (terminal == null)
-				throw new InventoryException(InventoryErrorCode.TerminalNotFound, terminalId);
-			local.TerminalSave(terminal);
+			var terminal = remote.TerminalGetById(terminalId) ?? throw new InventoryException(InventoryErrorCode.TerminalNotFound, terminalId);
 			return Task.FromResult(terminal);
 		}
 
-		public Task<List<Store>> StoreGetListAsync()
-		{
-			try
-			{
-				var stores = remote.StoreGetList();
-				local.StoresSave(stores);
-				return Task.FromResult(stores);
-			}
-			catch (InventoryException x) when (x.ErrorCode == InventoryErrorCode.CentralDataMissing)
-			{
-				return Task.FromResult(local.StoreGetList());
-			}
-		}
+		public Task<List<Store>> StoreGetListAsync() => Task.FromResult(remote.StoreGetList());
 
 		public Task<LogonResponse> StaffLogOnAsync(LogonRequest request)
 		{
 			var staff = remote.StaffLogOn(request.StaffId, request.Password);
 			if (staff == null)
 				return Task.FromResult(new LogonResponse { LogonResult = false, Staff = new UnknownStaff(request.StaffId) });
-			local.StaffSave(staff);
 			return Task.FromResult(new LogonResponse { LogonResult = true, Staff = staff });
 		}
 	}
@@ -444,27 +415,11 @@ namespace LSRetail.Omni.Domain.Services.Inventory.Menus
 
 	public partial class MenuService
 	{
-		private readonly MenuRepository local;
+		public MenuService(MenuRepository repository) { }
 
-		public MenuService(MenuRepository repository)
-		{
-			local = repository;
-		}
-
-		/// <summary>The staff member's menu from the server, kept locally; the kept one answers when the server cannot.</summary>
+		/// <summary>The staff member's menu from the server.</summary>
 		public Task<MenuTree> MenuTreeGetAsync(Staff staff)
-		{
-			try
-			{
-				var tree = new LSRetail.Omni.Infrastructure.Data.Omniservice.Inventory.Terminals.TerminalRepository().MenuTreeGet(staff?.Id);
-				local.MenuTreeSave(staff?.Id ?? "", tree);
-				return Task.FromResult(tree);
-			}
-			catch (InventoryException x) when (x.ErrorCode == InventoryErrorCode.CentralDataMissing)
-			{
-				return Task.FromResult(local.MenuTreeGet(staff?.Id ?? "") ?? throw x);
-			}
-		}
+			=> Task.FromResult(new LSRetail.Omni.Infrastructure.Data.Omniservice.Inventory.Terminals.TerminalRepository().MenuTreeGet(staff?.Id));
 	}
 }
 

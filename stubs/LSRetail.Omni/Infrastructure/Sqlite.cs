@@ -4,10 +4,8 @@ using System.IO;
 using System.Linq;
 using System.Text.Json;
 using Microsoft.Data.Sqlite;
-using LSRetail.Omni.Domain.DataModel.Base.Setup;
 using LSRetail.Omni.Domain.DataModel.Inventory.Items;
 using LSRetail.Omni.Domain.DataModel.Inventory.Masks;
-using LSRetail.Omni.Domain.DataModel.Inventory.Menus;
 using LSRetail.Omni.Infrastructure.Data;
 
 namespace LSRetail.Omni.Infrastructure.Data
@@ -74,11 +72,6 @@ namespace LSRetail.Omni.Infrastructure.Data.SQLite.Inventory.Terminals
 {
 	public partial class TerminalRepository
 	{
-		public void TerminalSave(Terminal terminal) => LocalDb.Put("terminal", terminal.Id, null, terminal);
-		public Terminal TerminalGetById(string id) => LocalDb.Query<Terminal>("terminal", id).FirstOrDefault();
-		public void StoresSave(List<Store> stores) { foreach (var s in stores) LocalDb.Put("store", s.Id, null, s); }
-		public List<Store> StoreGetList() => LocalDb.Query<Store>("store");
-		public void StaffSave(Staff staff) => LocalDb.Put("staff", staff.Id, null, staff);
 	}
 }
 
@@ -86,8 +79,6 @@ namespace LSRetail.Omni.Inventory.Infrastructure.Data.Sqlite.Menus
 {
 	public partial class MenuRepository
 	{
-		public void MenuTreeSave(string staffId, MenuTree tree) => LocalDb.Put("menu", staffId, null, tree);
-		public MenuTree MenuTreeGet(string staffId) => LocalDb.Query<MenuTree>("menu", staffId).FirstOrDefault();
 	}
 }
 
