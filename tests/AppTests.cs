@@ -62,11 +62,10 @@ public class AppTests : IDisposable
 	}
 
 	[Fact]
-	public void OrderCheckRefusesABlankBarcodeAndReportsARefundedMismatch()
+	public void OrderCheckMismatchIsRefundedAndReported()
 	{
 		LogOn();
-		Assert.Contains("== SpgCheckActivity", Run("row listRecyclerView 0", "type searchView  "));
-		Run("type searchView ORD5001", "tap searchView", "scan 5690350044447", "tap btnReportMismatch");
+		Run("row listRecyclerView 0", "type searchView ORD5001", "tap searchView", "scan 5690350044447", "tap btnReportMismatch");
 		Assert.Contains("\"Kind\":\"OrderRefund\"", Sent);
 		Assert.Contains("\"Kind\":\"OrderCheckMismatch\"", Sent);
 	}

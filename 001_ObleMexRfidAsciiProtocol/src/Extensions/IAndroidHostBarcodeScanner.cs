@@ -13,7 +13,7 @@ namespace ObleMex.Rfid.AsciiProtocol.Extensions
 namespace ObleMex.Rfid.AsciiProtocol.Transports
 {
     /// <summary>
-    /// A serial transport whose line settings can be changed; no caller uses a member of it.
+    /// A serial transport whose line settings can be changed.
     /// </summary>
     public interface IAsciiConfigurableSerialTransport
     {

@@ -255,11 +255,30 @@ namespace ObleMex.Rfid.AsciiProtocol.Commands
                 int n;
                 switch (header)
                 {
-                    case "RI": if (int.TryParse(value, out n)) pending.Rssi = n; return;
-                    case "PC": pending.Pc = Convert.ToInt32(value, 16); return;
-                    case "RP": if (int.TryParse(value, out n)) pending.RssiPercent = n; return;
-                    case "IX": if (int.TryParse(value, out n)) pending.Index = n; return;
-                    case "RD": pending.ReadData = value; return;
+                    case "RI":
+                        if (int.TryParse(value, out n))
+                        {
+                            pending.Rssi = n;
+                        }
+                        return;
+                    case "PC":
+                        pending.Pc = Convert.ToInt32(value, 16);
+                        return;
+                    case "RP":
+                        if (int.TryParse(value, out n))
+                        {
+                            pending.RssiPercent = n;
+                        }
+                        return;
+                    case "IX":
+                        if (int.TryParse(value, out n))
+                        {
+                            pending.Index = n;
+                        }
+                        return;
+                    case "RD":
+                        pending.ReadData = value;
+                        return;
                 }
             }
             base.OnLine(header, value);

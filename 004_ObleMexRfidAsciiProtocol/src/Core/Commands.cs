@@ -354,8 +354,14 @@ namespace ObleMex.Rfid.AsciiProtocol.Commands
 
         protected override void OnLine(string header, string value)
         {
-            if (header == "US") SerialNumber = value;
-            else if (header == "AP") FirmwareVersion = value;
+            if (header == "US")
+            {
+                SerialNumber = value;
+            }
+            else if (header == "AP")
+            {
+                FirmwareVersion = value;
+            }
         }
     }
 
@@ -372,7 +378,10 @@ namespace ObleMex.Rfid.AsciiProtocol.Commands
 
         protected override void OnLine(string header, string value)
         {
-            if (header == "RG") Region = value;
+            if (header == "RG")
+            {
+                Region = value;
+            }
         }
     }
 

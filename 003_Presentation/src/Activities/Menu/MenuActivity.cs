@@ -39,15 +39,28 @@ namespace Presentation.Activities.Menu
             Type screen;
             switch (entry.Id)
             {
-                case "SpgCheck": screen = typeof(SpgCheck.SpgCheckActivity); break;
-                case "SelectActiveDocument": screen = typeof(SelectActiveDocument.SelectActiveDocumentActivity); break;
-                case "UnsentWorksheets": screen = typeof(UnsentWorksheets.UnsentWorksheetsActivity); break;
-                case "Settings": screen = typeof(Settings.SettingsActivity); break;
-                case "GeneralSettings": screen = typeof(Settings.GeneralSettingsActivity); break;
+                case "SpgCheck":
+                    screen = typeof(SpgCheck.SpgCheckActivity);
+                    break;
+                case "SelectActiveDocument":
+                    screen = typeof(SelectActiveDocument.SelectActiveDocumentActivity);
+                    break;
+                case "UnsentWorksheets":
+                    screen = typeof(UnsentWorksheets.UnsentWorksheetsActivity);
+                    break;
+                case "Settings":
+                    screen = typeof(Settings.SettingsActivity);
+                    break;
+                case "GeneralSettings":
+                    screen = typeof(Settings.GeneralSettingsActivity);
+                    break;
                 case "DocumentSearch":
                     new DocumentSearchDialog(SearchDocument).Show(this, entry.Description);
                     return;
-                default: screen = typeof(Journal.JournalActivity); break; // any other entry names a worksheet
+                default:
+                    // any other entry names a worksheet
+                    screen = typeof(Journal.JournalActivity);
+                    break;
             }
             var intent = new Intent(this, screen);
             intent.PutExtra("MaskId", entry.Id);

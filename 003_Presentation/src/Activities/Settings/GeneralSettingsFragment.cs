@@ -98,7 +98,14 @@ namespace Presentation.Activities.Settings
                             return LSCentralSettingFragment;
                         };
                     default:
-                        return SettingsExternalAccessoryFragment ??= new SettingsExternalAccessoryFragment();
+                        {
+                            if(SettingsExternalAccessoryFragment == null)
+                            {
+                                SettingsExternalAccessoryFragment = new SettingsExternalAccessoryFragment();
+                            }
+
+                            return SettingsExternalAccessoryFragment;
+                        }
                 }
             }
 
