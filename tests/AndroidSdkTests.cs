@@ -3,13 +3,16 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
+using Android.App;
 using Android.Content;
+using Android.Hardware.Usb;
 using ObleMex.Rfid;
 using ObleMex.Rfid.AsciiOperations;
 using ObleMex.Rfid.AsciiProtocol;
 using ObleMex.Rfid.AsciiProtocol.Commands;
 using ObleMex.Rfid.AsciiProtocol.Extensions;
 using ObleMex.Rfid.AsciiProtocol.Platform;
+using ObleMex.Rfid.AsciiProtocol.Transport;
 using ObleMex.Rfid.AsciiProtocol.Transports;
 using Xunit;
 
@@ -68,6 +71,49 @@ public class AndroidSdkTests : IDisposable
 		await transport.ConnectAsync();
 		sim.Dispose();
 		Assert.True(await Task.WhenAny(lost.Task, Task.Delay(5000)) == lost.Task, "no lost connection reported");
+	}
+
+	[Fact]
+	public async Task AReaderDisconnectedThroughTheConnectionManagerIsConnectedAndIdentifiedAgain()
+	{
+		var manager = new AsciiTransportsManager();
+		manager.OnResume(Android.App.Application.Context);
+		var connections = new ReaderConnectionManagerAdapter(manager);
+		var target = (await connections.ListAvailableReadersAsync()).First(r => r.DisplayInfoLine.Contains("00:11:22:33:44:55"));
+		for (int pass = 0; pass < 2; pass++)
+		{
+			await connections.ConnectAsync(target);
+			var reader = new AsciiReader();
+			reader.AddTransport((IAsciiTransport)target);
+			await reader.RefreshAsync();
+			Assert.Equal("SIM-000123", reader.SerialNumber);
+			connections.Disconnect();
+			Assert.False(reader.IsConnected);
+		}
+	}
+
+	// Aborts the listing once it has added a reader.
+	private class AbortingUsbEnumerator : AsciiTransportEnumeratorAndroidUsb
+	{
+		protected override void Added(AsciiTransportAndroidUsb added)
+		{
+			base.Added(added);
+			Abort(new OperationCanceledException());
+		}
+	}
+
+	[Fact]
+	public async Task AnAbortedListingAddsNoFurtherReaders()
+	{
+		Environment.SetEnvironmentVariable("FTDI_DEVICES", "FT0001;FT0002");
+		var context = Android.App.Application.Context;
+		var usb = (UsbManager)context.GetSystemService(Context.UsbService);
+		// The user has allowed both readers.
+		foreach (var device in usb.DeviceList.Values)
+			usb.RequestPermission(device, PendingIntent.GetBroadcast(context, 0, new Intent("allowed"), PendingIntentFlags.Immutable));
+		var enumerator = new AbortingUsbEnumerator { ChangeAnnouncer = t => { } };
+		enumerator.OnResume(context);
+		Assert.Single(await enumerator.ListAsciiTransportsAsync());
 	}
 
 	[Fact]

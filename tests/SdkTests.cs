@@ -57,6 +57,7 @@ public class SdkTests : IDisposable
 		public void Disconnect() { }
 		public bool IsDataAvailable => IsLineAvailable;
 		public bool IsLineAvailable { get { lock (lines) return lines.NumberOfLines > 0; } }
+		public bool IsConnected => client.Connected;
 		public string ReadLine() { lock (lines) return lines.ReadLine(); }
 		public void WriteLine(string value) { var b = Encoding.ASCII.GetBytes(value); stream.Write(b, 0, b.Length); }
 		public void Dispose() => client.Dispose();

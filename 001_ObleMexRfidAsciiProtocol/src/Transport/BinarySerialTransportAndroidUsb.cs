@@ -263,6 +263,8 @@ namespace ObleMex.Rfid.AsciiProtocol.Transport {
 
 		public bool IsLineAvailable { get { return receivedBytes.NumberOfLines > 0; } }
 
+		public bool IsConnected { get { return !disposed; } }
+
 		/// <summary>
 		/// Goes through Write, so a disposed transport throws ObjectDisposedException here too.
 		/// </summary>

@@ -120,6 +120,8 @@ namespace ObleMex.Rfid.AsciiProtocol.Transport {
 
 		public bool IsLineAvailable { get { return receivedLines.Count > 0; } }
 
+		public bool IsConnected { get { return !disposed; } }
+
 		public void WriteLine(string value) {
 			// The line is terminated before the disposal check, then queued, and then SendLoop is
 			// woken.

@@ -25,7 +25,7 @@ namespace ObleMex.Rfid.AsciiProtocol.Commands
 
         public IEnumerable<IAsciiCommandResponder> ResponderChain { get { lock (chain) { return chain.ToList(); } } }
 
-        public bool IsConnected { get { return transport != null; } }
+        public bool IsConnected { get { var t = transport; return t != null && t.IsConnected; } }
 
         public IAsciiSerialTransport Transport
         {

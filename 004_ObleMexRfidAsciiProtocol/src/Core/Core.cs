@@ -9,6 +9,8 @@ namespace ObleMex.Rfid.AsciiProtocol
         event EventHandler Received;
         bool IsDataAvailable { get; }
         bool IsLineAvailable { get; }
+        /// <summary>False once the connection is closed.</summary>
+        bool IsConnected { get; }
         void WriteLine(string value);
         string ReadLine();
     }

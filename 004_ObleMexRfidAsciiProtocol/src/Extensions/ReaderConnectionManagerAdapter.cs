@@ -100,6 +100,16 @@ namespace ObleMex.Rfid.AsciiProtocol.Extensions
         }
 
         /// <summary>
+        /// The connection belongs to the transport, so it is closed through the transport; a later
+        /// connect then opens a new one.
+        /// </summary>
+        protected override void PerformDisconnect()
+        {
+            this.ConnectionTransport = null;
+            (this.ConnectedReader as IAsciiTransport)?.Disconnect();
+        }
+
+        /// <summary>
         /// Settings are not available through this object, so this does nothing.
         /// </summary>
         public override void ShowSettings()

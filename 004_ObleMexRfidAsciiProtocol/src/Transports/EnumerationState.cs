@@ -12,6 +12,6 @@ namespace ObleMex.Rfid.AsciiProtocol.Transports
         Started = 1,
         Stopped = 4,
         Stopping = 3,
-        Canceled = 6,
+        Canceled = Aborted,
     }
 }
