@@ -88,6 +88,36 @@ public class AppTests : IDisposable
 	}
 
 	[Fact]
+	public void ScannedItemIsAddedToAPurchaseOrderAndReadBack()
+	{
+		LogOn();
+		Run("row listRecyclerView 1", "row documentRecyclerView 0", "row documentRecyclerView 1", "tap OK");
+		var added = Run("scan 5690350022221", "type etQtyEdit 2", "type itemLotNumber L7", "tap OK");
+		Assert.Contains("row 2: \"40030 Milk 1 l\" | \"Qty 2  L7\"", added);
+		Assert.Contains("\"ItemId\":\"40030\"", Sent);
+		Assert.Contains("\"Qty 2  L7\"", Run("back", "row documentRecyclerView 1", "tap OK"));
+	}
+
+	[Fact]
+	public void ScannedItemIsCountedIntoAWorksheet()
+	{
+		LogOn();
+		Run("row listRecyclerView 6");
+		// the barcode mask carries the quantity of the weighed cheese; a second scan raises the line
+		Assert.Contains("row 2: \"40040 Cheese (weighed)\" | \"Qty 0.5 ", Run("scan 2840040005007", "tap OK"));
+		Assert.Contains("row 1: \"40060 Sparkling water 0.5 l\" | \"Qty 2 ", Run("scan 5690350055550", "tap OK", "scan 5690350055550", "tap OK"));
+	}
+
+	[Fact]
+	public void AreaWorksheetCountsTheScannedArea()
+	{
+		LogOn();
+		Assert.Contains("Scan or type the area", Run("row listRecyclerView 7"));
+		Assert.Contains("row 0: \"40060 Sparkling water 0.5 l\" | \"Qty 1", Run("scan A1", "scan 5690350055550", "tap OK"));
+		Assert.Contains("(0 rows)", Run("back", "row listRecyclerView 7", "scan A2"));
+	}
+
+	[Fact]
 	public void FoundShipmentNoticeOpensAndItsLineKeepsTheLot()
 	{
 		LogOn();

@@ -46,8 +46,8 @@ namespace Presentation.Dialogs
             UpdateUom();
 
             bool tracked = MaskRequiresItemTracking() && item.ItemTrackingCode != null && !(item.ItemTrackingCode is UnknownItemTrackingCode);
-            ShowTrackingField(itemSerialNumberTextInputLayout, itemSerialNumber, serialNumber, tracked && item.ItemTrackingCode.SerialNumberSpecificTracking);
-            ShowTrackingField(itemLotNumberTextInputLayout, itemLotNumber, lotNumber, tracked && item.ItemTrackingCode.LotSpecificTracking);
+            ShowTrackingField(itemSerialNumberTextInputLayout, itemSerialNumber, serialNumber, tracked && item.ItemTrackingCode.SerialNumberSpecificTracking, Resource.String.diag_document_line_serial_number_prompt);
+            ShowTrackingField(itemLotNumberTextInputLayout, itemLotNumber, lotNumber, tracked && item.ItemTrackingCode.LotSpecificTracking, Resource.String.ItemLotNumberHelper);
             UpdateShowMoreButton();
 
             var builder = new AlertDialog.Builder(context);
@@ -61,12 +61,12 @@ namespace Presentation.Dialogs
             return dialog;
         }
 
-        private void ShowTrackingField(TextInputLayout layout, TextInputEditText field, string value, bool required)
+        private void ShowTrackingField(TextInputLayout layout, TextInputEditText field, string value, bool required, int prompt)
         {
             field.Text = value;
             if (required)
             {
-                layout.HelperText = context.GetString(Resource.String.diag_document_line_serial_number_prompt);
+                layout.HelperText = context.GetString(prompt);
                 layout.HelperTextEnabled = true;
             }
             else if (string.IsNullOrEmpty(value))

@@ -70,6 +70,8 @@ namespace Android.App
             ((ViewGroup)Window.DecorView).AddView(Frame);
         }
 
+        View focusBelow;
+
         public Context Context { get; }
         public Window Window { get; }
         public bool IsShowing { get; private set; }
@@ -99,6 +101,7 @@ namespace Android.App
                 return;
             IsShowing = true;
             var device = Device.Current;
+            focusBelow = device.Focus;
             device.Dialogs.Add(this);
             device.Post(() => showListener?.OnShow(this));
         }
@@ -110,8 +113,9 @@ namespace Android.App
             IsShowing = false;
             var device = Device.Current;
             device.Dialogs.Remove(this);
-            if (device.Focus != null && device.Focus.IsDescendantOf(Window.DecorView))
-                device.Focus = null;
+            // as on Android, the window below gets back the focus it had
+            if (device.Focus == null)
+                device.Focus = focusBelow;
             dismissListener?.OnDismiss(this);
         }
 

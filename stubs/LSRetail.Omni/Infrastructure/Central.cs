@@ -89,6 +89,8 @@ namespace LSRetail.Omni.Infrastructure.Data
 	{
 		public string DocumentId { get; set; }
 		public string LineId { get; set; }
+		public string ItemId { get; set; }
+		public string BoxNo { get; set; }
 		public decimal Quantity { get; set; }
 		public string SerialNumber { get; set; }
 		public string LotNumber { get; set; }
@@ -168,6 +170,12 @@ namespace LSRetail.Omni.Infrastructure.Data
 				var saved = message.RootElement.GetProperty("Payload").Deserialize<SavedLine>(OmniData.Json);
 				var lines = kind == "DocumentLine" ? data.Documents.FirstOrDefault(d => d.Id == saved.DocumentId)?.Lines : data.AsnDocuments.FirstOrDefault(d => d.Id == saved.DocumentId)?.Lines;
 				var line = lines?.FirstOrDefault(l => l.Id == saved.LineId);
+				if (line == null && lines != null)
+				{
+					// a line the app added: nothing of it was ordered
+					line = new LineRecord { Id = saved.LineId, ItemId = saved.ItemId, BoxNo = saved.BoxNo };
+					lines.Add(line);
+				}
 				if (line != null)
 				{
 					line.Received = saved.Quantity;

@@ -1,24 +1,35 @@
+using System;
+using System.Linq;
 using Android.App;
 using Android.OS;
 using AndroidX.AppCompat.App;
 using AndroidX.RecyclerView.Widget;
 using LSRetail.Omni.Domain.DataModel.Inventory.AsnDocuments;
+using LSRetail.Omni.Domain.DataModel.Inventory.Barcode;
 using LSRetail.Omni.Domain.DataModel.Inventory.Documents;
+using LSRetail.Omni.Domain.DataModel.Inventory.Items.SpecialCase;
 using Presentation.Adapters;
 using Presentation.Dialogs;
 using Presentation.Models;
+using Presentation.Utils;
 
 namespace Presentation.Activities.Document
 {
     /// <summary>
     /// Shows the lines of the document in the extras (DocumentId, Caption); a tapped line opens the line
-    /// dialog (the shipment notice one for an ASN document), and the confirmed line is saved.
+    /// dialog (the shipment notice one for an ASN document), and the confirmed line is saved. A scanned
+    /// item opens the same dialog to add a quantity to its line, or as a new line.
     /// </summary>
     [Activity(Label = "Document")]
     public class DocumentActivity : AppCompatActivity
     {
         private DocumentModel documentModel;
+        private ItemModel itemModel;
         private RecyclerView list;
+        private LSRetail.Omni.Domain.DataModel.Inventory.Documents.Document document;
+        private AsnDocument asnDocument;
+        private TextRowAdapter<DocumentLine> adapter;
+        private TextRowAdapter<AsnDocumentLine> asnAdapter;
 
         protected override void OnCreate(Bundle bundle)
         {
@@ -26,18 +37,19 @@ namespace Presentation.Activities.Document
             SetContentView(Resource.Layout.layout_list);
             Title = Intent.GetStringExtra("Caption");
             documentModel = new DocumentModel(this);
+            itemModel = new ItemModel(this);
             list = FindViewById<RecyclerView>(Resource.Id.listRecyclerView);
             list.SetLayoutManager(new LinearLayoutManager(this));
+            new BarcodeInput(this, Scanned);
         }
 
         protected override async void OnResume()
         {
             base.OnResume();
             string documentId = Intent.GetStringExtra("DocumentId");
-            var asnDocument = await documentModel.GetAsnDocument(documentId);
+            asnDocument = await documentModel.GetAsnDocument(documentId);
             if (asnDocument != null)
             {
-                TextRowAdapter<AsnDocumentLine> asnAdapter = null;
                 asnAdapter = new TextRowAdapter<AsnDocumentLine>(line => line.Item.Id + " " + line.Item.Description,
                     line => string.Format(GetString(Resource.String.app_line_qty), line.Quantity) + " " + line.BoxNo + " " + line.BatchLot,
                     line => new AsnDocumentLineDialog(line, asnDocument, AsnDocumentLineDialog.DocumentLineMode.Edit, async (id, item, boxNumber, addToList, qty, lotNumber, expirationDate) =>
@@ -52,12 +64,11 @@ namespace Presentation.Activities.Document
                 return;
             }
 
-            var document = await documentModel.GetDocument(documentId);
+            document = await documentModel.GetDocument(documentId);
             if (document == null)
             {
                 return;
             }
-            TextRowAdapter<DocumentLine> adapter = null;
             adapter = new TextRowAdapter<DocumentLine>(line => line.Item.Id + " " + line.Item.Description,
                 line => string.Format(GetString(Resource.String.app_line_qty), line.Quantity) + " " + line.SerialNumber + " " + line.LotNumber,
                 line => new DocumentLineDialog(line, document, default(DocumentLineInputMethod), DocumentLineDialog.DocumentLineMode.Edit, async (id, item, inputMethod, addToList, qty, serialNumber, lotNumber, expirationDate) =>
@@ -70,6 +81,55 @@ namespace Presentation.Activities.Document
                 }).Show(this));
             list.SetAdapter(adapter);
             adapter.SetItems(document.Lines);
+        }
+
+        /// <summary>
+        /// A scanned barcode is looked up (an unknown one is left alone, as the order check does); a found
+        /// item opens the line dialog in New mode with a mask barcode's quantity as its default, and the
+        /// quantity confirmed is added to the item's line, or saved as a new line.
+        /// </summary>
+        private async void Scanned(string barcode)
+        {
+            var result = await itemModel.ItemGetByBarcode(barcode, forceLookup: false);
+            if (result?.Item == null || result.Item is UnknownInventoryItem || (document == null && asnDocument == null))
+            {
+                return;
+            }
+            decimal defaultQty = result is BarcodeMaskLookupResult maskResult ? maskResult.Qty : 1;
+            if (asnDocument != null)
+            {
+                string box = asnDocument.Lines.FirstOrDefault(l => l.Item.Id == result.Item.Id)?.BoxNo ?? "";
+                new AsnDocumentLineDialog(result.Item, box, asnDocument, AsnDocumentLineDialog.DocumentLineMode.New, true, async (id, item, boxNumber, addToList, qty, lotNumber, expirationDate) =>
+                {
+                    var line = addToList ? asnDocument.Lines.FirstOrDefault(l => l.Item.Id == item.Id && l.BoxNo == boxNumber) : null;
+                    if (line == null)
+                    {
+                        line = new AsnDocumentLine { Id = Guid.NewGuid().ToString("N"), Item = item, BoxNo = boxNumber };
+                        asnDocument.Lines.Add(line);
+                    }
+                    line.Quantity += qty;
+                    line.BatchLot = lotNumber;
+                    line.ExpirationDate = expirationDate ?? line.ExpirationDate;
+                    await documentModel.SaveAsnLine(asnDocument, line);
+                    asnAdapter.SetItems(asnDocument.Lines);
+                }, defaultQty, result as Gs1BarcodeResult).Show(this);
+                return;
+            }
+            new DocumentLineDialog(result.Item, document, DocumentLineInputMethod.Scan, DocumentLineDialog.DocumentLineMode.New, true, async (id, item, inputMethod, addToList, qty, serialNumber, lotNumber, expirationDate) =>
+            {
+                var line = addToList ? document.Lines.FirstOrDefault(l => l.Item.Id == item.Id) : null;
+                if (line == null)
+                {
+                    line = new DocumentLine { Id = Guid.NewGuid().ToString("N"), Item = item };
+                    document.Lines.Add(line);
+                }
+                line.Quantity += qty;
+                line.SerialNumber = serialNumber;
+                line.LotNumber = lotNumber;
+                line.ExpirationDate = expirationDate ?? line.ExpirationDate;
+                await documentModel.SaveLine(document, line);
+                adapter.SetItems(document.Lines);
+            }, defaultQty, result as Gs1BarcodeResult).Show(this);
         }
     }
 }

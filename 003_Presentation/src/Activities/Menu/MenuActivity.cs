@@ -34,7 +34,7 @@ namespace Presentation.Activities.Menu
             adapter.SetItems(menuTree?.Items);
         }
 
-        private void Open(MenuItem entry)
+        private async void Open(MenuItem entry)
         {
             Type screen;
             switch (entry.Id)
@@ -58,8 +58,9 @@ namespace Presentation.Activities.Menu
                     new DocumentSearchDialog(SearchDocument).Show(this, entry.Description);
                     return;
                 default:
-                    // any other entry names a worksheet
-                    screen = typeof(Journal.JournalActivity);
+                    // any other entry names a worksheet; one counted by area asks for its area first
+                    var mask = await new MaskModel(this).MaskGetById(entry.Id);
+                    screen = mask.UseArea ? typeof(CountingArea.CountingAreaActivity) : typeof(Journal.JournalActivity);
                     break;
             }
             var intent = new Intent(this, screen);
