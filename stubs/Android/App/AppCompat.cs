@@ -1,8 +1,6 @@
 // Stands in for AndroidX AppCompat and Core (AppCompatActivity, ActionBar, Toolbar, SearchView, ContextCompat, DrawableCompat, CardView).
-using System;
 using System.Xml.Linq;
 using Android.Content;
-using Android.Content.Res;
 using Android.Stubs;
 using Android.Views;
 using Android.Widget;
@@ -34,11 +32,8 @@ namespace AndroidX.AppCompat.App
 
     public partial class ActionBar : Java.Lang.Object
     {
-        readonly Android.App.Activity activity;
-
         internal ActionBar(Android.App.Activity activity, AndroidX.AppCompat.Widget.Toolbar toolbar)
         {
-            this.activity = activity;
             Toolbar = toolbar;
         }
 
