@@ -78,7 +78,7 @@ public class AppTests : IDisposable
 		Assert.Contains("row 0: \"PO-1003", documents);
 		Assert.Contains("row 0: \"PO-1001", Run("menu sortById"));
 		Assert.Contains("Total quantity: 72", Run("row documentRecyclerView 0"));
-		Assert.Contains("\"Qty 24", Run("tap OK"));
+		Assert.Contains("\"Qty 0", Run("tap OK"));
 		var saved = Run("row listRecyclerView 0", "type etQtyEdit 5", "tap OK");
 		Assert.Contains("\"Qty 5", saved);
 		Assert.Contains("\"Kind\":\"DocumentLine\"", Sent);
@@ -91,11 +91,25 @@ public class AppTests : IDisposable
 	public void ScannedItemIsAddedToAPurchaseOrderAndReadBack()
 	{
 		LogOn();
-		Run("row listRecyclerView 1", "row documentRecyclerView 0", "row documentRecyclerView 1", "tap OK");
+		Run("row listRecyclerView 1", "row documentRecyclerView 0", "row documentRecyclerView 0", "tap OK");
+		Assert.Contains("row 0: \"40020 Coffee beans 500 g\" | \"Qty 1 ", Run("scan 5690350012345", "tap OK"));
 		var added = Run("scan 5690350022221", "type etQtyEdit 2", "type itemLotNumber L7", "tap OK");
-		Assert.Contains("row 2: \"40030 Milk 1 l\" | \"Qty 2  L7\"", added);
+		Assert.Contains("row 1: \"40030 Milk 1 l\" | \"Qty 2  L7\"", added);
 		Assert.Contains("\"ItemId\":\"40030\"", Sent);
-		Assert.Contains("\"Qty 2  L7\"", Run("back", "row documentRecyclerView 1", "tap OK"));
+		// received, not ordered: 1 of the 12 coffee beans; the milk was not ordered
+		Assert.Contains("\"12/30/2026 11/12\"", Run("back"));
+		Assert.Contains("\"Qty 2  L7\"", Run("row documentRecyclerView 0", "tap OK"));
+	}
+
+	[Fact]
+	public void TwoSerialsOfOneItemStayTwoLines()
+	{
+		LogOn();
+		Run("row listRecyclerView 1", "row documentRecyclerView 0", "row documentRecyclerView 0", "tap OK");
+		Run("scan 5690350044447", "type itemSerialNumber KT-A1", "tap OK");
+		var lines = Run("scan 5690350044447", "type itemSerialNumber KT-A2", "tap OK");
+		Assert.Contains("\"Qty 1 KT-A1 \"", lines);
+		Assert.Contains("\"Qty 1 KT-A2 \"", lines);
 	}
 
 	[Fact]

@@ -217,9 +217,9 @@ namespace LSRetail.Omni.Infrastructure.Data
 
 		public static Document ToDocument(this DocumentRecord r, CentralData data)
 		{
-			var lines = r.Lines.Select(l => new DocumentLine { Id = l.Id, Item = data.Item(l.ItemId), Quantity = l.Received ?? l.Quantity, SerialNumber = l.SerialNumber ?? "", LotNumber = l.BatchLot ?? "", ExpirationDate = l.ExpirationDate }).ToList();
+			var lines = r.Lines.Select(l => new DocumentLine { Id = l.Id, Item = data.Item(l.ItemId), Quantity = l.Received ?? 0, SerialNumber = l.SerialNumber ?? "", LotNumber = l.BatchLot ?? "", ExpirationDate = l.ExpirationDate }).ToList();
 			var total = r.Lines.Sum(l => l.Quantity);
-			var left = r.Lines.Sum(l => Math.Max(0, l.Quantity - (l.Received ?? 0)));
+			var left = r.Lines.GroupBy(l => l.ItemId).Sum(item => Math.Max(0, item.Sum(l => l.Quantity - (l.Received ?? 0))));
 			return new Document
 			{
 				Id = r.Id, DocumentNumber = r.DocumentNumber, Description = r.Description, TransactionType = r.TransactionType,
@@ -233,7 +233,7 @@ namespace LSRetail.Omni.Infrastructure.Data
 			return new AsnDocument
 			{
 				Id = r.Id, VendorName = r.VendorName, EstimatedArrivalDate = r.EstimatedArrivalDate,
-				Lines = r.Lines.Select(l => new AsnDocumentLine { Id = l.Id, Item = data.Item(l.ItemId), BoxNo = l.BoxNo, BatchLot = l.BatchLot, ExpirationDate = l.ExpirationDate, Quantity = l.Received ?? l.Quantity }).ToList(),
+				Lines = r.Lines.Select(l => new AsnDocumentLine { Id = l.Id, Item = data.Item(l.ItemId), BoxNo = l.BoxNo, BatchLot = l.BatchLot, ExpirationDate = l.ExpirationDate, Quantity = l.Received ?? 0 }).ToList(),
 			};
 		}
 	}

@@ -86,7 +86,8 @@ namespace Presentation.Activities.Document
         /// <summary>
         /// A scanned barcode is looked up (an unknown one is left alone, as the order check does); a found
         /// item opens the line dialog in New mode with a mask barcode's quantity as its default, and the
-        /// quantity confirmed is added to the item's line, or saved as a new line.
+        /// quantity confirmed is added to the item's line with the same serial number and lot (ASN: the same
+        /// box and lot), or saved as a new line.
         /// </summary>
         private async void Scanned(string barcode)
         {
@@ -96,40 +97,46 @@ namespace Presentation.Activities.Document
                 return;
             }
             decimal defaultQty = result is BarcodeMaskLookupResult maskResult ? maskResult.Qty : 1;
+            var gs1 = result as Gs1BarcodeResult;
             if (asnDocument != null)
             {
-                string box = asnDocument.Lines.FirstOrDefault(l => l.Item.Id == result.Item.Id)?.BoxNo ?? "";
+                var itemLines = asnDocument.Lines.Where(l => l.Item.Id == result.Item.Id).ToList();
+                var lotLine = string.IsNullOrEmpty(gs1?.LotNumber) ? null : itemLines.FirstOrDefault(l => l.BatchLot == gs1.LotNumber);
+                string box = (lotLine ?? itemLines.FirstOrDefault())?.BoxNo ?? "";
                 new AsnDocumentLineDialog(result.Item, box, asnDocument, AsnDocumentLineDialog.DocumentLineMode.New, true, async (id, item, boxNumber, addToList, qty, lotNumber, expirationDate) =>
                 {
-                    var line = addToList ? asnDocument.Lines.FirstOrDefault(l => l.Item.Id == item.Id && l.BoxNo == boxNumber) : null;
+                    var line = addToList ? asnDocument.Lines.FirstOrDefault(l => l.Item.Id == item.Id && l.BoxNo == boxNumber && SameText(l.BatchLot, lotNumber)) : null;
                     if (line == null)
                     {
-                        line = new AsnDocumentLine { Id = Guid.NewGuid().ToString("N"), Item = item, BoxNo = boxNumber };
+                        line = new AsnDocumentLine { Id = Guid.NewGuid().ToString("N"), Item = item, BoxNo = boxNumber, BatchLot = lotNumber };
                         asnDocument.Lines.Add(line);
                     }
                     line.Quantity += qty;
-                    line.BatchLot = lotNumber;
                     line.ExpirationDate = expirationDate ?? line.ExpirationDate;
                     await documentModel.SaveAsnLine(asnDocument, line);
                     asnAdapter.SetItems(asnDocument.Lines);
-                }, defaultQty, result as Gs1BarcodeResult).Show(this);
+                }, defaultQty, gs1).Show(this);
                 return;
             }
             new DocumentLineDialog(result.Item, document, DocumentLineInputMethod.Scan, DocumentLineDialog.DocumentLineMode.New, true, async (id, item, inputMethod, addToList, qty, serialNumber, lotNumber, expirationDate) =>
             {
-                var line = addToList ? document.Lines.FirstOrDefault(l => l.Item.Id == item.Id) : null;
+                var line = addToList ? document.Lines.FirstOrDefault(l => l.Item.Id == item.Id && SameText(l.SerialNumber, serialNumber) && SameText(l.LotNumber, lotNumber)) : null;
                 if (line == null)
                 {
-                    line = new DocumentLine { Id = Guid.NewGuid().ToString("N"), Item = item };
+                    line = new DocumentLine { Id = Guid.NewGuid().ToString("N"), Item = item, SerialNumber = serialNumber, LotNumber = lotNumber };
                     document.Lines.Add(line);
                 }
                 line.Quantity += qty;
-                line.SerialNumber = serialNumber;
-                line.LotNumber = lotNumber;
                 line.ExpirationDate = expirationDate ?? line.ExpirationDate;
                 await documentModel.SaveLine(document, line);
                 adapter.SetItems(document.Lines);
-            }, defaultQty, result as Gs1BarcodeResult).Show(this);
+            }, defaultQty, gs1).Show(this);
+        }
+
+        /// <summary>A serial number or lot left empty is the same whether it reads null or "".</summary>
+        private static bool SameText(string a, string b)
+        {
+            return (a ?? "") == (b ?? "");
         }
     }
 }

@@ -5,6 +5,7 @@ using Android.OS;
 using Android.Widget;
 using AndroidX.AppCompat.App;
 using AndroidX.RecyclerView.Widget;
+using LSRetail.Omni.Domain.DataModel.Inventory.Masks.SpecialCase;
 using LSRetail.Omni.Domain.DataModel.Inventory.Menus;
 using Presentation.Adapters;
 using Presentation.Dialogs;
@@ -60,6 +61,10 @@ namespace Presentation.Activities.Menu
                 default:
                     // any other entry names a worksheet; one counted by area asks for its area first
                     var mask = await new MaskModel(this).MaskGetById(entry.Id);
+                    if (mask is UnknownMask)
+                    {
+                        return; // the model has shown why
+                    }
                     screen = mask.UseArea ? typeof(CountingArea.CountingAreaActivity) : typeof(Journal.JournalActivity);
                     break;
             }
