@@ -251,12 +251,18 @@ namespace Reader
             int offset = p.TryGetValue("-so", out var o) ? int.Parse(o) : 32;
             int length = p.TryGetValue("-sl", out var l) ? int.Parse(l) : data.Length * 4;
             string mask = Bits(data).Substring(0, Math.Min(length, data.Length * 4)).PadRight(length, '0');
-            bool invert = p.TryGetValue("-qt", out var qt) && qt == "A" && p.ContainsKey("-sa");
+            // With a select action (-sa), as a reader does: every tag starts in A with SL deasserted; the select sets
+            // matching tags to A and the others to B in its target session (-st), or asserts SL on matching tags
+            // (-st SL); the query reads the tags in target -qt of session -qn whose SL state -qs asks for.
+            string target = p.TryGetValue("-st", out var st) ? st : "S0", session = p.TryGetValue("-qn", out var qn) ? qn : "S0";
+            string queryTarget = p.TryGetValue("-qt", out var qt) ? qt : "A", querySelect = p.TryGetValue("-qs", out var qs) ? qs : "SelectedAll";
             return tags.Where(t =>
             {
                 string bits = Bits(t.Banks[bank]);
                 bool match = offset + length <= bits.Length && bits.Substring(offset, length) == mask;
-                return match != invert;
+                if (!p.ContainsKey("-sa")) return match;
+                string flag = target == session && !match ? "B" : "A";
+                return flag == queryTarget && (querySelect == "SelectedAll" || (querySelect == "SelectedOnlyAsserted") == (target == "SL" && match));
             }).ToList();
         }
 

@@ -105,15 +105,15 @@ namespace ObleMex.Rfid.AsciiOperations
             query.QuerySelect = new QuerySelect?(filter.Session.ToSelectTarget() != SelectTarget.SL ? QuerySelect.SelectedAll : (filter.Invert ? QuerySelect.SelectedOnlyDeasserted : QuerySelect.SelectedOnlyAsserted));
             // Relies on QuerySession having the same numeric values as the session number.
             query.QuerySession = new QuerySession?((QuerySession) filter.Session);
-            // With no mask, target A unless inverted; with a mask, the select moved matching tags,
-            // so B is queried and inversion flips it.
+            // With no mask, target A unless inverted; with a mask, the select set matching tags to
+            // A and the others to B, so A is queried and inversion flips it.
             if (filter.Mask.LengthBits == 0)
             {
                 query.QueryTarget = new QueryTarget?(filter.Invert ? QueryTarget.B : QueryTarget.A);
             }
             else
             {
-                query.QueryTarget = new QueryTarget?(filter.Invert ? QueryTarget.A : QueryTarget.B);
+                query.QueryTarget = new QueryTarget?(filter.Invert ? QueryTarget.B : QueryTarget.A);
             }
             return query;
         }
