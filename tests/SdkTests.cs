@@ -172,7 +172,7 @@ public class SdkTests : IDisposable
 		await reader.EnableOperationAsync(op.Identifier);
 		sim.PressTrigger(false);
 		var found = Wait(tcs);
-		Assert.InRange(found.RssiPercent, 1, 39);
+		Assert.Equal(39, found.RssiPercent);
 		Assert.False(found.MultipleTagsSeen);
 	}
 
@@ -227,5 +227,54 @@ public class SdkTests : IDisposable
 		buffer.Enqueue(data, 0, data.Length);
 		Assert.Equal("OK:", buffer.ReadLine());
 		Assert.Equal("EP: 12", buffer.ReadLine());
+	}
+
+	// A software-triggered repeating operation whose passes wait for Gate.
+	private class GatedOperation : ReaderOperation
+	{
+		public readonly TaskCompletionSource<bool> Gate = new TaskCompletionSource<bool>(), Ran = new TaskCompletionSource<bool>();
+		public GatedOperation() : base("Gated", false) { TriggerInterval = TimeSpan.FromMilliseconds(10); }
+		protected override Task PerformOperationAsync(CancellationToken cancelToken) { Ran.TrySetResult(true); return Gate.Task; }
+	}
+
+	[Fact]
+	public async Task RestartedOperationEndsTheStoppedLoop()
+	{
+		var op = new GatedOperation();
+		reader.AddOperation(op);
+		await op.EnableAsync();
+		var first = op.StartAsync();
+		await op.StopAsync();
+		var second = op.StartAsync();
+		op.Gate.SetResult(true);
+		Assert.Same(first, await Task.WhenAny(first, Task.Delay(5000)));
+		Assert.Equal(ReaderOperationState.Active, op.State);
+		await op.StopAsync();
+		await second;
+	}
+
+	[Fact]
+	public async Task ReconnectToResetReaderReportsTrigger()
+	{
+		var op = new GatedOperation();
+		reader.AddOperation(op);
+		await op.EnableAsync();
+		var old = reader.ActiveTransport;
+		await reader.DisconnectAsync();
+		reader.RemoveTransport(old);
+		using var reset = new Reader.SimulatedReader(Path.Combine(AppContext.BaseDirectory, "reader.json"), 0);
+		reset.Start();
+		reader.AddTransport(new TcpTransport(reset.Port));
+		await reader.RefreshAsync();
+		reset.PressTrigger(false);
+		Assert.True(Wait(op.Ran));
+	}
+
+	[Fact]
+	public void BarcodeAvailabilityAndIdentityAreRead()
+	{
+		Assert.True(((AsciiOperationBarcode)reader.OperationOfType<IReaderOperationBarcode>()).IsBarcodeAvailable());
+		((AsciiReaderConfiguration)reader.Configuration).Update(null, null);
+		Assert.Equal("SIM-000123", reader.SerialNumber);
 	}
 }

@@ -214,7 +214,9 @@ namespace ObleMex.Rfid
             if (this.State != ReaderOperationState.Inactive)
                 throw new InvalidOperationException("operations can only be started once they have been enabled");
 
-            this.cancelStart = new CancellationTokenSource();
+            // The loop keeps its own source, so a stop and a new start do not hand it the new
+            // run's token.
+            var cancel = this.cancelStart = new CancellationTokenSource();
             this.State = ReaderOperationState.Active;
 
             try
@@ -224,11 +226,11 @@ namespace ObleMex.Rfid
                 // cancelled.
                 while (true)
                 {
-                    await this.PerformOperationAsync(this.cancelStart.Token);
+                    await this.PerformOperationAsync(cancel.Token);
                     if (this.TriggerInterval == TimeSpan.MaxValue)
                         break;
 
-                    await Task.Delay(this.TriggerInterval, this.cancelStart.Token);
+                    await Task.Delay(this.TriggerInterval, cancel.Token);
                 }
             }
             catch (TaskCanceledException)
@@ -239,9 +241,10 @@ namespace ObleMex.Rfid
             }
             finally
             {
-                // Reset only from Active. StopAsync may already have set Inactive, or a disable
-                // may have set Disabled, and neither must be overwritten.
-                if (this.State == ReaderOperationState.Active)
+                // Reset only from Active, and only by the latest run. StopAsync may already have set
+                // Inactive, a disable may have set Disabled, or a new start may have set Active, and
+                // none of them must be overwritten.
+                if (this.State == ReaderOperationState.Active && this.cancelStart == cancel)
                 {
                     this.State = ReaderOperationState.Inactive;
                 }

@@ -27,8 +27,8 @@ namespace ObleMex.Rfid.AsciiOperations
         private BarcodeCommand barcodeCommand { get; }
 
         /// <summary>
-        /// Returns null when no error code is reported or the command fails. Error codes 004 and
-        /// 001 give false; any other error code gives true.
+        /// Returns null when the command gets no reply. A successful reply gives true; error codes
+        /// 004 and 001 give false; any other error code gives true.
         /// </summary>
         public bool? IsBarcodeAvailable()
         {
@@ -38,9 +38,11 @@ namespace ObleMex.Rfid.AsciiOperations
             BarcodeCommand command = barcodeCommand;
             try
             {
-                // The returned task is not awaited, so the Response is read right after the call
-                // is made.
-                this.AsciiReader.ExecuteAsync((AsciiCommandBase) command);
+                // Waits for the reply on a pool thread, so a caller on a thread with a
+                // synchronization context does not block the command's continuation.
+                Task.Run(() => this.AsciiReader.ExecuteAsync((AsciiCommandBase) command)).Wait();
+                if (command.Response.IsSuccessful)
+                    return new bool?(true);
                 if (!string.IsNullOrEmpty(command.Response.ErrorCode))
                 {
                     if (!(command.Response.ErrorCode == "004") && !(command.Response.ErrorCode == "001"))

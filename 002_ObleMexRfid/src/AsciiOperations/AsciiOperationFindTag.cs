@@ -318,7 +318,8 @@ namespace ObleMex.Rfid.AsciiOperations
 		private Int32 passStrongestRssiPercent;
 		private Int32 passTransponderCount;
 
-		private readonly Int32[] rssiHistory = new Int32[RssiHistorySize];
+		// Empty slots hold -1, so they are left out of the average until readings fill them.
+		private readonly Int32[] rssiHistory = new Int32[RssiHistorySize] { -1, -1, -1 };
 		private DateTime lastFinderUpdate = DateTime.MinValue;
 
 		private readonly TransponderForwarder forwarder;

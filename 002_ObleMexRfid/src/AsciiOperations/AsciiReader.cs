@@ -203,6 +203,9 @@ namespace ObleMex.Rfid.AsciiOperations
 
                 this.ActiveTransport = transport;
                 this.ActiveTransport.StateChanged += Transport_StateChanged;
+                // A new connection may reach a device with reset settings, so switch reporting is
+                // sent again below.
+                this.switchStateAsynchronous = false;
             }
 
             // Operations are notified only if the transport is already connected.

@@ -57,9 +57,10 @@ namespace ObleMex.Rfid.AsciiOperations
             AsciiProtocol.Commands.ShowRegionCommand showRegion)
         {
             // The configuration is rebuilt only when the serial number or firmware differs, so
-            // identifying the same device again keeps it. The region result is not used here.
-            if (lastVersion?.SerialNumber != version?.SerialNumber 
-                || lastVersion?.FirmwareVersion != version?.FirmwareVersion)
+            // identifying the same device again keeps it. A null version identifies no device and
+            // keeps it too. The region result is not used here.
+            if (version != null && (lastVersion?.SerialNumber != version.SerialNumber 
+                || lastVersion?.FirmwareVersion != version.FirmwareVersion))
             {
                 this.lastVersion = version;
                 this.configuration = LibraryConfiguration.ConfigurationForDevice(
