@@ -166,9 +166,13 @@ namespace ObleMex.Rfid.AsciiOperations
         {
             // Only transports already connected are considered, highest Physical value first. If
             // none is connected, nothing happens.
-            IAsciiTransport priorityTransport = transports.Where(x => x.State == ConnectionState.Connected)
-                .OrderByDescending(x => x.Physical)
-                .FirstOrDefault();
+            IAsciiTransport priorityTransport;
+            lock (syncTransports)
+            {
+                priorityTransport = transports.Where(x => x.State == ConnectionState.Connected)
+                    .OrderByDescending(x => x.Physical)
+                    .FirstOrDefault();
+            }
             if (priorityTransport != null)
             {
                 // Identify assumes activeTransport
@@ -346,7 +350,11 @@ namespace ObleMex.Rfid.AsciiOperations
         /// <param name="operationIdentifier"></param>
         public IReaderOperation RemoveOperation(string operationIdentifier)
         {
-            var op = this.operations.Where(x => x.Identifier == operationIdentifier).FirstOrDefault();
+            ReaderOperation op;
+            lock (this.syncOperations)
+            {
+                op = this.operations.Where(x => x.Identifier == operationIdentifier).FirstOrDefault();
+            }
             if (op != null)
             {
                 // An unknown identifier returns null. A known operation that is not disabled
@@ -449,14 +457,17 @@ namespace ObleMex.Rfid.AsciiOperations
                     {
                         if (asciiOperations == null)
                         {
-                            asciiOperations = new OperationFactory();
-                            asciiOperations.Register<IReaderOperationBarcode, AsciiOperationBarcode>();
-                            asciiOperations.Register<IReaderOperationBatteryStatus, AsciiOperationBatteryStatus>();
-                            asciiOperations.Register<IReaderOperationFindTag, AsciiOperationFindTag>();
-                            asciiOperations.Register<IReaderOperationHostBarcode, AsciiOperationHostBarcode>();
-                            asciiOperations.Register<IReaderOperationInventory, AsciiOperationInventory>();
-                            asciiOperations.Register<IReaderOperationTransponders, ReaderOperationTransponders>();
-                            asciiOperations.Register<IReaderOperationTranspondersAccess, ReaderOperationTranspondersAccess>();
+                            // Published only once every factory is registered, so a caller that
+                            // skips the lock never sees a partly built registry.
+                            var factory = new OperationFactory();
+                            factory.Register<IReaderOperationBarcode, AsciiOperationBarcode>();
+                            factory.Register<IReaderOperationBatteryStatus, AsciiOperationBatteryStatus>();
+                            factory.Register<IReaderOperationFindTag, AsciiOperationFindTag>();
+                            factory.Register<IReaderOperationHostBarcode, AsciiOperationHostBarcode>();
+                            factory.Register<IReaderOperationInventory, AsciiOperationInventory>();
+                            factory.Register<IReaderOperationTransponders, ReaderOperationTransponders>();
+                            factory.Register<IReaderOperationTranspondersAccess, ReaderOperationTranspondersAccess>();
+                            asciiOperations = factory;
                         }
                     }
                 }
