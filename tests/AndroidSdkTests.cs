@@ -116,6 +116,72 @@ public class AndroidSdkTests : IDisposable
 		Assert.Single(await enumerator.ListAsciiTransportsAsync());
 	}
 
+	// Holds its enumeration until Gate is opened, and notes whether watching was stopped before that.
+	private class GatedBluetoothEnumerator : AsciiTransportEnumeratorAndroidBluetooth
+	{
+		public readonly TaskCompletionSource Gate = new TaskCompletionSource();
+		public bool StoppedWhileEnumerating;
+		public Task StopAsync() => StopInternal(false);
+
+		protected override async Task EnumerateExisting()
+		{
+			await Gate.Task;
+			await base.EnumerateExisting();
+		}
+
+		protected override bool StopWatching(bool suspended)
+		{
+			StoppedWhileEnumerating |= !Gate.Task.IsCompleted;
+			return base.StopWatching(suspended);
+		}
+	}
+
+	[Fact]
+	public async Task AListingOrStopDuringAnEnumerationWaitsForItsEnd()
+	{
+		var enumerator = new GatedBluetoothEnumerator { ChangeAnnouncer = t => { } };
+		enumerator.OnResume(Android.App.Application.Context);
+		var first = enumerator.ListAsciiTransportsAsync();
+		var second = enumerator.ListAsciiTransportsAsync();
+		var stop = enumerator.StopAsync();
+		Assert.False(second.IsCompleted);
+		enumerator.Gate.SetResult();
+		await Task.WhenAll(first, second, stop);
+		Assert.NotEmpty(await second);
+		Assert.False(enumerator.StoppedWhileEnumerating);
+	}
+
+	[Fact]
+	public async Task AListedReaderListCanBeReadWhileAnotherReaderIsFound()
+	{
+		Environment.SetEnvironmentVariable("FTDI_DEVICES", "FT0001;FT0002");
+		var context = Android.App.Application.Context;
+		var usb = (UsbManager)context.GetSystemService(Context.UsbService);
+		foreach (var device in usb.DeviceList.Values)
+			usb.RequestPermission(device, PendingIntent.GetBroadcast(context, 0, new Intent("allowed"), PendingIntentFlags.Immutable));
+		Environment.SetEnvironmentVariable("FTDI_DEVICES", "FT0001");
+		var enumerator = new AsciiTransportEnumeratorAndroidUsb { ChangeAnnouncer = t => { } };
+		enumerator.OnResume(context);
+		var listed = await enumerator.ListAsciiTransportsAsync();
+		// The second reader is plugged in while the first listing is read.
+		Environment.SetEnvironmentVariable("FTDI_DEVICES", "FT0001;FT0002");
+		foreach (var transport in listed)
+			Assert.Equal(2, (await enumerator.ListAsciiTransportsAsync()).Count());
+		Assert.Single(listed);
+	}
+
+	[Fact]
+	public void AReaderRemovedWhileSuspendedIsReportedOnResume()
+	{
+		var transport = new AsciiTransportAndroidBluetooth(Android.Bluetooth.BluetoothAdapter.DefaultAdapter.GetRemoteDevice("00:11:22:33:44:55"));
+		transport.Added();
+		transport.Suspend(true);
+		transport.Removed();
+		Assert.Equal(ConnectionState.Available, transport.State);
+		transport.Resume();
+		Assert.Equal(ConnectionState.NotAvailable, transport.State);
+	}
+
 	[Fact]
 	public void HoneywellScannerIsDetectedAndItsScanReachesTheHandler()
 	{

@@ -154,7 +154,6 @@ namespace ObleMex.Rfid.AsciiProtocol.Platforms
 
         public virtual void Suspend(bool maintainConnection)
         {
-            this.suspended = true;
             // Suspending with maintainConnection true leaves both the state and the connection
             // untouched.
             if (!maintainConnection)
@@ -166,6 +165,9 @@ namespace ObleMex.Rfid.AsciiProtocol.Platforms
 
                 this.CloseTransport();
             }
+
+            // Set last, so the suspend's own Lost is announced at once; later changes wait for Resume.
+            this.suspended = true;
         }
 
         /// <summary>
@@ -237,7 +239,11 @@ namespace ObleMex.Rfid.AsciiProtocol.Platforms
         protected void ChangeStatus(ConnectionState pendingStatus)
         {
             this.pendingState = pendingStatus;
-            this.State = this.pendingState;
+            // While suspended the change is only held; Resume applies and announces it.
+            if (!this.suspended)
+            {
+                this.State = this.pendingState;
+            }
         }
 
         protected virtual async Task<IAsciiConnection> CreateConnectionAsync()

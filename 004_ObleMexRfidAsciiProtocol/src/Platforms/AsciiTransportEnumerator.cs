@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading;
 using System.Threading.Tasks;
 using ObleMex.Rfid.AsciiProtocol.Transports;
 
@@ -138,7 +139,7 @@ namespace ObleMex.Rfid.AsciiProtocol.Platforms
 
         /// <summary>
         /// If watching was off, it is started just for this call and stopped again afterwards. The
-        /// result is the live Transports list, not a copy.
+        /// result is a copy of Transports, taken under syncTransports.
         /// </summary>
         public virtual async Task<IEnumerable<IAsciiTransport>> ListAsciiTransportsAsync()
         {
@@ -148,8 +149,9 @@ namespace ObleMex.Rfid.AsciiProtocol.Platforms
                 await this.StartInternal(false);
             }
 
+            // The task wraps an async lambda, so while pending it is not Running but not completed.
             var enumerateTask = this.EnumerateTask;
-            if (enumerateTask != null && enumerateTask.Status == TaskStatus.Running)
+            if (enumerateTask != null && !enumerateTask.IsCompleted)
             {
                 await enumerateTask;
             }
@@ -159,7 +161,10 @@ namespace ObleMex.Rfid.AsciiProtocol.Platforms
                 await this.StopInternal(false);
             }
 
-            return this.Transports;
+            lock (this.syncTransports)
+            {
+                return this.Transports.ToList();
+            }
         }
 
         protected abstract Task EnumerateExisting();
@@ -297,10 +302,11 @@ namespace ObleMex.Rfid.AsciiProtocol.Platforms
                 this.EnumerateTask = Task.Run(async () =>
                 {
                     await this.EnumerateExisting();
-                    // If we are still enumerating, we better declare that we are done.
-                    if (this.State == EnumerationState.Started)
+                    // If we are still enumerating, we better declare that we are done. Checked and
+                    // set in one step, so a stop begun meanwhile keeps Stopping.
+                    if (Interlocked.CompareExchange(ref this.state, EnumerationState.EnumerationCompleted, EnumerationState.Started) == EnumerationState.Started)
                     {
-                        this.State = EnumerationState.EnumerationCompleted;
+                        this.RaiseStateChanged();
                     }
                 });
                 await this.EnumerateTask;
@@ -323,7 +329,7 @@ namespace ObleMex.Rfid.AsciiProtocol.Platforms
 
                 this.State = EnumerationState.Stopping;
                 var enumerateTask = this.EnumerateTask;
-                if (enumerateTask != null && enumerateTask.Status == TaskStatus.Running)
+                if (enumerateTask != null && !enumerateTask.IsCompleted)
                 {
                     await enumerateTask;
                 }
