@@ -117,6 +117,19 @@ namespace ObleMex.Rfid.AsciiProtocol.Extensions
         }
 
         /// <summary>
+        /// The shared manager outlives this adapter, so its handler is removed here.
+        /// </summary>
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing)
+            {
+                this.notify.TransportChanged -= this.Notify_TransportChanged;
+            }
+
+            base.Dispose(disposing);
+        }
+
+        /// <summary>
         /// Handles transport state changes to detect disconnections.
         /// </summary>
         private void Notify_TransportChanged(object sender, TransportStateChangedEventArgs e)

@@ -124,6 +124,11 @@ namespace ObleMex.Rfid.AsciiProtocol.Platforms
                             this.LinesAdded = true;
                         }
                     }
+                    else
+                    {
+                        // A broken delimiter starts over, as ReadLine's scan does.
+                        this.linePatternIndexIn = 0;
+                    }
                 }
             }
 
@@ -259,6 +264,10 @@ namespace ObleMex.Rfid.AsciiProtocol.Platforms
                         dequeuedLines++;
                         this.linePatternIndexOut = 0;
                     }
+                }
+                else
+                {
+                    this.linePatternIndexOut = 0;
                 }
             }
 

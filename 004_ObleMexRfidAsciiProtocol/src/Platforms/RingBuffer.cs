@@ -138,10 +138,13 @@ namespace ObleMex.Rfid.AsciiProtocol.Platforms
         public int Peek(int offset)
         {
             int value = -1;
-            if ((offset >= 0) && (offset < this.Used))
+            lock (this.syncLock)
             {
-                // offset counts from the oldest byte and wraps with the modulo.
-                value = this.buffer[(this.tail + offset) % this.buffer.Length];
+                if ((offset >= 0) && (offset < this.Used))
+                {
+                    // offset counts from the oldest byte and wraps with the modulo.
+                    value = this.buffer[(this.tail + offset) % this.buffer.Length];
+                }
             }
 
             return value;
