@@ -149,7 +149,7 @@ namespace ObleMex.Rfid.AsciiProtocol.Platforms
                 await this.StartInternal(false);
             }
 
-            // The task wraps an async lambda, so while pending it is not Running but not completed.
+            // A task made from an async lambda never reports Running; a pending one is not completed.
             var enumerateTask = this.EnumerateTask;
             if (enumerateTask != null && !enumerateTask.IsCompleted)
             {
