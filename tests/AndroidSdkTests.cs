@@ -139,4 +139,73 @@ public class AndroidSdkTests : IDisposable
 		Assert.True(scanned.Task.Wait(5000), "no barcode");
 		Assert.Equal("5012345678900", scanned.Task.Result);
 	}
+
+	[Fact]
+	public void DatalogicScanResultIsDelivered()
+	{
+		Environment.SetEnvironmentVariable("ANDROID_PACKAGES", "com.datalogic.scan");
+		var context = Android.App.Application.Context;
+		var scanner = new DatalogicBarcodeScanner();
+		var scanned = new TaskCompletionSource<string>();
+		scanner.BarcodeScanned += (s, e) => scanned.TrySetResult(e.Barcode);
+		scanner.EnableBarcodeScanning();
+		scanner.OnResume(context);
+		// The decode service's result broadcast carries its own category.
+		context.SendBroadcast(new Intent("com.datalogic.decodewedge.decode_action").AddCategory("com.datalogic.decodewedge.decode_category")
+			.PutExtra("com.datalogic.decode.intentwedge.barcode_string", "5012345678900"));
+		scanner.OnPause();
+		Environment.SetEnvironmentVariable("ANDROID_PACKAGES", null);
+		Assert.True(scanned.Task.Wait(2000), "no barcode");
+		Assert.Equal("5012345678900", scanned.Task.Result);
+	}
+
+	[Fact]
+	public async Task AUsbReaderIsAddedWhenTheUserAllowsIt()
+	{
+		// A reader no other test has asked for.
+		Environment.SetEnvironmentVariable("FTDI_DEVICES", "FT0001;FT0002;FT0003;FT0004");
+		var added = new TaskCompletionSource<IAsciiTransport>();
+		var enumerator = new AsciiTransportEnumeratorAndroidUsb { ChangeAnnouncer = t => { if (t.DisplayName.Contains("FT0004")) added.TrySetResult(t); } };
+		enumerator.OnResume(Android.App.Application.Context);
+		enumerator.Start();
+		Assert.True(await Task.WhenAny(added.Task, Task.Delay(3000)) == added.Task, "the allowed reader was not added");
+		enumerator.Dispose();
+	}
+
+	[Fact]
+	public async Task ClosingAConnectionReportsNoLostConnection()
+	{
+		var context = Android.App.Application.Context;
+		var usb = (UsbManager)context.GetSystemService(Context.UsbService);
+		var device = usb.DeviceList.Values.First();
+		usb.RequestPermission(device, PendingIntent.GetBroadcast(context, 0, new Intent("allowed"), PendingIntentFlags.Immutable));
+		int lost = 0;
+		for (int pass = 0; pass < 30; pass++)
+		{
+			IAsciiConnection usbConnection = new BinarySerialTransportAndroidUsb(Com.Ftdi.J2xx.D2xxManager.GetInstance(context).OpenByUsbDevice(context, device, null));
+			IAsciiConnection bluetooth = await BluetoothAsciiSerialTransport.ConnectAsync(Android.Bluetooth.BluetoothAdapter.DefaultAdapter.GetRemoteDevice("00:11:22:33:44:55"));
+			usbConnection.ConnectionLost += (s, e) => lost++;
+			bluetooth.ConnectionLost += (s, e) => lost++;
+			await Task.Delay(50);
+			usbConnection.Dispose();
+			bluetooth.Dispose();
+		}
+		await Task.Delay(300);
+		Assert.Equal(0, lost);
+	}
+
+	[Fact]
+	public async Task WithoutTheUsbDriverTheConnectionManagerListsBluetoothReaders()
+	{
+		Environment.SetEnvironmentVariable("FTDI_DRIVER", "fail");
+		try
+		{
+			var manager = new ReaderConnectionManager();
+			Assert.Contains(await manager.ListAvailableReadersAsync(), r => r.DisplayInfoLine.Contains("00:11:22:33:44:55"));
+		}
+		finally
+		{
+			Environment.SetEnvironmentVariable("FTDI_DRIVER", null);
+		}
+	}
 }

@@ -44,15 +44,15 @@ namespace ObleMex.Rfid.AsciiProtocol.Extensions
             this.androidContext = context;
             try
             {
-                // If the FTDI driver cannot be created ftdiManager stays null, and later USB calls
-                // that use it will throw.
+                // If the FTDI driver cannot be created ftdiManager stays null, and no USB reader is
+                // found.
                 ftdiManager = D2xxManager.GetInstance(this.androidContext);
             }
             catch (D2xxManager.D2xxException)
             {
             }
             usbManager = (UsbManager)this.androidContext.ApplicationContext.GetSystemService(Context.UsbService);
-            this.mPermissionIntent = PendingIntent.GetBroadcast(androidContext, 0, new Intent(ACTION_USB_PERMISSION), PendingIntentFlags.Immutable);
+            this.mPermissionIntent = PendingIntent.GetBroadcast(androidContext, 0, new Intent(ACTION_USB_PERMISSION), PendingIntentFlags.Mutable);
             
             IntentFilter filter = new IntentFilter();
             filter.AddAction(global::Android.Hardware.Usb.UsbManager.ActionUsbDeviceAttached);
@@ -78,7 +78,7 @@ namespace ObleMex.Rfid.AsciiProtocol.Extensions
             }
             else if (UsbManager.ActionUsbDeviceDetached == action)
             {
-                if (ftdiManager.IsFtDevice(device))
+                if (ftdiManager?.IsFtDevice(device) == true)
                 {
                     var controller = this.ConnectedReader as NamedReaderDevice;
                     // Only a connected USB reader is dropped on detach; a Bluetooth connection is
@@ -126,7 +126,7 @@ namespace ObleMex.Rfid.AsciiProtocol.Extensions
                 {
                     if (this.usbManager.HasPermission(device))
                     {
-                        usbDevicePresent = ftdiManager.IsFtDevice(device);
+                        usbDevicePresent = ftdiManager?.IsFtDevice(device) == true;
                         // Only one FTDI device is expected, so the first permitted device decides
                         // the result.
                         break; // only ever one usb FTDI device for this application. All detected Usb devices are checked by AttachedReceiver.
@@ -135,7 +135,7 @@ namespace ObleMex.Rfid.AsciiProtocol.Extensions
                     if (canAskForPermission)
                     {
                         this.canAskForPermission = false; // once we can ask we stop testing is user presses cancel
-                        usbDevicePresent = ftdiManager.IsFtDevice(device);
+                        usbDevicePresent = ftdiManager?.IsFtDevice(device) == true;
                     }
                 }
                 if (usbDevicePresent)

@@ -24,12 +24,13 @@ namespace ObleMex.Rfid.AsciiProtocol.Platform {
 		static string EXTRA_TYPE = "com.datalogic.decode.intentwedge.barcode_type";
 
 		/// <summary>
-		/// The filter takes the result action together with the default category.
+		/// The filter takes the result action together with the default and decode categories.
 		/// </summary>
 		public DatalogicBarcodeScanner() : base(BarcodeCaptureIntentFilter()) {}
 		private static IntentFilter BarcodeCaptureIntentFilter() {
 			IntentFilter intentFilter = new IntentFilter();
 			intentFilter.AddCategory("android.intent.category.DEFAULT");
+			intentFilter.AddCategory(DATAWEDGE_CATEGORY);
 			intentFilter.AddAction(ACTION_BARCODE_DATA);
 			return intentFilter;
 		}

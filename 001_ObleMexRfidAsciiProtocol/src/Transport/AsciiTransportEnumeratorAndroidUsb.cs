@@ -331,8 +331,8 @@ namespace ObleMex.Rfid.AsciiProtocol.Transport
                         devicePermissionMap.Add(localDevice.DeviceName, string.Empty);
                         Log.d(TAG, $"No permission to use device - Requesting...");
                         // The intent carries no device extra, so the receiver reads one that the
-                        // USB service adds.
-                        PendingIntent permissionIntent = PendingIntent.GetBroadcast(localContext, 0, new Intent(ACTION_USB_PERMISSION), PendingIntentFlags.Immutable);
+                        // USB service adds; it must be mutable for the service to add it.
+                        PendingIntent permissionIntent = PendingIntent.GetBroadcast(localContext, 0, new Intent(ACTION_USB_PERMISSION), PendingIntentFlags.Mutable);
                         UsbManager.RequestPermission(localDevice, permissionIntent);
                     }
                 }

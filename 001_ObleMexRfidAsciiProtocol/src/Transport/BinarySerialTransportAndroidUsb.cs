@@ -74,7 +74,7 @@ namespace ObleMex.Rfid.AsciiProtocol.Transport {
 
 		/// <summary>
 		/// Throws ArgumentNullException for a null device and ArgumentException for one that is not
-		/// open. The field must be assigned before SetBaudRate, because that method locks on it.
+		/// open. The field must be assigned before SetBaudRate, because that method uses it.
 		/// </summary>
 		public BinarySerialTransportAndroidUsb(FT_Device ftdiUsbDevice) {
 			if (ftdiUsbDevice == null) {
@@ -300,9 +300,11 @@ namespace ObleMex.Rfid.AsciiProtocol.Transport {
 		/// Disposal pattern for classes that do not have a finaliser
 		/// </summary>
 		protected virtual void Dispose(bool disposing) {
-			// Signals ReceiveLoop before closing the device. The field is nulled even if Close
-			// throws, and disposed is set last.
+			// Marked disposed first, so a loop failing on the closed device reports nothing, then
+			// signals ReceiveLoop before closing the device under the loops' lock. The field is
+			// nulled even if Close throws.
 			if(!disposed) {
+				disposed = true;
 				if(disposing) {
 					// Release managed resources
 					try {
@@ -310,7 +312,9 @@ namespace ObleMex.Rfid.AsciiProtocol.Transport {
 						// Release unmanaged resources.
 						if(ftdiUsbDevice != null && ftdiUsbDevice.IsOpen) {
 							// Close connection
-							ftdiUsbDevice.Close();
+							lock(ftdiUsbDevice) {
+								ftdiUsbDevice.Close();
+							}
 						}
 					}
 					finally {
@@ -318,7 +322,6 @@ namespace ObleMex.Rfid.AsciiProtocol.Transport {
 					}
 					disposedSignal.Dispose();
 				}
-				disposed = true;
 			}
 		}
 		#endregion
@@ -504,9 +507,13 @@ namespace ObleMex.Rfid.AsciiProtocol.Transport {
 		/// </summary>
 		public bool SetBaudRate(int rate) {
 			bool success = false;
-			lock(ftdiUsbDevice) {
-				if(ftdiUsbDevice.IsOpen) {
-					success = ftdiUsbDevice.SetBaudRate(rate);
+			FT_Device device = ftdiUsbDevice;
+			if(device == null) {
+				return false;
+			}
+			lock(device) {
+				if(device.IsOpen) {
+					success = device.SetBaudRate(rate);
 					if(success) {
 						baudRate = rate;
 					}

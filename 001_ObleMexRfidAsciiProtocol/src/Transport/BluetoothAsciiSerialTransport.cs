@@ -31,7 +31,7 @@ namespace ObleMex.Rfid.AsciiProtocol.Transport {
 		/// Filled by ReceiveLoop and drained by ReadLine, one whole line per entry with the
 		/// terminator removed.
 		/// </summary>
-		private Queue<string> receivedLines;
+		private ConcurrentQueue<string> receivedLines;
 		private ManualResetEvent disposedSignal;
 		/// <summary>
 		/// Auto-reset, so each Set wakes SendLoop once. Lines queued before it wakes are sent
@@ -63,7 +63,7 @@ namespace ObleMex.Rfid.AsciiProtocol.Transport {
 
 			sendQueue = new ConcurrentQueue<string>();
 
-			receivedLines = new Queue<string>();
+			receivedLines = new ConcurrentQueue<string>();
 			this.connection = connection;
 			dataWriter = new StreamWriter(this.connection.OutputStream, Encoding.ASCII);
 			disposedSignal = new ManualResetEvent(false);
@@ -136,8 +136,9 @@ namespace ObleMex.Rfid.AsciiProtocol.Transport {
 		/// wait for Received first.
 		/// </summary>
 		public string ReadLine() {
-			if(IsLineAvailable) {
-				return receivedLines.Dequeue();
+			string line;
+			if(receivedLines.TryDequeue(out line)) {
+				return line;
 			}
 			else {
 				throw new InvalidOperationException("no lines to read");
@@ -163,9 +164,11 @@ namespace ObleMex.Rfid.AsciiProtocol.Transport {
 		/// Disposal pattern for classes that do not have a finalizer
 		/// </summary>
 		protected virtual void Dispose(bool disposing) {
-			// Signals first so the idle wait in ReceiveLoop ends. The socket is disposed even if
-			// Close throws.
+			// Marked disposed first, so a loop failing on the closing socket reports nothing, then
+			// signalled so the idle wait in ReceiveLoop ends. The socket is disposed even if Close
+			// throws.
 			if(!disposed) {
+				disposed = true;
 				if(disposing) {
 					// Release managed resources
 					disposedSignal.Set();
@@ -181,7 +184,6 @@ namespace ObleMex.Rfid.AsciiProtocol.Transport {
 						connection.Dispose();
 					}
 				}
-				disposed = true;
 			}
 		}
 		#endregion

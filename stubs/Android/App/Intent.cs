@@ -33,6 +33,7 @@ namespace Android.Content
             Action = other.Action;
             TargetType = other.TargetType;
             Flags = other.Flags;
+            Categories.UnionWith(other.Categories);
             if (other.extras != null)
                 extras = new Bundle(other.extras);
         }

@@ -22,6 +22,7 @@ namespace Android.Content
 	public partial class IntentFilter : Java.Lang.Object
 	{
 		readonly List<string> actions = new List<string>();
+		readonly List<string> categories = new List<string>();
 
 		public IntentFilter() { }
 
@@ -31,10 +32,10 @@ namespace Android.Content
 
 		public void AddAction(string action) => actions.Add(action);
 
-		public void AddCategory(string category) { }
+		public void AddCategory(string category) => categories.Add(category);
 
-		/// <summary>Android's rule: the action must be listed (the intents sent here have no categories).</summary>
-		public bool Matches(Intent intent) => intent.Action != null && actions.Contains(intent.Action);
+		/// <summary>Android's rule: the action must be listed, and so must each category of the intent.</summary>
+		public bool Matches(Intent intent) => intent.Action != null && actions.Contains(intent.Action) && intent.Categories.All(categories.Contains);
 	}
 
 	public abstract partial class Context
@@ -98,6 +99,10 @@ namespace Android.Content
 	{
 		public const string CategoryDefault = "android.intent.category.DEFAULT";
 
+		internal readonly HashSet<string> Categories = new HashSet<string>();
+
+		public Intent AddCategory(string category) { Categories.Add(category); return this; }
+
 		public Intent SetPackage(string packageName) => this;
 
 		public Intent PutExtra(string name, Java.Lang.Object value) { Put().PutParcelable(name, value); return this; }
@@ -122,21 +127,23 @@ namespace Android.App
 	public enum PendingIntentFlags
 	{
 		Immutable = 0x04000000,
+		Mutable = 0x02000000,
 	}
 
-	/// <summary>A broadcast to be sent later by someone else (here the USB service), with extras that sender adds.</summary>
+	/// <summary>A broadcast to be sent later by someone else (here the USB service), with extras that sender adds unless it is immutable.</summary>
 	public sealed partial class PendingIntent : Java.Lang.Object
 	{
 		Context context;
 		Intent intent;
+		PendingIntentFlags flags;
 
 		public static PendingIntent GetBroadcast(Context context, int requestCode, Intent intent, PendingIntentFlags flags) =>
-			new PendingIntent { context = context, intent = intent };
+			new PendingIntent { context = context, intent = intent, flags = flags };
 
 		public void Send(Context fillInContext, int code, Intent fillIn)
 		{
 			var sent = new Intent(intent);
-			if (fillIn?.Extras != null)
+			if (fillIn?.Extras != null && !flags.HasFlag(PendingIntentFlags.Immutable))
 				sent.PutExtras(fillIn.Extras);
 			context.SendBroadcast(sent);
 		}

@@ -97,7 +97,9 @@ namespace Com.Ftdi.J2xx
 		static readonly D2xxManager instance = new D2xxManager();
 		List<UsbDevice> deviceInfoList = new List<UsbDevice>();
 
-		public static D2xxManager GetInstance(Context context) => instance;
+		/// <summary>As on a device whose driver cannot start, env FTDI_DRIVER=fail makes this throw.</summary>
+		public static D2xxManager GetInstance(Context context) =>
+			Environment.GetEnvironmentVariable("FTDI_DRIVER") == "fail" ? throw new D2xxException() : instance;
 
 		public bool SetRequestPermission(bool value) => true;
 		public bool SetUsbRegisterBroadcast(bool value) => true;
