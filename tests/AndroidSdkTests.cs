@@ -141,7 +141,7 @@ public class AndroidSdkTests : IDisposable
 	}
 
 	[Fact]
-	public void DatalogicScanResultIsDelivered()
+	public async Task DatalogicScanResultIsDelivered()
 	{
 		Environment.SetEnvironmentVariable("ANDROID_PACKAGES", "com.datalogic.scan");
 		var context = Android.App.Application.Context;
@@ -155,8 +155,8 @@ public class AndroidSdkTests : IDisposable
 			.PutExtra("com.datalogic.decode.intentwedge.barcode_string", "5012345678900"));
 		scanner.OnPause();
 		Environment.SetEnvironmentVariable("ANDROID_PACKAGES", null);
-		Assert.True(scanned.Task.Wait(2000), "no barcode");
-		Assert.Equal("5012345678900", scanned.Task.Result);
+		Assert.True(await Task.WhenAny(scanned.Task, Task.Delay(2000)) == scanned.Task, "no barcode");
+		Assert.Equal("5012345678900", await scanned.Task);
 	}
 
 	[Fact]
