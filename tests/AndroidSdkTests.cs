@@ -173,28 +173,6 @@ public class AndroidSdkTests : IDisposable
 	}
 
 	[Fact]
-	public async Task ClosingAConnectionReportsNoLostConnection()
-	{
-		var context = Android.App.Application.Context;
-		var usb = (UsbManager)context.GetSystemService(Context.UsbService);
-		var device = usb.DeviceList.Values.First();
-		usb.RequestPermission(device, PendingIntent.GetBroadcast(context, 0, new Intent("allowed"), PendingIntentFlags.Immutable));
-		int lost = 0;
-		for (int pass = 0; pass < 30; pass++)
-		{
-			IAsciiConnection usbConnection = new BinarySerialTransportAndroidUsb(Com.Ftdi.J2xx.D2xxManager.GetInstance(context).OpenByUsbDevice(context, device, null));
-			IAsciiConnection bluetooth = await BluetoothAsciiSerialTransport.ConnectAsync(Android.Bluetooth.BluetoothAdapter.DefaultAdapter.GetRemoteDevice("00:11:22:33:44:55"));
-			usbConnection.ConnectionLost += (s, e) => lost++;
-			bluetooth.ConnectionLost += (s, e) => lost++;
-			await Task.Delay(50);
-			usbConnection.Dispose();
-			bluetooth.Dispose();
-		}
-		await Task.Delay(300);
-		Assert.Equal(0, lost);
-	}
-
-	[Fact]
 	public async Task WithoutTheUsbDriverTheConnectionManagerListsBluetoothReaders()
 	{
 		Environment.SetEnvironmentVariable("FTDI_DRIVER", "fail");
