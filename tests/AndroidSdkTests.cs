@@ -205,4 +205,51 @@ public class AndroidSdkTests : IDisposable
 		Assert.True(scanned.Task.Wait(5000), "no barcode");
 		Assert.Equal("5012345678900", scanned.Task.Result);
 	}
+
+	[Fact]
+	public async Task DatalogicScanResultIsDelivered()
+	{
+		Environment.SetEnvironmentVariable("ANDROID_PACKAGES", "com.datalogic.scan");
+		var context = Android.App.Application.Context;
+		var scanner = new DatalogicBarcodeScanner();
+		var scanned = new TaskCompletionSource<string>();
+		scanner.BarcodeScanned += (s, e) => scanned.TrySetResult(e.Barcode);
+		scanner.EnableBarcodeScanning();
+		scanner.OnResume(context);
+		// The decode service's result broadcast carries its own category.
+		context.SendBroadcast(new Intent("com.datalogic.decodewedge.decode_action").AddCategory("com.datalogic.decodewedge.decode_category")
+			.PutExtra("com.datalogic.decode.intentwedge.barcode_string", "5012345678900"));
+		scanner.OnPause();
+		Environment.SetEnvironmentVariable("ANDROID_PACKAGES", null);
+		Assert.True(await Task.WhenAny(scanned.Task, Task.Delay(2000)) == scanned.Task, "no barcode");
+		Assert.Equal("5012345678900", await scanned.Task);
+	}
+
+	[Fact]
+	public async Task AUsbReaderIsAddedWhenTheUserAllowsIt()
+	{
+		// A reader no other test has asked for.
+		Environment.SetEnvironmentVariable("FTDI_DEVICES", "FT0001;FT0002;FT0003;FT0004");
+		var added = new TaskCompletionSource<IAsciiTransport>();
+		var enumerator = new AsciiTransportEnumeratorAndroidUsb { ChangeAnnouncer = t => { if (t.DisplayName.Contains("FT0004")) added.TrySetResult(t); } };
+		enumerator.OnResume(Android.App.Application.Context);
+		enumerator.Start();
+		Assert.True(await Task.WhenAny(added.Task, Task.Delay(3000)) == added.Task, "the allowed reader was not added");
+		enumerator.Dispose();
+	}
+
+	[Fact]
+	public async Task WithoutTheUsbDriverTheConnectionManagerListsBluetoothReaders()
+	{
+		Environment.SetEnvironmentVariable("FTDI_DRIVER", "fail");
+		try
+		{
+			var manager = new ReaderConnectionManager();
+			Assert.Contains(await manager.ListAvailableReadersAsync(), r => r.DisplayInfoLine.Contains("00:11:22:33:44:55"));
+		}
+		finally
+		{
+			Environment.SetEnvironmentVariable("FTDI_DRIVER", null);
+		}
+	}
 }
