@@ -59,6 +59,7 @@ public class AppTests : IDisposable
 		Assert.Contains("All items checked", checkedAll);
 		Assert.Contains("SpgCheckActivity", Run("tap btnConfirmMatch"));
 		Assert.Contains("\"Kind\":\"OrderCheckConfirmed\"", Sent);
+		Assert.Contains("\"OrderId\":\"SO-5001\"", Sent);
 	}
 
 	[Fact]
@@ -142,6 +143,14 @@ public class AppTests : IDisposable
 	}
 
 	[Fact]
+	public void OrderCheckOfAnUnknownOrderSaysSoAndCloses()
+	{
+		LogOn();
+		Assert.Contains("Order not found: XX9", Run("row listRecyclerView 0", "type searchView XX9"));
+		Assert.Contains("== SpgCheckActivity", Run("tap OK"));
+	}
+
+	[Fact]
 	public void CountedWorksheetIsListedUnsentThenSentOrReset()
 	{
 		LogOn();
@@ -180,5 +189,18 @@ public class AppTests : IDisposable
 			screen = Run("screen");
 		}
 		Assert.Contains("toast: EPC urn:epc:id:sgtin:0867360217.005.", screen);
+	}
+
+	[Fact]
+	public void ReaderTestTellsWhenTheReaderCannotBeReached()
+	{
+		Environment.SetEnvironmentVariable("READER_PORT", "1");
+		Environment.SetEnvironmentVariable("BLUETOOTH_NEARBY", "RFID reader=88:6B:0F:F5:C1:3D");
+		LogOn();
+		var screen = Run("row listRecyclerView 5", "tap RFID reader", "tap testBtn");
+		for (int i = 0; i < 20 && !screen.Contains("Connection refused") && !screen.Contains("crash:"); i++, Thread.Sleep(200))
+			screen += Run("screen");
+		Assert.DoesNotContain("crash:", screen);
+		Assert.Contains("Connection refused", screen);
 	}
 }

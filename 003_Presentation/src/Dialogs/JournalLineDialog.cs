@@ -229,9 +229,9 @@ namespace Presentation.Dialogs
 
                     var uoms = item.ItemUOMs;
 
-                    // Yields -1 when the current unit is not in ItemUOMs; pressing OK without
-                    // picking would then index uoms with -1.
-                    int selectedIndex = uoms.FindIndex(x => x.Id == item.GetCurrentUom(mask).Id);
+                    // The unit shown (the one chosen, else the item's current one) is preselected.
+                    // It yields -1 when that unit is not in ItemUOMs; OK then keeps the unit.
+                    int selectedIndex = uoms.FindIndex(x => x.Id == (uom ?? item.GetCurrentUom(mask)).Id);
 
                     choseUomDialog.SetSingleChoiceItems(uoms.Select(x => x.DisplayString).ToArray(), selectedIndex, (object sender, DialogClickEventArgs args) =>
                     {
@@ -242,8 +242,11 @@ namespace Presentation.Dialogs
                     {
                         // selectedIndex is captured by both lambdas, so OK uses the last row
                         // tapped in the list.
-                        uom = uoms[selectedIndex];
-                        UpdateUom();
+                        if (selectedIndex >= 0)
+                        {
+                            uom = uoms[selectedIndex];
+                            UpdateUom();
+                        }
                     });
 
                     choseUomDialog.SetNegativeButton(context.Resources.GetString(Resource.String.cancel), (object sender, DialogClickEventArgs args) =>

@@ -163,13 +163,14 @@ namespace Presentation.Models
         }
 
         /// <summary>
-        /// Unlike the add and edit methods, a delete does not mark the worksheet count for update.
+        /// Like the add and edit methods, a delete marks the worksheet count for update.
         /// </summary>
         public async Task<bool> DeleteItemInWorksheet(string maskId, JournalLine journalLine)
         {
             try
             {
                 await maskService.WorksheetDeleteItemAsync(journalLine, maskId);
+                AppData.WorksheetNumberNeedsUpdate = true;
                 return true;
             }
             catch (Exception x)

@@ -200,10 +200,10 @@ namespace LSRetail.Omni.Infrastructure.Data.Omniservice.Inventory.ScanPayGo
 			return true;
 		}
 
-		/// <summary>Logs the check's result; an empty order id means the order last loaded; false when the server doesn't know the order.</summary>
+		/// <summary>Logs the check's result for the order with the id (none names no order); false when the server doesn't know the order.</summary>
 		public bool LogSecurityCheck(string orderId, string comment, bool match)
 		{
-			var order = string.IsNullOrEmpty(orderId) ? LastOrderCheck?.Id : orderId;
+			var order = orderId;
 			if (string.IsNullOrEmpty(order))
 				throw new InventoryException(InventoryErrorCode.OrderCheckNotFound);
 			if (!Central.Load().OrderChecks.Any(o => o.Id == order))

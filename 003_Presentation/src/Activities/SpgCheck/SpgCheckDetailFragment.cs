@@ -122,8 +122,9 @@ namespace Presentation.Activities.SpgCheck
         }
 
         /// <summary>
-        /// Exceptions from an async void method cannot reach a caller, so they are caught here. The
-        /// finally block dismisses the dialog on both success and failure.
+        /// Exceptions from an async void method cannot reach a caller, so they are caught here: a
+        /// failed lookup is shown and closes the screen, which has no order to check. The finally
+        /// block dismisses the dialog on both success and failure.
         /// </summary>
         private async void LoadCustomerOrder()
         {
@@ -140,7 +141,8 @@ namespace Presentation.Activities.SpgCheck
             }
             catch (Exception ex)
             {
-                string message = ex.Message;
+                await new BaseModel(Activity).HandleUIExceptionAsync(ex);
+                Activity.Finish();
             }
             finally
             {
@@ -352,15 +354,15 @@ namespace Presentation.Activities.SpgCheck
             }
 
             // A pick from the list always counts as one unit, so only lines with quantity 1 can
-            // match. Unlike the scan path, this match does not skip lines that are already
-            // counted.
+            // match. As on the scan path, lines that are already counted are skipped.
             decimal qty = 1;
             // An empty unit of measure or variant code on a line matches any unit or variant of
             // the item.
             var orderlinesToCheck = orderCheck.Lines.FirstOrDefault(x => x.ItemId == item.Id &&
                                                                          (string.IsNullOrEmpty(x.UnitofMeasureCode) || x.UnitofMeasureCode == item.SalesUOM.Id) &&
                                                                          (string.IsNullOrEmpty(x.VariantCode) || x.VariantCode == item.Variant.Id) &&
-                                                                         x.Quantity == qty);
+                                                                         x.Quantity == qty &&
+                                                                         !x.QuantityCounted);
             if (orderlinesToCheck != null)
             {
                 orderlinesToCheck.QuantityCounted = true;
@@ -417,7 +419,7 @@ namespace Presentation.Activities.SpgCheck
                 {
                     // The dialog message switches to show that the second step has started.
                     progressDialog.SetMessage(Context.GetString(Resource.String.SecurityCheckLog));
-                    if (await service.ScanPayGoLogSecurityCheckResponceAsync(repository, string.Empty, string.Empty, false))
+                    if (await service.ScanPayGoLogSecurityCheckResponceAsync(repository, orderCheck.Id, string.Empty, false))
                     {
                         Activity.Finish();
                     }
@@ -441,7 +443,7 @@ namespace Presentation.Activities.SpgCheck
             try
             {
                 // The screen closes only when the positive result is logged successfully.
-                if (await service.ScanPayGoLogSecurityCheckResponceAsync(repository, string.Empty, string.Empty, true))
+                if (await service.ScanPayGoLogSecurityCheckResponceAsync(repository, orderCheck.Id, string.Empty, true))
                 {
                     Activity.Finish();
                 }

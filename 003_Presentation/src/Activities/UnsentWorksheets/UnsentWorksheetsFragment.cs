@@ -191,9 +191,8 @@ namespace Presentation.Activities.UnsentWorksheets
                     {
                         await maskModel.SendWorksheets(masks, AppData.Terminal.Store.Id, AppData.Terminal.Id, AppData.Terminal.Staff.Id, 1);
                         LoadMasks();
-                        // This checks the list held before the reload, because the reload is
-                        // started without being awaited, so the screen closes only if the list was
-                        // already empty when the button was pressed.
+                        // SendWorksheets removes each sent worksheet from the list it is given, so
+                        // the list is empty, and the screen closes, once all of them were sent.
                         if (masks.Count == 0)
                         {
                             Activity.Finish();
