@@ -102,15 +102,21 @@ public class AndroidSdkTests : IDisposable
 		}
 	}
 
-	[Fact]
-	public async Task AnAbortedListingAddsNoFurtherReaders()
+	// Plugs in two USB readers, which the user has allowed.
+	private static Context AllowTwoUsbReaders()
 	{
 		Environment.SetEnvironmentVariable("FTDI_DEVICES", "FT0001;FT0002");
 		var context = Android.App.Application.Context;
 		var usb = (UsbManager)context.GetSystemService(Context.UsbService);
-		// The user has allowed both readers.
 		foreach (var device in usb.DeviceList.Values)
 			usb.RequestPermission(device, PendingIntent.GetBroadcast(context, 0, new Intent("allowed"), PendingIntentFlags.Immutable));
+		return context;
+	}
+
+	[Fact]
+	public async Task AnAbortedListingAddsNoFurtherReaders()
+	{
+		var context = AllowTwoUsbReaders();
 		var enumerator = new AbortingUsbEnumerator { ChangeAnnouncer = t => { } };
 		enumerator.OnResume(context);
 		Assert.Single(await enumerator.ListAsciiTransportsAsync());
@@ -154,11 +160,7 @@ public class AndroidSdkTests : IDisposable
 	[Fact]
 	public async Task AListedReaderListCanBeReadWhileAnotherReaderIsFound()
 	{
-		Environment.SetEnvironmentVariable("FTDI_DEVICES", "FT0001;FT0002");
-		var context = Android.App.Application.Context;
-		var usb = (UsbManager)context.GetSystemService(Context.UsbService);
-		foreach (var device in usb.DeviceList.Values)
-			usb.RequestPermission(device, PendingIntent.GetBroadcast(context, 0, new Intent("allowed"), PendingIntentFlags.Immutable));
+		var context = AllowTwoUsbReaders();
 		Environment.SetEnvironmentVariable("FTDI_DEVICES", "FT0001");
 		var enumerator = new AsciiTransportEnumeratorAndroidUsb { ChangeAnnouncer = t => { } };
 		enumerator.OnResume(context);
