@@ -1,4 +1,4 @@
-// Namespaces that the given screens import but whose content is not part of this app; each holds only a marker.
+// Namespaces that the screens import but whose content is not part of this app; each holds only a marker.
 namespace Presentation.Activities.Adjustments { internal static class Marker { } }
 namespace Presentation.Activities.Counting { internal static class Marker { } }
 namespace Presentation.Activities.DataEntry { internal static class Marker { } }

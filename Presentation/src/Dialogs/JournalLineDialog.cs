@@ -32,8 +32,8 @@ namespace Presentation.Dialogs
     public partial class JournalLineDialog : Java.Lang.Object, IDialogInterfaceOnShowListener, View.IOnClickListener, TextView.IOnEditorActionListener, ITextWatcher, View.IOnKeyListener, IDialogInterfaceOnDismissListener
     {
         /// <summary>
-        /// Context and lookupModel are used by UpdateUom and LoadExtraInfo but no assignment to
-        /// them appears in this file; they must be set before the dialog is shown.
+        /// Context and lookupModel are used by UpdateUom and LoadExtraInfo; Show sets them before
+        /// the dialog is shown.
         /// </summary>
         private Context context;
         private LookupModel lookupModel;
