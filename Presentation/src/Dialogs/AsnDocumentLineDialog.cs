@@ -207,8 +207,6 @@ namespace Presentation.Dialogs
             this.dialog = builder.Create();
             this.dialog.SetOnShowListener(this);
 
-            var button = this.dialog.GetButton((int)DialogButtonType.Positive);
-
             dialog.Window.SetSoftInputMode(SoftInput.StateVisible);
             dialog.SetOnDismissListener(this);
             dialog.Show();

@@ -256,7 +256,6 @@ namespace Presentation.Dialogs
             dialog = builder.Create();
             dialog.SetOnShowListener(this);
 
-            var b = dialog.GetButton((int)(DialogButtonType.Positive));
             dialog.Window.SetSoftInputMode(SoftInput.StateVisible);
             dialog.SetOnDismissListener(this);
             // OnShow runs after Show, and only then does the positive button exist to have its
@@ -274,8 +273,7 @@ namespace Presentation.Dialogs
         {
             // This replaces the builder's default handler, so clicking OK no longer dismisses the
             // dialog on its own.
-            var btn = dialog.GetButton((int) (DialogButtonType.Positive));
-            btn.SetOnClickListener(this);
+            dialog.GetButton((int) (DialogButtonType.Positive)).SetOnClickListener(this);
             qtyEditText.RequestFocus();
         }
 

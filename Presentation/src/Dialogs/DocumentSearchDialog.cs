@@ -54,15 +54,13 @@ namespace Presentation.Dialogs
             dialog = builder.Create();
             dialog.SetOnShowListener(this);
 
-            var b = dialog.GetButton((int)(DialogButtonType.Positive));
             dialog.Window.SetSoftInputMode(SoftInput.StateVisible);
             dialog.Show();
         }
 
         public void OnShow(IDialogInterface dialogInterface)
         {
-            var btn = dialog.GetButton((int)(DialogButtonType.Positive));
-            btn.SetOnClickListener(this);
+            dialog.GetButton((int)(DialogButtonType.Positive)).SetOnClickListener(this);
             documentNumber.RequestFocus();
         }
 

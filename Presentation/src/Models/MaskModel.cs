@@ -130,8 +130,7 @@ namespace Presentation.Models
             try
             {
                 var masks = await maskService.MaskGetListAsync();
-                var validMasks = masks.Count(mask => mask.Journal.NumberOfJournalLines > 0);
-                AppData.WorksheetCount = validMasks;
+                AppData.WorksheetCount = masks.Count(mask => mask.Journal.NumberOfJournalLines > 0);
                 AppData.WorksheetNumberNeedsUpdate = false;
             }
             catch (Exception) { }

@@ -203,17 +203,16 @@ namespace LSRetail.Omni.Infrastructure.Data.Omniservice.Inventory.ScanPayGo
 		/// <summary>Logs the check's result for the order with the id (none names no order); false when the server doesn't know the order.</summary>
 		public bool LogSecurityCheck(string orderId, string comment, bool match)
 		{
-			var order = orderId;
-			if (string.IsNullOrEmpty(order))
+			if (string.IsNullOrEmpty(orderId))
 				throw new InventoryException(InventoryErrorCode.OrderCheckNotFound);
-			if (!Central.Load().OrderChecks.Any(o => o.Id == order))
+			if (!Central.Load().OrderChecks.Any(o => o.Id == orderId))
 			{
 				return false;
 			}
 			Central.Record(match ? "OrderCheckConfirmed" : "OrderCheckMismatch", new
 			{
-				OrderId = order, Comment = comment,
-				Lines = LastOrderCheck?.Id == order ? LastOrderCheck.Lines.Select(l => new { l.LineNo, l.ItemId, l.Quantity, l.QuantityCounted }).ToList() : null,
+				OrderId = orderId, Comment = comment,
+				Lines = LastOrderCheck?.Id == orderId ? LastOrderCheck.Lines.Select(l => new { l.LineNo, l.ItemId, l.Quantity, l.QuantityCounted }).ToList() : null,
 			});
 			return true;
 		}

@@ -36,8 +36,7 @@ namespace Presentation.Activities.SelectActiveDocument
 
         public static SelectActiveDocumentFragment NewInstance()
         {
-            var frag = new SelectActiveDocumentFragment();
-            return frag;
+            return new SelectActiveDocumentFragment();
         }
 
         public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)

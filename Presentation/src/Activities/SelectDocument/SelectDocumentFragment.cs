@@ -41,8 +41,7 @@ namespace Presentation.Activities.SelectDocument
 
         public static SelectDocumentFragment NewInstance()
         {
-            var frag = new SelectDocumentFragment();
-            return frag;
+            return new SelectDocumentFragment();
         }
 
         public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Android.OS.Bundle savedInstanceState)

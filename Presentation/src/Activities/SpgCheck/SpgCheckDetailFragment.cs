@@ -341,8 +341,7 @@ namespace Presentation.Activities.SpgCheck
         {
             // The barcode from the search result is kept and copied onto the freshly fetched item.
             var barcode = item.Barcode;
-            InventoryItem itItem = await itemModel.ItemGetByItemId(item.Id);
-            item = itItem;
+            item = await itemModel.ItemGetByItemId(item.Id);
             if (item != null && barcode != null)
             {
                 item.Barcode = barcode;

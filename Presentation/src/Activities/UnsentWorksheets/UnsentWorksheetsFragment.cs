@@ -36,8 +36,7 @@ namespace Presentation.Activities.UnsentWorksheets
 
         public static UnsentWorksheetsFragment NewInstance()
         {
-            var frag = new UnsentWorksheetsFragment();
-            return frag;
+            return new UnsentWorksheetsFragment();
         }
 
         public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
