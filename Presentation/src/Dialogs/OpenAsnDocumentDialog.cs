@@ -25,7 +25,7 @@ namespace Presentation.Dialogs
 
         public void Show(Context context)
         {
-            AlertDialog.Builder dialog = new AlertDialog.Builder(context);
+            AlertDialog.Builder builder = new AlertDialog.Builder(context);
             var view = ViewUtils.Inflate(LayoutInflater.From(context), Resource.Layout.ContentOpenAsnDocument, null, true);
 
             TextView EstimatedArrivalDateLabel = view.FindViewById<TextView>(Resource.Id.EstimatedArrivalDateLabel);
@@ -34,21 +34,21 @@ namespace Presentation.Dialogs
             VendorNameLabel.Text = string.Format(context.GetString(Resource.String.OpenAsnDocument_VendorName), this.document.VendorName);
             EstimatedArrivalDateLabel.Text = string.Format(context.GetString(Resource.String.OpenAsnDocument_EstimatedArrivalDate), this.document.EstimatedArrivalDate.ToString("D"));
 
-            dialog.SetTitle(this.document.Id);
-            dialog.SetView(view);
+            builder.SetTitle(this.document.Id);
+            builder.SetView(view);
 
             // Empty handlers only make the buttons exist; OK behaviour is attached in OnShow so
             // the builder does not auto-dismiss.
-            dialog.SetPositiveButton(context.GetString(Resource.String.OK), (object sender, DialogClickEventArgs args) =>
+            builder.SetPositiveButton(context.GetString(Resource.String.OK), (object sender, DialogClickEventArgs args) =>
             {
 
             });
 
-            dialog.SetNegativeButton(context.Resources.GetString(Resource.String.cancel), (object sender, DialogClickEventArgs args) =>
+            builder.SetNegativeButton(context.Resources.GetString(Resource.String.cancel), (object sender, DialogClickEventArgs args) =>
             {
             });
 
-            this.dialog = dialog.Create();
+            this.dialog = builder.Create();
             this.dialog.SetOnShowListener(this);
             this.dialog.GetButton(DialogInterface.ButtonPositive);
             this.dialog.Window.SetSoftInputMode(SoftInput.StateHidden);

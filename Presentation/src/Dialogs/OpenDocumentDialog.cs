@@ -25,7 +25,7 @@ namespace Presentation.Dialogs
 
         public void Show(Context context)
         {
-            AlertDialog.Builder dialog = new AlertDialog.Builder(context);
+            AlertDialog.Builder builder = new AlertDialog.Builder(context);
             var view = ViewUtils.Inflate(LayoutInflater.From(context), Resource.Layout.ContentOpenDocument, null, true);
 
             TextView documentNumber = view.FindViewById<TextView>(Resource.Id.DocumentNumberLabel);
@@ -122,20 +122,20 @@ namespace Presentation.Dialogs
             }
         
 
-            dialog.SetTitle(this.document.Id);
-            dialog.SetView(view);
+            builder.SetTitle(this.document.Id);
+            builder.SetView(view);
 
-            dialog.SetPositiveButton(context.GetString(Resource.String.OK), (object sender, DialogClickEventArgs args) =>
+            builder.SetPositiveButton(context.GetString(Resource.String.OK), (object sender, DialogClickEventArgs args) =>
             {
 
             });
 
-            dialog.SetNegativeButton(context.Resources.GetString(Resource.String.cancel), (object sender, DialogClickEventArgs args) =>
+            builder.SetNegativeButton(context.Resources.GetString(Resource.String.cancel), (object sender, DialogClickEventArgs args) =>
             {
             });
 
             // SetOnShowListener must be called before Show so OnShow attaches the OK handler.
-            this.dialog = dialog.Create();
+            this.dialog = builder.Create();
             this.dialog.SetOnShowListener(this);
             this.dialog.GetButton(DialogInterface.ButtonPositive);
             this.dialog.Window.SetSoftInputMode(SoftInput.StateHidden);

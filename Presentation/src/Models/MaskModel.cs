@@ -258,25 +258,25 @@ namespace Presentation.Models
             // Worksheets are sent one at a time from the head of the list, and the list itself is
             // consumed: after a full run the caller's list is empty, and after a failure it still
             // holds the failed worksheet and every one after it.
-            var currentMasked = masks[0];
+            var mask = masks[0];
 
             // A worksheet from the list query may carry no lines, so it is reloaded in full before
             // sending. MaskGetById shows its own progress dialog on top of this one.
-            if (currentMasked.Journal.JournalLines == null || currentMasked.Journal.JournalLines.Count == 0)
+            if (mask.Journal.JournalLines == null || mask.Journal.JournalLines.Count == 0)
             {
-                currentMasked = await MaskGetById(currentMasked.Id);
+                mask = await MaskGetById(mask.Id);
             }
 
             // MaskGetById returns an UnknownMask when loading fails and has already reported the
             // error, so the whole batch stops here without another message.
-            if (currentMasked is UnknownMask)
+            if (mask is UnknownMask)
             {
                 dialog.Dismiss();
                 return;
             }
             try
             {
-                await maskService.WorksheetSendAsync(currentMasked, storeId, terminalId, staffId, new LSRetail.Omni.Infrastructure.Data.Omniservice.Inventory.Masks.MaskRepository());
+                await maskService.WorksheetSendAsync(mask, storeId, terminalId, staffId, new LSRetail.Omni.Infrastructure.Data.Omniservice.Inventory.Masks.MaskRepository());
                 AppData.WorksheetNumberNeedsUpdate = true;
                 // The dialog is dismissed before recursing because each recursive call opens its
                 // own dialog, showing the next position number.

@@ -28,8 +28,8 @@ namespace Presentation.Activities.Settings
 
             View layout = ViewUtils.Inflate(inflater, Resource.Layout.external_accessory_fragment, null, true);
 
-            Button addItemButton = layout.FindViewById<Button>(Resource.Id.testBtn);
-            addItemButton.SetOnClickListener(this);
+            Button testButton = layout.FindViewById<Button>(Resource.Id.testBtn);
+            testButton.SetOnClickListener(this);
 
             return layout;
         }
@@ -112,10 +112,10 @@ namespace Presentation.Activities.Settings
 
         private void OnTranspondersReceived(object sender, TranspondersEventArgs e)
         {
-            var test = e.Transponders.FirstOrDefault();
-            if(test != null)
+            var transponder = e.Transponders.FirstOrDefault();
+            if(transponder != null)
             {
-                var epc = Bytefeld.Epc.EpcTag.FromBinary(test.Epc);
+                var epc = Bytefeld.Epc.EpcTag.FromBinary(transponder.Epc);
                 string value = epc.ToString();
                 Activity.RunOnUiThread(() => Toast.MakeText(Activity, string.Format(GetString(Resource.String.app_epc_read), value), ToastLength.Long).Show());
             }

@@ -42,13 +42,13 @@ namespace Presentation.Activities.SpgCheck
             // activity.
             if (item.ItemId == global::Android.Resource.Id.Home)
             {
-                var requestFocus = new Intent();
-                requestFocus.SetClass(this, typeof(Menu.MenuActivity));
+                var intent = new Intent();
+                intent.SetClass(this, typeof(Menu.MenuActivity));
                 // ClearTop together with SingleTop reuses a running menu activity and closes
                 // everything above it, rather than starting a new copy.
-                requestFocus.AddFlags(ActivityFlags.ClearTop);
-                requestFocus.AddFlags(ActivityFlags.SingleTop);
-                StartActivity(requestFocus);
+                intent.AddFlags(ActivityFlags.ClearTop);
+                intent.AddFlags(ActivityFlags.SingleTop);
+                StartActivity(intent);
                 return true;
             }
 

@@ -40,13 +40,13 @@ namespace Presentation.Activities.SpgCheck
             // The Home (up) button jumps straight to the menu and skips the order entry screen.
             if (item.ItemId == global::Android.Resource.Id.Home)
             {
-                var requestFocus = new Intent();
-                requestFocus.SetClass(this, typeof(Menu.MenuActivity));
+                var intent = new Intent();
+                intent.SetClass(this, typeof(Menu.MenuActivity));
                 // ClearTop with SingleTop brings back an existing menu activity and closes the
                 // check screens above it.
-                requestFocus.AddFlags(ActivityFlags.ClearTop);
-                requestFocus.AddFlags(ActivityFlags.SingleTop);
-                StartActivity(requestFocus);
+                intent.AddFlags(ActivityFlags.ClearTop);
+                intent.AddFlags(ActivityFlags.SingleTop);
+                StartActivity(intent);
                 return true;
             }
 

@@ -179,27 +179,27 @@ namespace Presentation.Activities.SpgCheck
             items = items.OrderBy(x => x.QuantityCounted).ThenByDescending(x => x.Amount).ThenBy(x => x.ItemDescription).ToList();
 
             // Items - int, Qty - decimal, Total - decimal
-            var totalAmount = 0;
+            var itemCount = 0;
             decimal totalQty = 0;
-            decimal totalTotal = 0;
+            decimal totalAmount = 0;
             // Totals are taken from the raw lines, not the merged rows, so the item count is the
             // number of raw lines. For example, three lines with amounts 2.5, 2.5 and 4 give 3
             // items and a total of 9.
             foreach (var item in orderCheck.Lines)
             {
-                totalAmount++;
+                itemCount++;
                 totalQty += item.Quantity;
-                totalTotal += item.Amount;
+                totalAmount += item.Amount;
             }
 
             checkDetailAdapter.SetItems(items);
             UpdateCheckBar();
 
-            numberOfItems.Text = string.Format(GetString(Resource.String.count), totalAmount);
+            numberOfItems.Text = string.Format(GetString(Resource.String.count), itemCount);
             qty.Text = string.Format(GetString(Resource.String.quantity), totalQty.ToString("0.##"));
             // The "0.##" format shows at most two decimals and drops trailing zeros, so 9.50 shows
             // as "9.5".
-            total.Text = totalTotal.ToString("0.##");
+            total.Text = totalAmount.ToString("0.##");
         }
 
         private void UpdateCheckBar()
@@ -357,14 +357,14 @@ namespace Presentation.Activities.SpgCheck
             decimal qty = 1;
             // An empty unit of measure or variant code on a line matches any unit or variant of
             // the item.
-            var orderlinesToCheck = orderCheck.Lines.FirstOrDefault(x => x.ItemId == item.Id &&
+            var orderLineToCheck = orderCheck.Lines.FirstOrDefault(x => x.ItemId == item.Id &&
                                                                          (string.IsNullOrEmpty(x.UnitofMeasureCode) || x.UnitofMeasureCode == item.SalesUOM.Id) &&
                                                                          (string.IsNullOrEmpty(x.VariantCode) || x.VariantCode == item.Variant.Id) &&
                                                                          x.Quantity == qty &&
                                                                          !x.QuantityCounted);
-            if (orderlinesToCheck != null)
+            if (orderLineToCheck != null)
             {
-                orderlinesToCheck.QuantityCounted = true;
+                orderLineToCheck.QuantityCounted = true;
                 UpdateOrder();
             }
         }
@@ -391,15 +391,15 @@ namespace Presentation.Activities.SpgCheck
                     qty = (barcodeLookupResult as BarcodeMaskLookupResult).Qty;
                 }
 
-                var orderlinesToCheck = orderCheck.Lines.FirstOrDefault(x => x.ItemId == barcodeLookupResult.Item.Id &&
+                var orderLineToCheck = orderCheck.Lines.FirstOrDefault(x => x.ItemId == barcodeLookupResult.Item.Id &&
                                                                              (string.IsNullOrEmpty(x.UnitofMeasureCode) || x.UnitofMeasureCode == barcodeLookupResult.Item.SalesUOM.Id) &&
                                                                              (string.IsNullOrEmpty(x.VariantCode) || x.VariantCode == barcodeLookupResult.Item.Variant.Id) &&
                                                                              x.Quantity == qty &&
                                                                              !x.QuantityCounted);
 
-                if (orderlinesToCheck != null)
+                if (orderLineToCheck != null)
                 {
-                    orderlinesToCheck.QuantityCounted = true;
+                    orderLineToCheck.QuantityCounted = true;
                     UpdateOrder();
                 }
             }

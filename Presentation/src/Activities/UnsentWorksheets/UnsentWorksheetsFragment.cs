@@ -160,10 +160,10 @@ namespace Presentation.Activities.UnsentWorksheets
             {
                 // Only masks with at least one journal line are shown; a mask with zero lines has
                 // nothing to send and is dropped from both the field and the adapter.
-                var masks2 = masks.Where(mask => mask.Journal.NumberOfJournalLines > 0).ToList();
+                var unsentMasks = masks.Where(mask => mask.Journal.NumberOfJournalLines > 0).ToList();
 
-                this.masks = masks2;
-                adapter.SetMasks(masks2);
+                this.masks = unsentMasks;
+                adapter.SetMasks(unsentMasks);
             }
         }
 
