@@ -21,7 +21,7 @@ namespace Presentation.Activities.Settings
 
         public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
         {
-            View layout = ViewUtils  .Inflate(inflater, Resource.Layout.layout_settings_general, null, true);
+            View layout = ViewUtils.Inflate(inflater, Resource.Layout.layout_settings_general, null, true);
 
             //ViewPager
             viewpager = layout.FindViewById<ViewPager>(Resource.Id.viewpager);

@@ -22,7 +22,7 @@ namespace Presentation.Activities.Settings
         {
             View layout = ViewUtils.Inflate(inflater, Resource.Layout.layout_settings_ls, null, true);
 
-            username = layout.FindViewById<EditText>(Resource.Id.text_fastsync_username); ;
+            username = layout.FindViewById<EditText>(Resource.Id.text_fastsync_username);
             password = layout.FindViewById<EditText>(Resource.Id.password);
 
             username.Text = PreferenceUtils.GetString(Activity, "LSCentralUsername", "");
