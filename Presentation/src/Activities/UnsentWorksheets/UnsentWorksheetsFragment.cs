@@ -36,8 +36,7 @@ namespace Presentation.Activities.UnsentWorksheets
 
         public static UnsentWorksheetsFragment NewInstance()
         {
-            var frag = new UnsentWorksheetsFragment();
-            return frag;
+            return new UnsentWorksheetsFragment();
         }
 
         public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
@@ -161,10 +160,10 @@ namespace Presentation.Activities.UnsentWorksheets
             {
                 // Only masks with at least one journal line are shown; a mask with zero lines has
                 // nothing to send and is dropped from both the field and the adapter.
-                var masks2 = masks.Where(mask => mask.Journal.NumberOfJournalLines > 0).ToList();
+                var unsentMasks = masks.Where(mask => mask.Journal.NumberOfJournalLines > 0).ToList();
 
-                this.masks = masks2;
-                adapter.SetMasks(masks2);
+                this.masks = unsentMasks;
+                adapter.SetMasks(unsentMasks);
             }
         }
 
