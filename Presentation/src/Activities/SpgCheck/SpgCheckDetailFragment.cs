@@ -9,7 +9,6 @@ using LSRetail.Omni.Domain.DataModel.Inventory.Barcode;
 using LSRetail.Omni.Domain.DataModel.Inventory.Items;
 using LSRetail.Omni.Domain.DataModel.Inventory.Items.SpecialCase;
 using LSRetail.Omni.Domain.DataModel.ScanPayGo.Checkout;
-using LSRetail.Omni.Domain.Services.Inventory.Items;
 using LSRetail.Omni.Domain.Services.Inventory.ScanPayGo;
 using LSRetail.Omni.Infrastructure.Data.Omniservice.Inventory.ScanPayGo;
 using Presentation.Activities.Base;
@@ -315,7 +314,7 @@ namespace Presentation.Activities.SpgCheck
             // Results come in pages of 50. A count that is not a multiple of 50 means the last
             // page was short. For example, 120 items means stop, while 100 items loads page offset
             // 2.
-            if (searchItems == null || searchItems.Count % ItemService.PageSize != 0)
+            if (searchItems == null || searchItems.Count % 50 != 0)
             {
                 return;
             }
@@ -324,9 +323,9 @@ namespace Presentation.Activities.SpgCheck
             {
                 searchInProgress = true;
 
-                List<InventoryItem> moreItems = await itemModel.ItemSearch(searchView.Query, offset: searchItems.Count / ItemService.PageSize, forceList: false);
+                List<InventoryItem> moreItems = await itemModel.ItemSearch(searchView.Query, offset: searchItems.Count / 50, forceList: false);
                 // A page of fewer than 50 items ends infinite scrolling.
-                if (moreItems.Count == 0 || moreItems.Count != ItemService.PageSize)
+                if (moreItems.Count == 0 || moreItems.Count != 50)
                 {
                     itemLookupAdapter.CanLoadMoreItems = false;
                 }
