@@ -29,7 +29,7 @@ namespace ObleMex.Rfid.AsciiProtocol.Platform {
 		public MotorolaBarcodeScanner() : base(BarcodeCaptureIntentFilter()) {}
 		private static IntentFilter BarcodeCaptureIntentFilter() {
 			IntentFilter intentFilter = new IntentFilter();
-			intentFilter.AddCategory("android.intent.category.DEFAULT");
+			intentFilter.AddCategory(Intent.CategoryDefault);
 			intentFilter.AddAction(ACTION_BARCODE_DATA);
 			return intentFilter;
 		}

@@ -36,7 +36,7 @@ namespace ObleMex.Rfid.AsciiProtocol.Transport
         public override void ShowAddNew()
         {
             Intent bluetoothSettingsIntent = new Intent();
-            bluetoothSettingsIntent.SetAction("android.settings.BLUETOOTH_SETTINGS");
+            bluetoothSettingsIntent.SetAction(Android.Provider.Settings.ActionBluetoothSettings);
             // NewTask is needed because the context may not be an activity.
             bluetoothSettingsIntent.SetFlags(ActivityFlags.NewTask);
             bluetoothChangeReceiver.Context.StartActivity(bluetoothSettingsIntent);

@@ -238,9 +238,9 @@ namespace ObleMex.Rfid.AsciiProtocol.Transport
 
             lock (this.synchronizedThis)
             {
-                UsbDevice usbDevice = (UsbDevice)intent.GetParcelableExtra("device");
+                UsbDevice usbDevice = (UsbDevice)intent.GetParcelableExtra(UsbManager.ExtraDevice);
                 // Detach is matched by device name to the serial saved when the device was added.
-                if ("android.hardware.usb.action.USB_DEVICE_DETACHED" == action)
+                if (UsbManager.ActionUsbDeviceDetached == action)
                 {
                     Log.d(TAG, "USB Device Detached...");
                     if (IsCyneniaFtdiDevice(usbDevice))
@@ -248,7 +248,7 @@ namespace ObleMex.Rfid.AsciiProtocol.Transport
                         RemoveDevice(usbDevice);
                     }
                 }
-                else if ("android.hardware.usb.action.USB_DEVICE_ATTACHED" == action)
+                else if (UsbManager.ActionUsbDeviceAttached == action)
                 {
                     DeviceDidAttach = true;
                     Log.d(TAG, "USB Device attached...");
@@ -277,7 +277,7 @@ namespace ObleMex.Rfid.AsciiProtocol.Transport
                 else if (ACTION_USB_PERMISSION == action)
                 {
                     // A denial is stored so the same device is not asked again while attached.
-                    if (intent.GetBooleanExtra("permission", false))
+                    if (intent.GetBooleanExtra(UsbManager.ExtraPermissionGranted, false))
                     {
                         Log.d(TAG, $"Permission GRANTED for device: {usbDevice.DeviceName}");
                         if (IsCyneniaFtdiDevice(usbDevice))

@@ -131,14 +131,14 @@ namespace ObleMex.Rfid.AsciiProtocol.Transport {
 		/// The purpose of carrier detect is to allow devices on a network to determine the presence of a carrier signal without the 
 		/// need to monitor the receive line. This function can also be used to automatically answer a call under certain scenarios.
 		/// </summary>
-		public bool CarrierDetectState { get { return (ftdiUsbDevice.ModemStatus & 0x80) > 0; } }
+		public bool CarrierDetectState { get { return (ftdiUsbDevice.ModemStatus & (int)ModemStatusBits.FT_DCD) > 0; } }
 
 		/// <summary>
 		/// Clear-to-Send (CTS) is a signal sent from DCE to DTE in RS-232 communications. It indicates that the DCE 
 		/// is ready to accept data from the DTE. It is often used as an acknowledgement to a Request to Send message, 
 		/// and can be used to implement flow control by the transmitting device.
 		/// </summary>
-		public bool ClearToSendState { get { return (ftdiUsbDevice.ModemStatus & 0x10) > 0; } }
+		public bool ClearToSendState { get { return (ftdiUsbDevice.ModemStatus & (int)ModemStatusBits.FT_CTS) > 0; } }
 
 		/// <summary>
 		/// Data-Terminal-Ready (DTR). This signal indicates to the modem or data set that the
