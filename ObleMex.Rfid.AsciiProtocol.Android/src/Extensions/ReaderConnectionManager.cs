@@ -244,8 +244,7 @@ namespace ObleMex.Rfid.AsciiProtocol.Extensions
             }
             else
             {
-                var transportBluetooth = await ObleMex.Rfid.AsciiProtocol.Transport.BluetoothAsciiSerialTransport.ConnectAsync(namedReader.Device);
-                transport = transportBluetooth;
+                transport = await ObleMex.Rfid.AsciiProtocol.Transport.BluetoothAsciiSerialTransport.ConnectAsync(namedReader.Device);
             }
             // Connection loss from this transport triggers Disconnect.
             transport.ConnectionLost += Transport_ConnectionLost;

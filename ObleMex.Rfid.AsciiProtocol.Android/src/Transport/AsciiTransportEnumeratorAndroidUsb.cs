@@ -312,28 +312,25 @@ namespace ObleMex.Rfid.AsciiProtocol.Transport
             {
                 lock (this.synchronizedThis)
                 {
-                    UsbDevice localDevice = device;
-                    Context localContext = context;
-
-                    if (UsbManager.HasPermission(localDevice))
+                    if (UsbManager.HasPermission(device))
                     {
                         Log.d(TAG, $"Permission now granted - NO request needed");
-                        if (IsCyneniaFtdiDevice(localDevice))
+                        if (IsCyneniaFtdiDevice(device))
                         {
-                            Log.d(TAG, $"Device: {localDevice.DeviceName}");
-                            AddDevice(localDevice, GetSerialNumber(device));
+                            Log.d(TAG, $"Device: {device.DeviceName}");
+                            AddDevice(device, GetSerialNumber(device));
                         }
                     }
-                    else if (!devicePermissionMap.ContainsKey(localDevice.DeviceName))
+                    else if (!devicePermissionMap.ContainsKey(device.DeviceName))
                     {
                         // The empty entry marks a pending request so overlapping callers do not
                         // prompt twice.
-                        devicePermissionMap.Add(localDevice.DeviceName, string.Empty);
+                        devicePermissionMap.Add(device.DeviceName, string.Empty);
                         Log.d(TAG, $"No permission to use device - Requesting...");
                         // The intent carries no device extra, so the receiver reads one that the
                         // USB service adds; it must be mutable for the service to add it.
-                        PendingIntent permissionIntent = PendingIntent.GetBroadcast(localContext, 0, new Intent(ACTION_USB_PERMISSION), PendingIntentFlags.Mutable);
-                        UsbManager.RequestPermission(localDevice, permissionIntent);
+                        PendingIntent permissionIntent = PendingIntent.GetBroadcast(context, 0, new Intent(ACTION_USB_PERMISSION), PendingIntentFlags.Mutable);
+                        UsbManager.RequestPermission(device, permissionIntent);
                     }
                 }
 

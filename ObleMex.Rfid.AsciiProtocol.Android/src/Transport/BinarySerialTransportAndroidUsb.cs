@@ -464,7 +464,7 @@ namespace ObleMex.Rfid.AsciiProtocol.Transport {
 							}
 
 							// wait a bit before trying again
-							await Task.Delay((int)63);
+							await Task.Delay(63);
 						}
 					}
 					else {
