@@ -17,7 +17,7 @@ namespace ObleMex.Rfid.AsciiOperations
         /// its two's complement, so -1 gives "ffffffff".
         /// </summary>
         public static string ToPasswordHex(this int password) =>
-            string.Format("{0:x8}", (object) password);
+            string.Format("{0:x8}", password);
 
         /// <summary>
         /// Throws for any MemoryBank value that has no matching Databank.
@@ -35,7 +35,7 @@ namespace ObleMex.Rfid.AsciiOperations
                 case MemoryBank.User:
                     return Databank.User;
                 default:
-                    throw new ArgumentOutOfRangeException((string) nameof (memory), "No corresponding Databank for MemoryBank: " + memory.ToString());
+                    throw new ArgumentOutOfRangeException(nameof (memory), "No corresponding Databank for MemoryBank: " + memory.ToString());
             }
         }
 
@@ -67,17 +67,17 @@ namespace ObleMex.Rfid.AsciiOperations
             // An empty mask means no select is sent and the inventory runs on every tag; the other
             // select fields stay unset.
             bool flag = filter.Mask.LengthBits == 0;
-            select.InventoryOnly = new TriState?(flag ? TriState.On : TriState.Off);
+            select.InventoryOnly = flag ? TriState.On : TriState.Off;
             if (!flag)
             {
                 // Matching tags are asserted and non-matching ones deasserted in the session
                 // target, which ApplyQuery then queries.
-                select.SelectAction = new SelectAction?(SelectAction.DeassertNonMatchAssertMatch);
-                select.SelectBank = new Databank?(filter.Memory.ToDatabank());
+                select.SelectAction = SelectAction.DeassertNonMatchAssertMatch;
+                select.SelectBank = filter.Memory.ToDatabank();
                 select.SelectData = filter.Mask.ToBase16();
-                select.SelectLength = new int?(filter.BitLength);
-                select.SelectOffset = new int?(filter.BitOffset);
-                select.SelectTarget = new SelectTarget?(filter.Session.ToSelectTarget());
+                select.SelectLength = filter.BitLength;
+                select.SelectOffset = filter.BitOffset;
+                select.SelectTarget = filter.Session.ToSelectTarget();
             }
             return select;
         }
@@ -88,10 +88,10 @@ namespace ObleMex.Rfid.AsciiOperations
         /// </summary>
         public static FindTagCommand ApplySelect(this FindTagCommand select, TagFilter filter)
         {
-            select.SelectBank = new Databank?(filter.Memory.ToDatabank());
+            select.SelectBank = filter.Memory.ToDatabank();
             select.SelectData = filter.Mask.ToBase16();
-            select.SelectLength = new int?(filter.BitLength);
-            select.SelectOffset = new int?(filter.BitOffset);
+            select.SelectLength = filter.BitLength;
+            select.SelectOffset = filter.BitOffset;
             return select;
         }
 
@@ -102,18 +102,18 @@ namespace ObleMex.Rfid.AsciiOperations
         {
             // Session values 0 to 3 never map to SL, so this always picks SelectedAll;
             // ToSelectTarget throws before the SL branches could be reached.
-            query.QuerySelect = new QuerySelect?(filter.Session.ToSelectTarget() != SelectTarget.SL ? QuerySelect.SelectedAll : (filter.Invert ? QuerySelect.SelectedOnlyDeasserted : QuerySelect.SelectedOnlyAsserted));
+            query.QuerySelect = filter.Session.ToSelectTarget() != SelectTarget.SL ? QuerySelect.SelectedAll : (filter.Invert ? QuerySelect.SelectedOnlyDeasserted : QuerySelect.SelectedOnlyAsserted);
             // Relies on QuerySession having the same numeric values as the session number.
-            query.QuerySession = new QuerySession?((QuerySession) filter.Session);
+            query.QuerySession = (QuerySession) filter.Session;
             // With no mask, target A unless inverted; with a mask, the select set matching tags to
             // A and the others to B, so A is queried and inversion flips it.
             if (filter.Mask.LengthBits == 0)
             {
-                query.QueryTarget = new QueryTarget?(filter.Invert ? QueryTarget.B : QueryTarget.A);
+                query.QueryTarget = filter.Invert ? QueryTarget.B : QueryTarget.A;
             }
             else
             {
-                query.QueryTarget = new QueryTarget?(filter.Invert ? QueryTarget.B : QueryTarget.A);
+                query.QueryTarget = filter.Invert ? QueryTarget.B : QueryTarget.A;
             }
             return query;
         }
@@ -150,7 +150,7 @@ namespace ObleMex.Rfid.AsciiOperations
         {
             // Any set bit counts, so pass the result of masking with a single flag.
             bool flag = (int)flagsValue > 0;
-            return flag != defaultValue ? new TriState?(flag ? TriState.On : TriState.Off) : new TriState?();
+            return flag != defaultValue ? (flag ? TriState.On : TriState.Off) : null;
         }
 
         public static TAsciiCommand ApplyAntenna<TAsciiCommand>(
@@ -196,7 +196,7 @@ namespace ObleMex.Rfid.AsciiOperations
             command.ApplyReport(filterFields.Report);
             command.ApplyAntenna(filterFields.Filter);
             // TID reporting also switches on FastIdentifier, besides TagFocus in ApplyReport.
-            command.FastIdentifier = new TriState?((filterFields.Report & TagFields.Tid) > TagFields.None ? TriState.On : TriState.Off);
+            command.FastIdentifier = (filterFields.Report & TagFields.Tid) > TagFields.None ? TriState.On : TriState.Off;
             // Resets reader parameters so that settings left over from earlier commands do not
             // carry into this one.
             command.ResetParameters = true;
@@ -213,7 +213,7 @@ namespace ObleMex.Rfid.AsciiOperations
             command.ApplyQuery(filterFields.Filter);
             command.ApplyReport(filterFields.Report);
             command.ApplyAntenna(filterFields.Filter);
-            command.FastIdentifier = new TriState?((filterFields.Report & TagFields.Tid) > TagFields.None ? TriState.On : TriState.Off);
+            command.FastIdentifier = (filterFields.Report & TagFields.Tid) > TagFields.None ? TriState.On : TriState.Off;
             command.ResetParameters = true;
             return command;
         }
@@ -227,49 +227,49 @@ namespace ObleMex.Rfid.AsciiOperations
             // sets its own select fields and skips ApplySelect and ApplyQuery.
             if (access.Access.Operation == TagAccessOperation.Write && access.Filter.TagPopulationTarget == 1)
             {
-                command = (TranspondersCommandBase) new WriteSingleTransponderCommand()
+                command = new WriteSingleTransponderCommand()
                 {
                     AccessPassword = access.Access.AccessPassword.ToPasswordHex(),
-                    Bank = new Databank?(access.Access.Memory.ToDatabank()),
-                    Length = new int?(access.Access.WordCount),
-                    Offset = new int?(access.Access.WordOffset),
+                    Bank = access.Access.Memory.ToDatabank(),
+                    Length = access.Access.WordCount,
+                    Offset = access.Access.WordOffset,
                     Data = access.Access.Data.ToBase16(),
-                    SelectBank = new Databank?(access.Filter.Memory.ToDatabank()),
+                    SelectBank = access.Filter.Memory.ToDatabank(),
                     SelectData = access.Filter.Mask.ToBase16(),
-                    SelectLength = new int?(access.Filter.BitLength),
-                    SelectOffset = new int?(access.Filter.BitOffset)
+                    SelectLength = access.Filter.BitLength,
+                    SelectOffset = access.Filter.BitOffset
                 };
             }
             else
             {
-                TransponderAccessCommandBase accessCommandBase = (TransponderAccessCommandBase) null;
+                TransponderAccessCommandBase accessCommandBase = null;
                 switch (access.Access.Operation)
                 {
                     case TagAccessOperation.Read:
-                        accessCommandBase = (TransponderAccessCommandBase) new ReadTransponderCommand()
+                        accessCommandBase = new ReadTransponderCommand()
                         {
-                            Bank = new Databank?(access.Access.Memory.ToDatabank()),
-                            Length = new int?(access.Access.WordCount),
-                            Offset = new int?(access.Access.WordOffset)
+                            Bank = access.Access.Memory.ToDatabank(),
+                            Length = access.Access.WordCount,
+                            Offset = access.Access.WordOffset
                         };
                         break;
                     case TagAccessOperation.Write:
-                        accessCommandBase = (TransponderAccessCommandBase) new WriteTransponderCommand()
+                        accessCommandBase = new WriteTransponderCommand()
                         {
-                            Bank = new Databank?(access.Access.Memory.ToDatabank()),
-                            Length = new int?(access.Access.WordCount),
-                            Offset = new int?(access.Access.WordOffset),
+                            Bank = access.Access.Memory.ToDatabank(),
+                            Length = access.Access.WordCount,
+                            Offset = access.Access.WordOffset,
                             Data = access.Access.Data.ToBase16()
                         };
                         break;
                     case TagAccessOperation.Lock:
-                        accessCommandBase = (TransponderAccessCommandBase) new LockTransponderCommand()
+                        accessCommandBase = new LockTransponderCommand()
                         {
-                            LockPayload = new int?(access.Access.LockPayload)
+                            LockPayload = access.Access.LockPayload
                         };
                         break;
                     case TagAccessOperation.Kill:
-                        accessCommandBase = (TransponderAccessCommandBase) new KillTransponderCommand()
+                        accessCommandBase = new KillTransponderCommand()
                         {
                             KillPassword = access.Access.KillPassword.ToPasswordHex()
                         };
@@ -277,17 +277,17 @@ namespace ObleMex.Rfid.AsciiOperations
                     case TagAccessOperation.BlockPermalock:
                         // With no data, the command only reads the permalock status; with data,
                         // the data is used as the mask of blocks to permalock.
-                        accessCommandBase = access.Access.Data == null || access.Access.Data.LengthWords == 0 ? (TransponderAccessCommandBase) new BlockPermalockTransponderCommand()
+                        accessCommandBase = access.Access.Data == null || access.Access.Data.LengthWords == 0 ? new BlockPermalockTransponderCommand()
                         {
-                            DataLength = new int?(access.Access.WordCount),
-                            DataOffset = new int?(access.Access.WordOffset),
-                            PermalockMode = new PermalockMode?(PermalockMode.ReturnBlockPermalockStatus)
-                        } : (TransponderAccessCommandBase) new BlockPermalockTransponderCommand()
+                            DataLength = access.Access.WordCount,
+                            DataOffset = access.Access.WordOffset,
+                            PermalockMode = PermalockMode.ReturnBlockPermalockStatus
+                        } : new BlockPermalockTransponderCommand()
                         {
-                            DataLength = new int?(access.Access.WordCount),
+                            DataLength = access.Access.WordCount,
                             DataMask = access.Access.Data.ToBase16(),
-                            DataOffset = new int?(access.Access.WordOffset),
-                            PermalockMode = new PermalockMode?(PermalockMode.SetBlockPermalockBit)
+                            DataOffset = access.Access.WordOffset,
+                            PermalockMode = PermalockMode.SetBlockPermalockBit
                         };
                         break;
                     default:
@@ -298,7 +298,7 @@ namespace ObleMex.Rfid.AsciiOperations
                 accessCommandBase.AccessPassword = access.Access.AccessPassword.ToPasswordHex();
                 accessCommandBase.ApplySelect(access.Filter);
                 accessCommandBase.ApplyQuery(access.Filter);
-                command = (TranspondersCommandBase) accessCommandBase;
+                command = accessCommandBase;
             }
             // Bounds, report, antenna power and reset apply to both the single-write branch and
             // the general branch.
