@@ -66,9 +66,9 @@ namespace ObleMex.Rfid.AsciiOperations
         {
             // An empty mask means no select is sent and the inventory runs on every tag; the other
             // select fields stay unset.
-            bool flag = filter.Mask.LengthBits == 0;
-            select.InventoryOnly = flag ? TriState.On : TriState.Off;
-            if (!flag)
+            bool emptyMask = filter.Mask.LengthBits == 0;
+            select.InventoryOnly = emptyMask ? TriState.On : TriState.Off;
+            if (!emptyMask)
             {
                 // Matching tags are asserted and non-matching ones deasserted in the session
                 // target, which ApplyQuery then queries.
@@ -149,8 +149,8 @@ namespace ObleMex.Rfid.AsciiOperations
         public static TriState? ToTriState(this TagFields flagsValue, bool defaultValue)
         {
             // Any set bit counts, so pass the result of masking with a single flag.
-            bool flag = (int)flagsValue > 0;
-            return flag != defaultValue ? (flag ? TriState.On : TriState.Off) : null;
+            bool isSet = (int)flagsValue > 0;
+            return isSet != defaultValue ? (isSet ? TriState.On : TriState.Off) : null;
         }
 
         public static TAsciiCommand ApplyAntenna<TAsciiCommand>(
