@@ -12,12 +12,12 @@ namespace ObleMex.Rfid.AsciiOperations
     public class AsciiOperationBarcode : ReaderOperation, IReaderOperationBarcode, IReaderOperation, ITriggerSource
     {
         public AsciiOperationBarcode()
-          : base("TriggerBarcode", new bool?(true))
+          : base("TriggerBarcode", true)
         {
             this.barcodeCommand = new BarcodeCommand();
             // The same command instance serves both trigger scans and on-demand scans, so
             // BarcodeScanned is raised for both.
-            this.barcodeCommand.BarcodeReceived += (EventHandler<BarcodeEventArgs>) ((sender, e) => this.RaiseBarcodeScanned(e));
+            this.barcodeCommand.BarcodeReceived += (sender, e) => this.RaiseBarcodeScanned(e);
         }
 
         protected IAsciiReader AsciiReader => this.Reader as AsciiReader;
@@ -32,29 +32,27 @@ namespace ObleMex.Rfid.AsciiOperations
         /// </summary>
         public bool? IsBarcodeAvailable()
         {
-            bool? nullable = new bool?();
-            BarcodeCommand barcodeCommand = new BarcodeCommand();
-            barcodeCommand.TakeNoAction = true;
-            BarcodeCommand command = barcodeCommand;
+            BarcodeCommand command = new BarcodeCommand();
+            command.TakeNoAction = true;
             try
             {
                 // Waits for the reply on a pool thread, so a caller on a thread with a
                 // synchronization context does not block the command's continuation.
-                Task.Run(() => this.AsciiReader.ExecuteAsync((AsciiCommandBase) command)).Wait();
+                Task.Run(() => this.AsciiReader.ExecuteAsync(command)).Wait();
                 if (command.Response.IsSuccessful)
-                    return new bool?(true);
+                    return true;
                 if (!string.IsNullOrEmpty(command.Response.ErrorCode))
                 {
                     if (!(command.Response.ErrorCode == "004") && !(command.Response.ErrorCode == "001"))
-                        return new bool?(true);
-                    return new bool?(false);
+                        return true;
+                    return false;
                 }
             }
             catch (Exception ex)
             {
                 this.Faulted(ex);
             }
-            return nullable;
+            return null;
         }
 
         public override async Task EnabledConnectedAsync()
@@ -94,7 +92,7 @@ namespace ObleMex.Rfid.AsciiOperations
         {
             // In hardware-trigger mode, scans come only through the responder.
             if (!this.IsTriggerHardware)
-                await this.AsciiReader.ExecuteAsync((AsciiCommandBase) this.barcodeCommand);
+                await this.AsciiReader.ExecuteAsync(this.barcodeCommand);
         }
 
         protected virtual void RaiseBarcodeScanned(BarcodeEventArgs e)
@@ -102,7 +100,7 @@ namespace ObleMex.Rfid.AsciiOperations
             EventHandler<BarcodeEventArgs> barcodeScanned = this.BarcodeScanned;
             if (barcodeScanned == null)
                 return;
-            barcodeScanned((object) this, e);
+            barcodeScanned(this, e);
         }
     }
 }

@@ -13,7 +13,7 @@ namespace ObleMex.Rfid.AsciiOperations
     public class AsciiOperationBatteryStatus : ReaderOperation, IReaderOperationBatteryStatus, IReaderOperation, ITriggerSource
     {
         public AsciiOperationBatteryStatus()
-          : base("PeriodicBatteryStatus", new bool?())
+          : base("PeriodicBatteryStatus", null)
         {
             this.TriggerInterval = TimeSpan.FromMinutes(5.0);
         }
@@ -30,10 +30,9 @@ namespace ObleMex.Rfid.AsciiOperations
 
         protected override async Task PerformOperationAsync(CancellationToken cancellationToken)
         {
-            BatteryStatusCommand batteryStatus = new BatteryStatusCommand();
-            batteryStatus.ReportBatteryHealth = true;
-            BatteryStatusCommand command = batteryStatus;
-            await this.AsciiReader.ExecuteAsync((AsciiCommandBase) command);
+            BatteryStatusCommand command = new BatteryStatusCommand();
+            command.ReportBatteryHealth = true;
+            await this.AsciiReader.ExecuteAsync(command);
             if (command.Response.IsSuccessful)
             {
                 this.BatteryLevel = command.BatteryLevel;
@@ -56,7 +55,7 @@ namespace ObleMex.Rfid.AsciiOperations
             EventHandler updated = this.Updated;
             if (updated == null)
                 return;
-            updated((object) this, EventArgs.Empty);
+            updated(this, EventArgs.Empty);
         }
     }
 }
