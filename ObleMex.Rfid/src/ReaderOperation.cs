@@ -30,9 +30,8 @@ namespace ObleMex.Rfid
 
             // PreviousState and State both start Disabled. The setter raises StateChanged only on
             // a change.
-            var initialState = ReaderOperationState.Disabled;
-            this.PreviousState = initialState;
-            this.State = initialState;
+            this.PreviousState = ReaderOperationState.Disabled;
+            this.State = ReaderOperationState.Disabled;
         }
 
         public event EventHandler<ReaderOperationEventArgs> StateChanged;

@@ -18,7 +18,7 @@ namespace ObleMex.Rfid
         /// No trigger is passed, so the trigger index starts at 0 and is not hardware.
         /// </summary>
         public ReaderOperationTransponders()
-            : base("Transponders", default(bool?))
+            : base("Transponders", null)
         {
             this.forwarder = new TransponderForwarder();
             this.forwarder.RaiseTranspondersReceived = this.OnTranspondersReceived;
