@@ -114,9 +114,8 @@ namespace ObleMex.Rfid.AsciiProtocol.Extensions
         /// </summary>
         public async Task<bool> UnpairAsync(BluetoothAddress address)
         {
-            bool result = false;
             await Task.Delay(0);
-            return result;
+            return false;
         }
 
         protected virtual void Dispose(bool disposing)

@@ -203,8 +203,7 @@ namespace ObleMex.Rfid.AsciiProtocol.Transport {
 		/// Task.Delay(0) is already complete, so this runs as synchronously as Read.
 		/// </summary>
 		public async Task<int> ReadAsync(byte[] buffer, int offset, int count) {
-			int read = 0;
-			read = receivedBytes.Dequeue(buffer, offset, count);
+			int read = receivedBytes.Dequeue(buffer, offset, count);
 			await Task.Delay(0);
 			return read;
 		}
