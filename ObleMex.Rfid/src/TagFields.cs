@@ -3,7 +3,7 @@ using System;
 namespace ObleMex.Rfid
 {
 	/// <summary>
-	/// Fields to report about a transponder fouund during inventory.
+	/// Fields to report about a transponder found during inventory.
 	/// </summary>
 	[Flags]
 	public enum TagFields

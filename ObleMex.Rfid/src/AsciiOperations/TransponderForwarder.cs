@@ -14,7 +14,7 @@ namespace ObleMex.Rfid.AsciiOperations
     public class TransponderForwarder
     {
         private List<TransponderData> transpondersCache;
-        private readonly static IEnumerable<TransponderData> Emptycache = new TransponderData[0];
+        private readonly static IEnumerable<TransponderData> EmptyCache = new TransponderData[0];
         private DateTime lastTimeSent;
 
         public TransponderForwarder()
@@ -78,7 +78,7 @@ namespace ObleMex.Rfid.AsciiOperations
             }
             else
             {
-                RaiseTranspondersReceived(Emptycache, endOfPass);
+                RaiseTranspondersReceived(EmptyCache, endOfPass);
             }
 
             this.lastTimeSent = DateTime.Now;
