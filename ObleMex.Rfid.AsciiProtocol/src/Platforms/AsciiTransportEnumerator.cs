@@ -288,7 +288,7 @@ namespace ObleMex.Rfid.AsciiProtocol.Platforms
                         total += delay;
                         if (total.Seconds > 2)
                         {
-                            /// Taking to long, lets stop.
+                            // Taking too long, let's stop.
                             break;
                         }
                     }
@@ -337,7 +337,7 @@ namespace ObleMex.Rfid.AsciiProtocol.Platforms
                 // A false result leaves State as Stopping until the subclass calls Stopped.
                 if (this.StopWatching(suspended))
                 {
-                    // If we are still stooping, we better declare that we are done.
+                    // If we are still stopping, we better declare that we are done.
                     this.State = EnumerationState.Stopped;
                 }
             }

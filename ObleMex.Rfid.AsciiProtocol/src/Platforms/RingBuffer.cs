@@ -1,7 +1,6 @@
 namespace ObleMex.Rfid.AsciiProtocol.Platforms
 {
     using System;
-    using System.Collections.Concurrent;
 
     /// <summary>
     /// Fixed-size byte FIFO. head is where writes go and tail is where reads come from. When head
